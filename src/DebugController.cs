@@ -1,0 +1,17 @@
+using UnityEngine;
+
+
+public class DebugController {
+
+
+
+    /// <summary>
+    /// Messages are dropped unless a GameState instance exists and debugging is enabled.
+    /// </summary>
+    public static void Log(string log)
+    {
+        if (GameState.Instance && GameState.IsDebuggingEnabled)
+            Debug.Log(log);
+    }
+
+}

@@ -1,0 +1,565 @@
+using I2.Loc;
+using System;
+using System.Collections.Generic;
+using UnityEngine;
+using UnityEngine.UI;
+
+public class HighscoreManager : MonoBehaviour
+{
+	public delegate void PlaceTotemAnimalAction(AnimalPlayerSide.Side side, SortAnimal animalToPlace, bool freeze = false);
+
+	public delegate void ClearTotemAction(AnimalPlayerSide.Side side);
+
+	public delegate void SetTotemTeamAction(GameState.Team team, AnimalPlayerSide.Side side);
+
+	public delegate void SetTotemAvatarAction(string avatarUrl, AnimalPlayerSide.Side side);
+
+	public delegate void SetTotemAvatarBackgroundAction(GameState.Team team, AnimalPlayerSide.Side side);
+
+	public static event HighscoreManager.PlaceTotemAnimalAction PlaceTotemAnimal;
+
+	public static event HighscoreManager.SetTotemTeamAction OnSetTotemTeam;
+
+	public static event HighscoreManager.SetTotemAvatarAction OnSetTotemAvatar;
+
+	public static event HighscoreManager.SetTotemAvatarBackgroundAction OnSetTotemAvatarBackground;
+
+	public static event HighscoreManager.ClearTotemAction OnClearTotem;
+
+	[SerializeField]
+	private GameObject HighscoreContent;
+
+	[SerializeField]
+	private GameObject DailyHighscoreItem;
+
+	[SerializeField]
+	private Image LocalHighScoreBackground;
+
+	[SerializeField]
+	private Image LocalHighScoreIcon;
+
+	[SerializeField]
+	private Image GlobalHighScoreBackground;
+
+	[SerializeField]
+	private Image GlobalHighScoreIcon;
+
+	[SerializeField]
+	private Sprite HighScoreBackgroundActiveTexture;
+
+	[SerializeField]
+	private Sprite HighScoreBackgroundInActiveTexture;
+
+	[SerializeField]
+	private Sprite LocalHighScoreBackgroundIconActiveTexture;
+
+	[SerializeField]
+	private Sprite LocalHighScoreBackgroundIconInActiveTexture;
+
+	[SerializeField]
+	private Sprite GlobalHighScoreBackgroundIconActiveTexture;
+
+	[SerializeField]
+	private Sprite GlobalHighScoreBackgroundIconInActiveTexture;
+
+	[SerializeField]
+	private GameObject DefaultInviteItem;
+
+	[SerializeField]
+	private GameObject prevDayButton;
+
+	[SerializeField]
+	private GameObject nextDayButton;
+
+	[SerializeField]
+	private Text dayText;
+
+	[SerializeField]
+	private GameObject waitingSpinner;
+
+	private GPLeaderBoard loadedLeaderBoard;
+
+	private GPCollectionType displayCollection;
+
+	private GPBoardTimeSpan displayTime = GPBoardTimeSpan.WEEK;
+
+	private int amountOfDailyHighscoreItems = 10;
+
+	private bool requestIsPending;
+
+	private bool highscoreIsUpToDate;
+
+	private int actualLeaderboardDayIncrement;
+
+	public void LoadScore(GPCollectionType collectionType)
+	{
+		if (!this.requestIsPending)
+		{
+			this.requestIsPending = true;
+			this.highscoreIsUpToDate = false;
+			this.displayCollection = collectionType;
+			this.ClearHighscoreList();
+			this.waitingSpinner.SetActive(true);
+			DateTime currentServerPSTTime = TimeController.Instance.CurrentServerPSTTime;
+			// The day offset is zero or negative, so with Sunday as 0 the sum can go below zero;
+			// C# remainder keeps the sign, and a negative value cast to DayOfWeek is not a named
+			// day.
+			string leaderboardIdByDay = LeaderboardController.Instance.GetLeaderboardIdByDay((DayOfWeek)(((int)(currentServerPSTTime.DayOfWeek + this.actualLeaderboardDayIncrement) % 7)));
+			GooglePlayManager.instance.LoadTopScores(leaderboardIdByDay, this.displayTime, collectionType, 10);
+		}
+	}
+
+	public void LoadScore()
+	{
+		if (!this.requestIsPending)
+		{
+			this.requestIsPending = true;
+			this.highscoreIsUpToDate = false;
+			this.displayCollection = GPCollectionType.FRIENDS;
+			DateTime currentServerPSTTime = TimeController.Instance.CurrentServerPSTTime;
+			string empty = string.Empty;
+			// When the controller is not on Today, yesterday's board is shown and the controller
+			// is switched back to Today, so the next opening loads today.
+			if (LeaderboardController.Instance.CurrentLeaderboardTimeSpan == LeaderboardController.LeaderboardTimeSpan.Today)
+			{
+				empty = LeaderboardController.Instance.GetLeaderboardIdByDay((DayOfWeek)((int)currentServerPSTTime.DayOfWeek % 7));
+				this.actualLeaderboardDayIncrement = 0;
+			}
+			else
+			{
+				// On Sunday this gives -1, which the remainder keeps as -1 rather than Saturday.
+				empty = LeaderboardController.Instance.GetLeaderboardIdByDay((DayOfWeek)((int)(currentServerPSTTime.DayOfWeek - 1) % 7));
+				this.actualLeaderboardDayIncrement = -1;
+				LeaderboardController.Instance.CurrentLeaderboardTimeSpan = LeaderboardController.LeaderboardTimeSpan.Today;
+			}
+			this.waitingSpinner.SetActive(true);
+			GooglePlayManager.instance.LoadTopScores(empty, this.displayTime, this.displayCollection, 10);
+		}
+	}
+
+	private void ShowLocalHighscore()
+	{
+		this.HideTitleUI();
+		this.SetHighscoreButtons(GPCollectionType.FRIENDS);
+		this.ClearHighscoreList();
+		this.requestIsPending = false;
+		this.highscoreIsUpToDate = false;
+		this.LoadScore();
+	}
+
+	public void ActionShowLocalHighscore()
+	{
+		this.ResetUiAndGetNewList(GPCollectionType.FRIENDS);
+	}
+
+	public void ActionShowGlobalHighscore()
+	{
+		this.ResetUiAndGetNewList(GPCollectionType.GLOBAL);
+	}
+
+	public void OnPrevDayButtonClickHandler()
+	{
+		// The week's leaderboards are browsed back only to Sunday; going past it would wrap into
+		// last week's board for the same weekday.
+		if (TimeController.Instance.CurrentServerPSTTime.AddDays((double)this.actualLeaderboardDayIncrement).DayOfWeek == DayOfWeek.Sunday)
+		{
+			return;
+		}
+		this.actualLeaderboardDayIncrement--;
+		this.LoadNewLeaderboard();
+	}
+
+	public void OnNextDayButtonClickHandler()
+	{
+		// Zero means today, and there is no leaderboard for future days.
+		if (this.actualLeaderboardDayIncrement == 0)
+		{
+			return;
+		}
+		this.actualLeaderboardDayIncrement++;
+		this.LoadNewLeaderboard();
+	}
+
+	private void LoadNewLeaderboard()
+	{
+		// The pending flag is dropped so the new request is never blocked by the one it replaces.
+		this.requestIsPending = false;
+		this.highscoreIsUpToDate = false;
+		if (HighscoreManager.OnClearTotem != null)
+		{
+			HighscoreManager.OnClearTotem(AnimalPlayerSide.Side.Left);
+			HighscoreManager.OnClearTotem(AnimalPlayerSide.Side.Right);
+		}
+		this.ClearHighscoreList();
+		this.waitingSpinner.SetActive(true);
+		DebugController.Log(" ### actualLeaderboardDayIncrement: " + this.actualLeaderboardDayIncrement, null);
+		// This path turns the offset into a weekday through AddDays, so a negative offset lands on
+		// a valid day, unlike the remainder form used elsewhere.
+		string leaderboardIdByDay = LeaderboardController.Instance.GetLeaderboardIdByDay(TimeController.Instance.CurrentServerPSTTime.AddDays((double)this.actualLeaderboardDayIncrement).DayOfWeek);
+		GooglePlayManager.instance.LoadTopScores(leaderboardIdByDay, this.displayTime, this.displayCollection, 10);
+	}
+
+	private void SetTitleUI()
+	{
+		this.prevDayButton.SetActive(TimeController.Instance.CurrentServerPSTTime.AddDays((double)this.actualLeaderboardDayIncrement).DayOfWeek != DayOfWeek.Sunday);
+		this.dayText.gameObject.SetActive(true);
+		if (this.actualLeaderboardDayIncrement == 0)
+		{
+			this.nextDayButton.SetActive(false);
+			this.dayText.text = string.Empty;
+			base.StopCoroutine("SetTimer");
+			base.StartCoroutine("SetTimer");
+		}
+		else
+		{
+			base.StopCoroutine("SetTimer");
+			this.nextDayButton.SetActive(true);
+			this.dayText.text = TimeController.Instance.CurrentServerPSTTime.AddDays((double)this.actualLeaderboardDayIncrement).DayOfWeek.ToString();
+		}
+	}
+
+	/// <summary>
+	/// Refreshes the countdown every physics step while today is shown; the SetTimer coroutine
+	/// calls elsewhere name a method that is not a coroutine.
+	/// </summary>
+	private void FixedUpdate()
+	{
+		if (this.dayText.gameObject.activeSelf && this.actualLeaderboardDayIncrement == 0)
+		{
+			this.SetTimer();
+		}
+	}
+
+	/// <summary>
+	/// Shows time left until the next midnight in server PST; the remaining span is added to local
+	/// midnight only so it can be formatted as HH:mm:ss, e.g. 22:15:00 now gives 01:45:00.
+	/// </summary>
+	private void SetTimer()
+	{
+		DateTime now = TimeController.Instance.CurrentServerPSTTime;
+		DateTime dateTime = new DateTime(now.Year, now.Month, now.Day, 0, 0, 0);
+		dateTime = dateTime.Add(new TimeSpan(1, 0, 0, 0));
+		DateTime dateTime2 = DateTime.Today + dateTime.Subtract(now);
+		this.dayText.text = ScriptLocalization.Get("Time.Today") + Environment.NewLine + ScriptLocalization.Get("Time.Active") + ": " + dateTime2.ToString("HH:mm:ss");
+	}
+
+	private void HideTitleUI()
+	{
+		base.StopCoroutine("SetTimer");
+		this.prevDayButton.SetActive(false);
+		this.nextDayButton.SetActive(false);
+		this.dayText.gameObject.SetActive(false);
+	}
+
+	private void UpdateScoresDisplay()
+	{
+		this.ClearHighscoreList();
+		this.waitingSpinner.SetActive(false);
+		if (this.loadedLeaderBoard != null)
+		{
+			GPScore currentPlayerScore = this.loadedLeaderBoard.GetCurrentPlayerScore(this.displayTime, this.displayCollection);
+			int num;
+			if (currentPlayerScore == null)
+			{
+				num = 1;
+			}
+			else
+			{
+				// Aims to start five ranks above the player, never below rank 1; for rank 8 this
+				// gives 3, for rank 4 it gives 1. The loop then skips ranks the loaded page holds
+				// no score for.
+				num = Mathf.Clamp(currentPlayerScore.rank - 5, 1, currentPlayerScore.rank);
+				while (this.loadedLeaderBoard.GetScore(num, this.displayTime, this.displayCollection) == null)
+				{
+					num++;
+				}
+			}
+			DebugController.Log("Start Display at rank: " + num, null);
+			// Rows are always taken from rank 1 upward; the start rank computed above is only
+			// logged.
+			int num2 = 1;
+			int num3 = 0;
+			bool flag = false;
+			bool flag2 = false;
+			for (int i = 0; i < this.amountOfDailyHighscoreItems; i++)
+			{
+				GPScore score = this.loadedLeaderBoard.GetScore(num2, this.displayTime, this.displayCollection);
+				if (score != null)
+				{
+					if (score.playerId == GooglePlayManager.instance.player.playerId)
+					{
+						flag = true;
+					}
+					this.AddHighScoreItem(GooglePlayManager.instance.GetPlayerById(score.playerId), score);
+					num3++;
+					if (GameState.Instance.CurrentSaveGame.ChallengeDone || (!GameState.Instance.CurrentSaveGame.ChallengeDone && this.actualLeaderboardDayIncrement != 0))
+					{
+						// The rival tower goes to the first row unless that row is the player, in
+						// which case the second row is used; the flag keeps it to one rival.
+						if ((i == 0 && score.playerId != GooglePlayManager.instance.player.playerId) || (i == 1 && !flag2))
+						{
+							flag2 = true;
+							if (HighscoreManager.OnSetTotemAvatar != null)
+							{
+								HighscoreManager.OnSetTotemAvatar(Helpers.CorrectHighResURL(GooglePlayManager.instance.GetPlayerById(score.playerId).hiResImageUrl), AnimalPlayerSide.Side.Right);
+							}
+							if (HighscoreManager.OnSetTotemAvatarBackground != null)
+							{
+								HighscoreManager.OnSetTotemAvatarBackground((GameState.Team)Helpers.GetTeamOfHighscore((long)score.score / 10L), AnimalPlayerSide.Side.Right);
+							}
+							this.SetTotemByGivenHighscore((long)score.score, AnimalPlayerSide.Side.Right);
+						}
+					}
+				}
+				else
+				{
+					break;
+				}
+				num2++;
+			}
+			// The player's own score is appended after the list when it was not among the rows
+			// shown, so the player always sees their own rank if the leaderboard has one.
+			if (!flag)
+			{
+				GPScore currentPlayerScore2 = this.loadedLeaderBoard.GetCurrentPlayerScore(this.displayTime, this.displayCollection);
+				if (currentPlayerScore2 != null)
+				{
+					this.AddHighScoreItem(GooglePlayManager.instance.GetPlayerById(GooglePlayManager.instance.player.playerId), currentPlayerScore2);
+				}
+			}
+			// Fewer than five rows gets an invite row added.
+			if (num3 < 5)
+			{
+				GameObject gameObject = UnityEngine.Object.Instantiate<GameObject>(this.DefaultInviteItem);
+				gameObject.transform.SetParent(this.HighscoreContent.transform);
+				gameObject.transform.localScale = Vector3.one;
+				InviteItemData component = gameObject.GetComponent<InviteItemData>();
+				component.InitInvitation();
+			}
+		}
+		this.SetTitleUI();
+	}
+
+	private void AddHighScoreItem(GooglePlayerTemplate player, GPScore score)
+	{
+		DebugController.Log(player.hiResImageUrl, null);
+		HighscoreItemData dailyHighscoreItemData = new HighscoreItemData(score.rank, (long)score.score, player.name, player.hiResImageUrl);
+		GameObject gameObject = UnityEngine.Object.Instantiate<GameObject>(this.DailyHighscoreItem);
+		gameObject.transform.SetParent(this.HighscoreContent.transform);
+		gameObject.transform.localScale = Vector3.one;
+		DailyHighscoreFiledsHolder component = gameObject.GetComponent<DailyHighscoreFiledsHolder>();
+		component.ParseHighscoreData(dailyHighscoreItemData, this);
+	}
+
+	/// <summary>
+	/// Subscribe before loading so the score result cannot arrive with no handler; the offset is
+	/// reset so each opening starts on today.
+	/// </summary>
+	private void OnEnable()
+	{
+		GooglePlayManager.ActionScoreRequestReceived += this.ActionScoreRequestReceived;
+		BackButtonController.OnBackButtonPressed += this.HandleOnBackButtonPressed;
+		this.HideTitleUI();
+		this.actualLeaderboardDayIncrement = 0;
+		this.requestIsPending = false;
+		this.displayCollection = GPCollectionType.FRIENDS;
+		this.ShowLocalHighscore();
+	}
+
+	private void ShowAnimalsAtTotem(GPScore score)
+	{
+		if (HighscoreManager.OnSetTotemAvatar != null)
+		{
+			HighscoreManager.OnSetTotemAvatar(GameState.Instance.Player.AvatarUrl, AnimalPlayerSide.Side.Left);
+		}
+		if (HighscoreManager.OnSetTotemAvatarBackground != null)
+		{
+			HighscoreManager.OnSetTotemAvatarBackground(GameState.Instance.CurrentTeam, AnimalPlayerSide.Side.Left);
+		}
+		if (score != null)
+		{
+			this.SetTotemByGivenHighscore((long)score.score, AnimalPlayerSide.Side.Left);
+		}
+	}
+
+	public void OnClickOnHighscoreItem(HighscoreItemData highscoreItemData)
+	{
+		// Before today's challenge is done, tapping a row of today's board reveals nothing.
+		if (!GameState.Instance.CurrentSaveGame.ChallengeDone && this.actualLeaderboardDayIncrement == 0)
+		{
+			return;
+		}
+		if (HighscoreManager.OnSetTotemAvatar != null)
+		{
+			HighscoreManager.OnSetTotemAvatar(highscoreItemData.AvatarURL, AnimalPlayerSide.Side.Right);
+		}
+		if (HighscoreManager.OnSetTotemAvatarBackground != null)
+		{
+			HighscoreManager.OnSetTotemAvatarBackground((GameState.Team)Helpers.GetTeamOfHighscore(highscoreItemData.Score / 10L), AnimalPlayerSide.Side.Right);
+		}
+		this.SetTotemByGivenHighscore(highscoreItemData.Score, AnimalPlayerSide.Side.Right);
+	}
+
+	/// <summary>
+	/// Scores below 100000 carry no tower and leave the totem untouched. Above it, dropping the
+	/// last two digits gives the tower code and dropping the last digit gives the team code.
+	/// </summary>
+	private void SetTotemByGivenHighscore(long highscoreInformation, AnimalPlayerSide.Side side)
+	{
+		if (highscoreInformation >= 100000L)
+		{
+			if (HighscoreManager.OnClearTotem != null)
+			{
+				HighscoreManager.OnClearTotem(side);
+			}
+			long highscore = highscoreInformation / 100L;
+			int[] totemInformationOfHighscore = Helpers.GetTotemInformationOfHighscore(highscore);
+			if (totemInformationOfHighscore == null)
+			{
+				return;
+			}
+			if (HighscoreManager.OnSetTotemTeam != null)
+			{
+				HighscoreManager.OnSetTotemTeam((GameState.Team)Helpers.GetTeamOfHighscore(highscoreInformation / 10L), side);
+			}
+			SortAnimal[] array = new SortAnimal[6];
+			for (int i = 0; i < 6; i++)
+			{
+				bool freeze = false;
+				int num = totemInformationOfHighscore[i];
+				// Codes above 20 mark a frozen animal; subtracting 20 gives the animal index, e.g.
+				// 23 is animal 3, frozen.
+				if (num > 20)
+				{
+					num -= 20;
+					freeze = true;
+				}
+				// An index past 17 ends placement, leaving any animals already placed on the
+				// totem.
+				if (num > 17)
+				{
+					return;
+				}
+				array[i] = AnimalsManager.ResourcesAnimalsWeight[num].GetComponent<SortAnimal>();
+				if (array[i] != null)
+				{
+					HighscoreManager.PlaceTotemAnimal(side, array[i], freeze);
+				}
+			}
+		}
+	}
+
+	private void OnDisable()
+	{
+		this.ClearHighscoreList();
+		BackButtonController.OnBackButtonPressed -= this.HandleOnBackButtonPressed;
+		GooglePlayManager.ActionScoreRequestReceived -= this.ActionScoreRequestReceived;
+	}
+
+	private void ActionScoreRequestReceived(GooglePlayResult obj)
+	{
+		// Score results arrive through a shared event, so once this screen holds current data,
+		// later results are ignored until a new load clears the flag.
+		if (this.highscoreIsUpToDate)
+		{
+			return;
+		}
+		DebugController.Log("### ActionScoreRequestReceived in HighscoreManager", null);
+		DateTime currentServerPSTTime = TimeController.Instance.CurrentServerPSTTime;
+		DebugController.Log("###  day of week as int: " + (int)(currentServerPSTTime.DayOfWeek + this.actualLeaderboardDayIncrement) % 7, null);
+		// Works out the board id again from the day offset, so the offset must not change between
+		// the request and this callback.
+		string leaderboardIdByDay = LeaderboardController.Instance.GetLeaderboardIdByDay((DayOfWeek)(((int)(currentServerPSTTime.DayOfWeek + this.actualLeaderboardDayIncrement) % 7)));
+		DebugController.Log("### leaderboardId: " + leaderboardIdByDay, null);
+		this.loadedLeaderBoard = GooglePlayManager.instance.GetLeaderBoard(leaderboardIdByDay);
+		if (this.loadedLeaderBoard == null)
+		{
+			DebugController.Log("No Leaderboard found", null);
+			return;
+		}
+		List<GPScore> scoresList = this.loadedLeaderBoard.GetScoresList(this.displayTime, this.displayCollection);
+		foreach (GPScore current in scoresList)
+		{
+			DebugController.Log(string.Concat(new object[]
+			{
+				"OnScoreUpdated ",
+				current.rank,
+				" ",
+				current.playerId,
+				" ",
+				Helpers.GetChallengeTimeOfHighscore((long)current.score)
+			}), null);
+		}
+		GPScore currentPlayerScore = this.loadedLeaderBoard.GetCurrentPlayerScore(this.displayTime, this.displayCollection);
+		if (currentPlayerScore != null)
+		{
+			DebugController.Log(string.Concat(new object[]
+			{
+				"currentPlayerScore: ",
+				Helpers.GetChallengeTimeOfHighscore((long)currentPlayerScore.score),
+				" rank:",
+				currentPlayerScore.rank
+			}), null);
+		}
+		this.UpdateScoresDisplay();
+		this.requestIsPending = false;
+		this.highscoreIsUpToDate = true;
+		// The player's own tower is shown only after today's challenge is done or when viewing a
+		// past day, which keeps today's result hidden before the player has played.
+		if (GameState.Instance.CurrentSaveGame.ChallengeDone || (!GameState.Instance.CurrentSaveGame.ChallengeDone && this.actualLeaderboardDayIncrement != 0))
+		{
+			this.ShowAnimalsAtTotem(currentPlayerScore);
+		}
+	}
+
+	private void ClearHighscoreList()
+	{
+		// Destroy takes effect at the end of the frame, so old rows stay as children until then.
+		foreach (Transform transform in this.HighscoreContent.transform)
+		{
+			UnityEngine.Object.Destroy(transform.gameObject);
+		}
+	}
+
+	private void ResetUiAndGetNewList(GPCollectionType collectionType)
+	{
+		this.HideTitleUI();
+		this.SetHighscoreButtons(collectionType);
+		this.ClearHighscoreList();
+		this.requestIsPending = false;
+		this.highscoreIsUpToDate = false;
+		this.LoadScore(collectionType);
+	}
+
+	private void SetHighscoreButtons(GPCollectionType collectionType)
+	{
+		if (collectionType == GPCollectionType.FRIENDS)
+		{
+			this.LocalHighScoreBackground.sprite = this.HighScoreBackgroundActiveTexture;
+			this.GlobalHighScoreBackground.sprite = this.HighScoreBackgroundInActiveTexture;
+			this.LocalHighScoreIcon.sprite = this.LocalHighScoreBackgroundIconActiveTexture;
+			this.GlobalHighScoreIcon.sprite = this.GlobalHighScoreBackgroundIconInActiveTexture;
+		}
+		else
+		{
+			this.LocalHighScoreBackground.sprite = this.HighScoreBackgroundInActiveTexture;
+			this.GlobalHighScoreBackground.sprite = this.HighScoreBackgroundActiveTexture;
+			this.LocalHighScoreIcon.sprite = this.LocalHighScoreBackgroundIconInActiveTexture;
+			this.GlobalHighScoreIcon.sprite = this.GlobalHighScoreBackgroundIconActiveTexture;
+		}
+	}
+
+	private void HandleOnBackButtonPressed()
+	{
+		if (GameState.Instance.CurrentScreen == GameState.GameScreen.MenuDailyHighscore)
+		{
+			this.ActionCloseScreen();
+		}
+	}
+
+	private void ActionCloseScreen()
+	{
+		base.StopAllCoroutines();
+		GUIManager.Instance.OpenMainMenu();
+	}
+}

@@ -1,0 +1,21 @@
+using UnityEngine;
+using UnityEngine.UI;
+
+public class SetPlayerLevel : MonoBehaviour {
+
+    [SerializeField] private Text level;
+
+    void OnEnable() {
+        // Every saved-state change rewrites the level, so it never lags behind the saved game.
+        level.text = GameState.Instance.CurrentLevel.ToString();
+        GameState.OnGameStateChanged += new GameState.GameStateChangedAction(HandleOnGameStateChanged);
+    }
+
+    void OnDisable() {
+        GameState.OnGameStateChanged -= new GameState.GameStateChangedAction(HandleOnGameStateChanged);
+    }
+
+    private void HandleOnGameStateChanged(SaveGame saveGame) {
+        level.text = saveGame.CurrentLevel.ToString();
+    }
+}

@@ -1,0 +1,23 @@
+using UnityEngine;
+using UnityEngine.UI;
+
+public class SetPlayerReactionTime : MonoBehaviour {
+
+    [SerializeField] private Text time;
+
+    /// <summary>
+    /// Always shows "-"; a saved-state change resets it to "-" again.
+    /// </summary>
+    void OnEnable() {
+        time.text = "-";
+        GameState.OnGameStateChanged += new GameState.GameStateChangedAction(HandleOnGameStateChanged);
+    }
+
+    void OnDisable() {
+        GameState.OnGameStateChanged -= new GameState.GameStateChangedAction(HandleOnGameStateChanged);
+    }
+
+    private void HandleOnGameStateChanged(SaveGame saveGame) {
+        time.text = "-";
+    }
+}
