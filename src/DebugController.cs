@@ -14,4 +14,10 @@ public class DebugController {
             Debug.Log(log);
     }
 
+    public static void Log(string log, Object context)
+    {
+        if (GameState.Instance && GameState.IsDebuggingEnabled)
+            Debug.Log(log, context);
+    }
+
 }

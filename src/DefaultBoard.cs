@@ -561,4 +561,20 @@ public class DefaultBoard : MonoBehaviour
             AnalyticsController.Instance.LogEvent("CancelGameModeWithPause", "Mode", GameState.Instance.CurrentScreen.ToString(), true);
         }
     }
+
+    /// <summary>
+    /// Commands sent to the peer; GooglePlayMultiplayerManager.OnGCDataReceived decodes them. The
+    /// peer's board is mirrored, so a left totem here is the right totem there.
+    /// </summary>
+    public enum NetworkMessageCode
+    {
+        TotemRightPlaced = 101,
+        TotemLeftPlaced = 102,
+        TotemTrashPlaced = 103,
+        OtherPlayerWon = 200,
+        PlayerWon = 201,
+        ExitMatch = 300,
+        PowerUpUsed = 400,
+        CancelMatch = 600
+    }
 }

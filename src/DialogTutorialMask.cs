@@ -193,7 +193,7 @@ public class DialogTutorialMask : MonoBehaviour
             hideIfNextScreenIsShown = false;
         }
 
-        if (currentScreen == GameState.GameScreen.MainMenu)
+        if (currentScreen == GameState.GameScreen.Menu)
         {
             isTutorialStarted = false;
         }

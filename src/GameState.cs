@@ -399,7 +399,7 @@ public class GameState : MonoBehaviour {
     };
 
     public enum GameScreen {
-        Menu, LocalMultiplayer, NetworkRealTimeMultiplayer, Challenge, NetworkChallengeChallenger, WaitingScreen, MenuMultiplayer, Result, MenuChallenge, MenuBattle, MenuDailyHighscore, MenuNewsfeed, NetworkChallengeChallenged, MatchGame, WeightGame, TutorialResult, SinglePlayerGame, ChooseTribe, BotGame, MenuOption
+        Menu, LocalMultiplayer, NetworkRealTimeMultiplayer, Challenge, NetworkChallengeChallenger, WaitingScreen, MenuMultiplayer, Result, MenuChallenge, MenuBattle, MenuDailyHighscore, MenuNewsfeed, NetworkChallengeChallenged, MatchGame, WeightGame, TutorialResult, SinglePlayerGame, ChooseTribe, BotGame, MenuOption, None
     }
 
     public enum GameType {

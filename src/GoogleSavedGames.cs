@@ -160,6 +160,15 @@ public class GoogleSavedGames : MonoBehaviour
         }
 
     }
+
+    /// <summary>
+    /// Invoked by name after the saved-game list failed to load, as ShowOfflineMode does in
+    /// GooglePlayMultiplayerManager.
+    /// </summary>
+    private void OpenMainMenu()
+    {
+        GooglePlayMultiplayerManager.Instance.OpenMainMenu();
+    }
         
         
     void HandleActionConflict(GP_SnapshotConflict result) {

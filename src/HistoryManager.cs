@@ -145,7 +145,7 @@ public class HistoryManager : MonoBehaviour
                 AddHistoryItem(item);
                 usedIDsBattle.Remove(item.OtherPlayer.PlayerId);
             }
-            else if (usedIDsClassic.Contains(item.OtherPlayer.PlayerId) && item.MatchType == GameState.GameType.TimeAttack)
+            else if (usedIDsClassic.Contains(item.OtherPlayer.PlayerId) && item.MatchType == GameState.GameType.Challenge)
             {
                 AddHistoryItem(item);
                 usedIDsClassic.Remove(item.OtherPlayer.PlayerId);
@@ -178,7 +178,7 @@ public class HistoryManager : MonoBehaviour
                 if (invitation.InvitationType == GP_InvitationType.INVITATION_TYPE_REAL_TIME && gameTypeFilter != GameState.GameType.Battle)
                     continue;
 
-                if (invitation.InvitationType == GP_InvitationType.INVITATION_TYPE_TURN_BASED && gameTypeFilter != GameState.GameType.TimeAttack)
+                if (invitation.InvitationType == GP_InvitationType.INVITATION_TYPE_TURN_BASED && gameTypeFilter != GameState.GameType.Challenge)
                     continue;
             }
 

@@ -68,7 +68,7 @@ public class InviteItemData : MonoBehaviour
         invitation = invite;
 
         // Any team other than Maya loads the avatar with the Aztec fallback.
-        StartCoroutine(Helpers.LoadImage(avatar, Helpers.CorrectHighResURL(invite.Participant.HiResImageUrl), GameState.Instance.CurrentTeam == GameState.Team.Maya ? GameState.Team.Maya : GameState.Team.Aztec));
+        StartCoroutine(Helpers.LoadImage(avatar, Helpers.CorrectHighResURL(invite.Participant.HiResImageUrl), GameState.Instance.CurrentTeam == GameState.Team.Maya ? GameState.Team.Maya : GameState.Team.Native));
         avatar.enabled = true;
     }
 

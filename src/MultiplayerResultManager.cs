@@ -26,8 +26,8 @@ public class MultiplayerResultManager: MonoBehaviour
         // Participant 1 is drawn as the opposite team of the local player and participant 2 as the
         // local player's own team; the callers must pass names and URLs in that order.
         StartCoroutine(Helpers.LoadImage(Participant1AvatarImage, Helpers.CorrectHighResURL(participant1imageURL),
-            GameState.Instance.CurrentTeam == GameState.Team.Maya ? GameState.Team.Gringo : GameState.Team.Maya));
+            GameState.Instance.CurrentTeam == GameState.Team.Maya ? GameState.Team.Native : GameState.Team.Maya));
         StartCoroutine(Helpers.LoadImage(Participant2AvatarImage, Helpers.CorrectHighResURL(participant2imageURL),
-            GameState.Instance.CurrentTeam == GameState.Team.Maya ? GameState.Team.Maya : GameState.Team.Gringo));
+            GameState.Instance.CurrentTeam == GameState.Team.Maya ? GameState.Team.Maya : GameState.Team.Native));
     }
 }

@@ -105,7 +105,7 @@ public class MultiplayerWaitingRoomManager : MonoBehaviour
       OnMultiplayerWaitingRoomPlayerDataArrived(true);
 
     GameState.Instance.SetTeams(GameState.Instance.CurrentTeam,
-      GameState.Instance.CurrentTeam == GameState.Team.Maya ? GameState.Team.Aztec : GameState.Team.Maya);
+      GameState.Instance.CurrentTeam == GameState.Team.Maya ? GameState.Team.Native : GameState.Team.Maya);
 
     cancelButton.SetActive(true);
     opponentReactionTimeGO.SetActive(false);
@@ -452,7 +452,7 @@ public class MultiplayerWaitingRoomManager : MonoBehaviour
       ((BotData.BotPlayers)randomBotId).ToString(),
       randomBotId.ToString(),
       1,
-      GameState.Instance.CurrentTeam == GameState.Team.Maya ? GameState.Team.Aztec : GameState.Team.Maya
+      GameState.Instance.CurrentTeam == GameState.Team.Maya ? GameState.Team.Native : GameState.Team.Maya
     );
 
     GameState.Instance.SetOtherPlayer(package);

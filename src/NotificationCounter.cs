@@ -54,7 +54,7 @@ public class NotificationCounter : MonoBehaviour
 
   private void HandleOnGameScreenChanged(GameState.GameScreen currentScreen)
   {
-    if (currentScreen == GameState.GameScreen.MainMenu) 
+    if (currentScreen == GameState.GameScreen.Menu) 
       HandleOnSaveGameLoaded(GameState.Instance.CurrentSaveGame);
   }
 

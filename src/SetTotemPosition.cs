@@ -41,7 +41,7 @@ public class SetTotemPosition : MonoBehaviour
 			iTween.MoveTo (gameObject, iTween.Hash ("x", 14.0f * side, "easetype", iTween.EaseType.easeInOutQuint, "time", 0.5f));
 		}
 
-		if (totemPosition == GameState.TotemPosition.Start) 
+		if (totemPosition == GameState.TotemPosition.MenuLoading) 
 		{
 			iTween.MoveTo (gameObject, iTween.Hash ("x", 5.55f * side, "easetype", iTween.EaseType.easeInOutQuint, "time", 0.5f));
 		}

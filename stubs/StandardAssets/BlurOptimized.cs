@@ -1,0 +1,16 @@
+// Stand-in for Unity Standard Assets (UnityStandardAssets.ImageEffects.BlurOptimized): a component with its fields, no rendering.
+using UnityEngine;
+
+namespace UnityStandardAssets.ImageEffects
+{
+	public class PostEffectsBase : MonoBehaviour
+	{
+	}
+
+	public class BlurOptimized : PostEffectsBase
+	{
+		public int downsample = 1;
+		public float blurSize = 3.0f;
+		public int blurIterations = 2;
+	}
+}
