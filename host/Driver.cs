@@ -285,7 +285,7 @@ public static class Driver
 
 	// ---- show ----
 
-	/// <summary>The screen as text: GameState, every active non-empty Text, the board's animals, both towers.</summary>
+	/// <summary>The screen as text: GameState, every active non-empty Text, the active buttons, the board's animals, both towers.</summary>
 	public static string Show()
 	{
 		StringBuilder sb = new StringBuilder();
@@ -306,6 +306,17 @@ public static class Driver
 				sb.AppendLine("  " + PathOf(go) + ": \"" + text.text.Replace("\n", "\\n").Replace("\r", "") + "\"");
 			}
 		}
+		// The active buttons (a locked one cannot be pressed), so dialogs and locked menus show too.
+		StringBuilder buttons = new StringBuilder();
+		foreach (GameObject go in Engine.SceneObjects)
+		{
+			Button button = go.activeInHierarchy ? go.GetComponent<Button>() : null;
+			if (button != null && button.enabled)
+			{
+				buttons.Append(" " + go.name + (button.interactable ? "" : "(locked)"));
+			}
+		}
+		sb.AppendLine("buttons:" + buttons);
 		DefaultBoard board = (DefaultBoard)FindActiveComponent(typeof(DefaultBoard));
 		if (board != null)
 		{
