@@ -36,7 +36,7 @@ public class AppTests
 		string afterConnect = offline.Run("press MainMenuScreen.ActionConnect", "wait 3", "show");
 
 		Assert.Contains("screen Menu, totem MenuLoading", menu);
-		Assert.Contains("BattleFriendsButton(locked) OfflineModeButton(locked) InviteFriendsButton(locked)", Buttons(menu));
+		Assert.Contains("NetworkMultiplayerButton(locked) BattleFriendsButton(locked) OfflineModeButton(locked) InviteFriendsButton(locked)", Buttons(menu));
 		Assert.Contains("ConnectButton", Buttons(menu));
 		Assert.DoesNotContain("signed in", afterConnect);
 		Assert.Contains("ConnectButton", Buttons(afterConnect));
