@@ -203,6 +203,8 @@ public class GUIManager : MonoBehaviour {
         LogoImage.SetActive(false);
         ScreenMainMenu.SetActive(false);
         Newsfeed.SetActive(false);
+        // Opened from a newsfeed row, the newsfeed screen is still on and must go too.
+        ScreenNewsfeed.SetActive(false);
         ScreenOptions.SetActive(false);
         ScreenSingleplayer.SetActive(false);
         ScreenDailyHighscore.SetActive(true);

@@ -427,9 +427,9 @@ public class HighscoreManager : MonoBehaviour
 			{
 				bool freeze = false;
 				int num = totemInformationOfHighscore[i];
-				// Codes above 20 mark a frozen animal; subtracting 20 gives the animal index, e.g.
-				// 23 is animal 3, frozen.
-				if (num > 20)
+				// Codes from 20 up mark a frozen animal; subtracting 20 gives the animal index, e.g.
+				// 23 is animal 3, frozen, and 20 is animal 0, frozen.
+				if (num >= 20)
 				{
 					num -= 20;
 					freeze = true;
