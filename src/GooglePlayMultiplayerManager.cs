@@ -83,7 +83,7 @@ public class GooglePlayMultiplayerManager : MonoBehaviour {
     public void CreateLocalMultiplayer () {
 		GameState.Instance.CurrentScreen = GameState.GameScreen.LocalMultiplayer;
 		GameState.Instance.CurrentTotemPosition = GameState.TotemPosition.Multiplayer;
-		MultiplayerInitPackage packageAi = new MultiplayerInitPackage ("0", I2.Loc.ScriptLocalization.Get (GameState.Instance.RightTeam.ToString (), false), (GameState.Instance.CurrentTeam == GameState.Team.Maya) ? "iconAvatarNative" : "iconAvatarMaya", -1, (GameState.Instance.CurrentTeam == GameState.Team.Maya) ? GameState.Team.Native : GameState.Team.Maya);
+		MultiplayerInitPackage packageAi = new MultiplayerInitPackage ("0", I2.Loc.ScriptLocalization.Get (((GameState.Instance.CurrentTeam == GameState.Team.Maya) ? GameState.Team.Native : GameState.Team.Maya).ToString (), false), (GameState.Instance.CurrentTeam == GameState.Team.Maya) ? "iconAvatarNative" : "iconAvatarMaya", -1, (GameState.Instance.CurrentTeam == GameState.Team.Maya) ? GameState.Team.Native : GameState.Team.Maya);
 		GameState.Instance.SetOtherPlayer (packageAi);
 		Board.GetComponent<SortBordManager> ().CurrentPlayMode = SortBordManager.PlayMode.LocalMultiplayer;
         Board.SetActive (true);
