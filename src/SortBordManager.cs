@@ -879,7 +879,8 @@ public class SortBordManager : DefaultBoard
         {
             CurrentSortAnimal = animal;
             animal.WasCorrectHit = true;
-            bool showCounter = DialogTutorialMask.Instance.HasExplainedWeight();
+            // Only the easy AI game is the tutorial; medium and hard count down from the first choice.
+            bool showCounter = DialogTutorialMask.Instance.HasExplainedWeight() || AILevel != 1;
             SetSideButtons(ref SideButtons, true);
             AnimalPlayerSide animalPlayerSide = animal.GetComponent<AnimalPlayerSide>();
             if (animalPlayerSide.CurrentSide == AnimalPlayerSide.Side.Left)
