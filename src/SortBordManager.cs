@@ -1115,9 +1115,6 @@ public class SortBordManager : DefaultBoard
         }
 
         int randomWeight = 0;
-        // The only pair on the board is index 0 (first side) and the last index (copy on the other
-        // side). Both are flagged IsMatch further down.
-        availableAnimals.Add(availableAnimals[0]); // one random duplicate
 
         List<int> foundWeights = new List<int>();
 
@@ -1141,6 +1138,11 @@ public class SortBordManager : DefaultBoard
                 }
             }
         }
+
+        // The only pair on the board is index 0 (first side) and the last index (copy on the other
+        // side). Both are flagged IsMatch further down. Added after the gap search, which a doubled
+        // weight would shift onto a weight already on the board.
+        availableAnimals.Add(availableAnimals[0]); // one random duplicate
 
         var rightPositions = new List<Vector2>();
         var leftPositions = new List<Vector2>();

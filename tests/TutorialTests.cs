@@ -2,6 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
+using System.Runtime.Loader;
 using System.Text;
 using System.Text.Json;
 using System.Text.RegularExpressions;
@@ -160,7 +162,35 @@ public class TutorialTests
 		Assert.True(Save().GetProperty("isTutorialPlayed").GetBoolean());
 	}
 
+	// The coached game forces a scripted weight on the pair and gives any other animal of that weight
+	// the lowest weight missing from the board; each board must still hold ten different animals.
+	// These engine seeds once gave a missing weight that was already on the board (one animal twice).
+	[Fact]
+	public void CoachedGameBoardHoldsTenDifferentAnimals()
+	{
+		foreach (int seed in new[] { 1, 5, 149, 168, 174 })
+		{
+			var player = new GameProcess("--player", "p1", "--name", "Alice", "--data", GameProcess.NewDataFolder());
+			player.Run("wait 8", "press SetTribe.ActionChooseTeam", "wait 2", "press DialogTutorialMask.DialogTutorialMaskClicked", "wait 1",
+				"back", "wait 1", "press TutorialResultScreenManager.ActionStartWeightGame", "wait 1",
+				"press DialogTutorialMask.DialogTutorialMaskClicked", "wait 1", "back", "wait 2");
+			SeedEngineRandom(player, seed);
+			var board = Animals(player.Run("press TutorialResultScreenManager.ActionStartSinglePlayerGame", "wait 7", "show"));
+
+			Assert.Equal(10, board.Distinct().Count());
+			Assert.Equal(5, board.Count(a => a.Side == "Left"));
+		}
+	}
+
 	// ---- helpers ----
+
+	// UnityEngine.Random.InitState in that game's own copy of the engine stand-in.
+	static void SeedEngineRandom(GameProcess player, int seed)
+	{
+		var execute = (MethodInfo)typeof(GameProcess).GetField("execute", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(player);
+		var engine = AssemblyLoadContext.GetLoadContext(execute.DeclaringType.Assembly).Assemblies.First(a => a.GetName().Name == "Stubs");
+		engine.GetType("UnityEngine.Random").GetMethod("InitState").Invoke(null, new object[] { seed });
+	}
 
 	record Animal(string Name, string Side, bool Match, int X, int Y);
 
