@@ -467,6 +467,7 @@ public class ChallengeBordManager : DefaultBoard
             HideOtherAnimals(Animals, AnimalPlayerSide.Side.Middle);
             // The player has five seconds to choose. If IsChooseWhereTotemGoes is still set when
             // they end, the animal goes to the left totem.
+            IsChooseWhereTotemGoes = true;
             StartCounter();
 
             TotemCount++;
