@@ -105,7 +105,7 @@ public class HistoryItem : MonoBehaviour
 				' '
 			})[0]);
 			string text2;
-			if (matchData.MatchType == GameState.GameType.Battle)
+			if (matchData.MatchType == GameState.GameType.Challenge)
 			{
 				text2 = ScriptLocalization.Get("Time Tower");
 			}
@@ -120,8 +120,8 @@ public class HistoryItem : MonoBehaviour
 		}
 		else
 		{
-			// Battle rows are labelled Tower Match and Challenge rows Time Tower, while the
-			// unknown branch above uses the opposite labels.
+			// Battle rows are labelled Tower Match and Challenge rows Time Tower, as in the unknown
+			// branch above.
 			if (matchData.MatchType == GameState.GameType.Battle)
 			{
 				this.gameTypeText.text = ScriptLocalization.Get("Tower Match");

@@ -142,6 +142,7 @@ public class TurnBasedTests
 		string rows = alice.Run("wait 2", "press ResultScreenManager.ActionCloseScreen", "wait 2", "press GUIManager.OpenScreenMultiplayer", "wait 1", "show");
 		Assert.Contains("ResultItem(Clone)/scoreText: \"? - ?\"", rows);
 		Assert.Contains("ResultItem(Clone)/gameTypeText: \"See result\"", rows);
+		Assert.Contains("eventDescriptionText: \"Bob played Time Tower against you", rows);
 		Assert.DoesNotContain("ResultItem", alice.Run("press HistoryManager.SetFilter Battle", "wait 1", "show"));
 		Assert.Contains("ResultItem", alice.Run("press HistoryManager.SetFilter Challenge", "wait 1", "show"));
 
