@@ -149,6 +149,9 @@ public class GameState : MonoBehaviour {
                 return;
             }
             CurrentSaveGame.CurrentTeam = value;
+            // The player's profile, set when the save loaded, carries the chosen tribe too.
+            if (multiplayerInitPackagePlayer != null)
+                multiplayerInitPackagePlayer.CurrentTeam = value;
             UpdateGameState();
         }
     }

@@ -35,6 +35,7 @@ public class TutorialTests
 		string other = first == "Maya" ? "Native" : "Maya";
 		Assert.Contains("screen MatchGame, totem OffScreen, teams " + other + "/" + other, after);
 		Assert.Contains("team " + other + ", level 0, points 0, tribe chosen True", after);
+		Assert.Contains("player Alice (p1, " + other + ", level 0)", after);
 		Assert.Contains("\"This is the playground: find the matching animals.\"", after);
 		JsonElement save = Save();
 		Assert.True(save.GetProperty("isTribeChoosen").GetBoolean());
