@@ -591,7 +591,7 @@ public class GooglePlayMultiplayerManager : MonoBehaviour {
 				return;
 			int subCmd = BitConverter.ToInt32 (packageBuffer, 4);
 			// Set before SetHitAnimalById so the board treats this hit as a totem-placement
-			// choice; 201 sends the same hit without the flag.
+			// choice; 201 (the other device was faster) leaves the flag off.
 			SortBordManager.Instance.IsChooseWhereTotemGoes = true;
 			SortBordManager.Instance.SetHitAnimalById (subCmd);
 			return;
@@ -600,7 +600,7 @@ public class GooglePlayMultiplayerManager : MonoBehaviour {
 			if (packageBuffer.Length < 8)
 				return;
 			int subCmd = BitConverter.ToInt32 (packageBuffer, 4);
-			SortBordManager.Instance.SetHitAnimalById (subCmd);
+			SortBordManager.Instance.SetHitAnimalById (subCmd, false);
 			return;
 		}
 		if (cmdId == 300) {

@@ -309,6 +309,13 @@ public class SortBordManager : DefaultBoard
 
     public void ExitGameWithResult(int otherPlayerTotemCount, double otherPlayerReactionTime)
     {
+        // The other device's result can arrive while this device's last tower animation still
+        // runs; it waits until FinishGame has run here too (recorded the result, sent its own).
+        if (SideWhoDidWon == AnimalPlayerSide.Side.None)
+        {
+            StartCoroutine(ExitGameWithResultWhenFinished(otherPlayerTotemCount, otherPlayerReactionTime));
+            return;
+        }
         // Computes this player's average before packing it with the values the other device sent.
         MultiplayerResultPackage result = new MultiplayerResultPackage();
         CalcReactionTime();
@@ -317,6 +324,15 @@ public class SortBordManager : DefaultBoard
         result.OtherPlayerTotemCount = otherPlayerTotemCount;
         result.OtherPlayerReactionTime = otherPlayerReactionTime;
         ExitGame(result);
+    }
+
+    IEnumerator ExitGameWithResultWhenFinished(int otherPlayerTotemCount, double otherPlayerReactionTime)
+    {
+        while (SideWhoDidWon == AnimalPlayerSide.Side.None)
+        {
+            yield return null;
+        }
+        ExitGameWithResult(otherPlayerTotemCount, otherPlayerReactionTime);
     }
 
     public void HitAnimalById(int id, long ticksNeededByOtherPlayer)
@@ -391,9 +407,18 @@ public class SortBordManager : DefaultBoard
 		}
     }
 
-    public void SetHitAnimalById(int id)
+    public void SetHitAnimalById(int id, bool won = true)
     {
-        TotemCount++;
+        // 200: the other device accepted this player's hit. 201 (won false): the other device was
+        // faster, so this player's last reaction entry gets the punishment instead of a totem.
+        if (won)
+        {
+            TotemCount++;
+        }
+        else
+        {
+            ReactionTimeEntrys[ReactionTimeEntrys.Count - 1] += DefaultBoard.ReactionTimePunishment;
+        }
         HitThisAnimalId = id;
     }
 
@@ -598,7 +623,9 @@ public class SortBordManager : DefaultBoard
         StartCoroutine(WaitAnimalChooserIsStarted());
         SendPlayerWon(id);
         HitThisAnimalId = id;
-        ReactionTimeEntrys.Add((DateTime.Now - TimeRoundStarted).TotalSeconds + DefaultBoard.ReactionTimePunishment);
+        // This player was faster: it counts the totem, and the other device punishes itself on 201.
+        TotemCount++;
+        ReactionTimeEntrys.Add((DateTime.Now - TimeRoundStarted).TotalSeconds);
     }
 
     private void HitAnimalFromOtherPlayer(int id)
@@ -1353,6 +1380,7 @@ public class SortBordManager : DefaultBoard
 
         TotemCount = 0;
         ReactionTime = 5;
+        SideWhoDidWon = AnimalPlayerSide.Side.None;
         ReactionTimeEntrys.Clear();
         ResetLocalMultiplayerValues();
         // Starts at -1 because InitAnimalsAndStartGame increments it first, so the first round is
