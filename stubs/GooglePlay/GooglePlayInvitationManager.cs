@@ -66,6 +66,9 @@ public class GooglePlayInvitationManager : GooglePlayService<GooglePlayInvitatio
 			known.Add(invitation.id);
 		foreach (string id in removed)
 			known.Remove(id);
+		// Packets first: what a peer sent before inviting (a rematch's 500) arrives before the invitation.
+		if (received.Count > 0)
+			GooglePlayRTM.instance.Deliver();
 		foreach (InvitationRecord invitation in received)
 		{
 			GooglePlayStore.Log(GooglePlayStore.Me + " received invitation " + invitation.id + " (" + invitation.type + ") from " + invitation.from + " (" + invitation.fromName + ")");

@@ -369,7 +369,7 @@ public class GooglePlayRTM : GooglePlayService<GooglePlayRTM>
 	}
 
 	// Hands out the packets in this player's inbox in the order they were sent, each once, after the room was reported active.
-	private void Deliver()
+	internal void Deliver()
 	{
 		if (roomId == null || !activeRaised)
 			return;
