@@ -117,6 +117,44 @@ public class BattleTests
 		Assert.Contains("RightTotemCountText: \"" + roundsOfA + "\"", resultB);
 	}
 
+	// A places one animal, then five trashes fill A's bar and A uses the power-up: packet 400 makes B play
+	// it on its right side, so both boards stay mirrored. The power-up is random, so A uses one after
+	// another until one shows on the board or the towers (Freeze and Time show nothing here).
+	[Fact]
+	public void PowerUpUsedIsPlayedOnTheOtherBoard()
+	{
+		var (a, b) = QuickMatch();
+		Both(a, b, 8);
+		bool seen = false;
+		for (int i = 0, placed = 0; i < 100 && !seen; i++)
+		{
+			string show = a.Run("show");
+			var m = LeftMatch(show);
+			if (m == null)
+			{
+				Both(a, b, 0.5);
+				continue;
+			}
+			a.Run($"tap {m.Value.x} {m.Value.y}");
+			Both(a, b, 2);
+			a.Run("press SortBordManager." + (placed++ == 0 ? "ActionAddToLeftTotem" : "ActionAddToLeftTrash"));
+			Both(a, b, 1.5);
+			if (placed % 5 == 1 && placed > 1)
+			{
+				string before = a.Run("show");
+				Assert.Contains("p1 sent 8 bytes", a.Run("press TotemPower.ActionUsePowerUpLeft"));
+				Assert.Contains("ApplyPackageBuffer 400", b.Run("wait 0.25"));
+				Both(a, b, 3);
+				string sa = a.Run("show"), sb = b.Run("show");
+				seen = !Tower(sa, "Left").SequenceEqual(Tower(before, "Left")) || Regex.Matches(sa, "side Left weight").Count != Regex.Matches(before, "side Left weight").Count;
+				Assert.Equal(Tower(sa, "Left"), Tower(sb, "Right"));
+				Assert.Equal(Tower(sa, "Right"), Tower(sb, "Left"));
+				Assert.Equal(Regex.Matches(sa, "side Left weight").Count, Regex.Matches(sb, "side Right weight").Count);
+			}
+		}
+		Assert.True(seen);
+	}
+
 	[Fact]
 	public void InvitedPlayerDeclinesThenAcceptsFromTheInvitationBox()
 	{
