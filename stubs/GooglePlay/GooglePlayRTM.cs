@@ -93,7 +93,7 @@ public class GooglePlayRTM : GooglePlayService<GooglePlayRTM>
 			foreach (string id in invited)
 			{
 				InvitationRecord invitation = new InvitationRecord { id = GooglePlayStore.NewId("inv-"), type = "REAL_TIME", from = GooglePlayStore.Me, fromName = GooglePlayStore.MyName, fromParticipant = MyPid, to = id, target = room.id, created = GooglePlayStore.Now };
-				GooglePlayStore.Write(GooglePlayStore.File(GooglePlayStore.Dir("invitations"), invitation.id), invitation);
+				GooglePlayStore.Write(GooglePlayStore.InvitationPath(invitation.id), invitation);
 			}
 		}
 		Enter(room);
@@ -126,7 +126,7 @@ public class GooglePlayRTM : GooglePlayService<GooglePlayRTM>
 		string error = null;
 		using (GooglePlayStore.Lock())
 		{
-			string path = GooglePlayStore.File(GooglePlayStore.Dir("invitations"), invitationId);
+			string path = GooglePlayStore.InvitationPath(invitationId);
 			InvitationRecord invitation = GooglePlayStore.Read<InvitationRecord>(path);
 			if (invitation == null || invitation.type != "REAL_TIME" || invitation.to != GooglePlayStore.Me)
 				error = "no such invitation";
@@ -177,7 +177,7 @@ public class GooglePlayRTM : GooglePlayService<GooglePlayRTM>
 	{
 		using (GooglePlayStore.Lock())
 		{
-			string path = GooglePlayStore.File(GooglePlayStore.Dir("invitations"), invitationId);
+			string path = GooglePlayStore.InvitationPath(invitationId);
 			InvitationRecord invitation = GooglePlayStore.Read<InvitationRecord>(path);
 			if (invitation != null)
 			{

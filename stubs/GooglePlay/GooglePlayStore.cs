@@ -180,6 +180,11 @@ internal static class GooglePlayStore
 		return new GP_Participant(p.id, p.playerId, p.status, "", "", p.name);
 	}
 
+	public static string InvitationPath(string id)
+	{
+		return File(Dir("invitations"), id);
+	}
+
 	public static List<InvitationRecord> InvitationsTo(string playerId)
 	{
 		List<InvitationRecord> list = ReadAll<InvitationRecord>(Dir("invitations")).FindAll(i => i.to == playerId);
@@ -191,7 +196,7 @@ internal static class GooglePlayStore
 	{
 		foreach (InvitationRecord invitation in ReadAll<InvitationRecord>(Dir("invitations")))
 			if (invitation.target == target)
-				Delete(File(Dir("invitations"), invitation.id));
+				Delete(InvitationPath(invitation.id));
 	}
 
 	public static GP_Invite ToInvite(InvitationRecord record)

@@ -125,7 +125,7 @@ public class GooglePlayTBM : GooglePlayService<GooglePlayTBM>
 				{
 					// The invited player hears of the match once it is their turn.
 					InvitationRecord invitation = new InvitationRecord { id = GooglePlayStore.NewId("inv-"), type = "TURN_BASED", from = GooglePlayStore.Me, fromName = GooglePlayStore.MyName, fromParticipant = MyPid, to = next.playerId, target = match.id, created = GooglePlayStore.Now };
-					GooglePlayStore.Write(GooglePlayStore.File(GooglePlayStore.Dir("invitations"), invitation.id), invitation);
+					GooglePlayStore.Write(GooglePlayStore.InvitationPath(invitation.id), invitation);
 				}
 				GooglePlayStore.Write(MatchPath(matchId), match);
 			}
@@ -180,7 +180,7 @@ public class GooglePlayTBM : GooglePlayService<GooglePlayTBM>
 		string error = null;
 		using (GooglePlayStore.Lock())
 		{
-			string path = GooglePlayStore.File(GooglePlayStore.Dir("invitations"), invitationId);
+			string path = GooglePlayStore.InvitationPath(invitationId);
 			InvitationRecord invitation = GooglePlayStore.Read<InvitationRecord>(path);
 			if (!GooglePlayStore.SignedIn || invitation == null || invitation.type != "TURN_BASED" || invitation.to != GooglePlayStore.Me)
 				error = GooglePlayStore.SignedIn ? "no such invitation" : "not signed in";
@@ -221,7 +221,7 @@ public class GooglePlayTBM : GooglePlayService<GooglePlayTBM>
 	{
 		using (GooglePlayStore.Lock())
 		{
-			string path = GooglePlayStore.File(GooglePlayStore.Dir("invitations"), invitationId);
+			string path = GooglePlayStore.InvitationPath(invitationId);
 			InvitationRecord invitation = GooglePlayStore.Read<InvitationRecord>(path);
 			if (invitation != null)
 			{
