@@ -226,7 +226,7 @@ public class ChallengeBordManager : DefaultBoard
         else
         {
             // Uses the increment HandleOnTotemFinishedAction just left behind; with time 45 and
-            // increment 10^7 this adds 450,000,000.
+            // increment 10^14 this adds 45·10^14.
             highscoreInformation += challengeTimerValue * highscoreInformationIncrement;
         }
 
@@ -944,11 +944,10 @@ public class ChallengeBordManager : DefaultBoard
         }
 
         // Packs the score into one long, lowest digits first: level in the units digit, team in
-        // the tens, then each totem entry at a growing power of ten. The fields stay apart only
+        // the tens, then each totem entry in two digits of its own. The fields stay apart only
         // while level and team are each below 10. Example: level 3, team 2, entries [5, 12] gives
-        // 3 + 20 + 5·100 + 12·100000 = 1,200,523. The increment is left at 10,000,000, which is
-        // where FinishGame adds the time.
-        int count = 0;
+        // 3 + 20 + 5·100 + 12·10000 = 120,523. After a six-entry tower the increment is left at
+        // 10^14, which is where FinishGame adds the time.
         highscoreInformationIncrement = 10;
         highscoreInformation = GameState.Instance.CurrentLevel;
         highscoreInformation += (int)(GameState.Instance.Player.CurrentTeam) * highscoreInformationIncrement;
@@ -956,24 +955,7 @@ public class ChallengeBordManager : DefaultBoard
         foreach (int information in totemInformation)
         {
             highscoreInformation += information * highscoreInformationIncrement;
-            // After the first entry the gap is 1000× when that entry is a single digit and 100×
-            // otherwise; every later entry gets a 100× gap.
-            if(count == 0)
-            {
-                if (information < 10)
-                {
-                    highscoreInformationIncrement *= 1000;
-                }
-                else
-                {
-                    highscoreInformationIncrement *= 100;
-                }
-            }
-            else
-            {
-                highscoreInformationIncrement *= 100;
-            }
-            count++;
+            highscoreInformationIncrement *= 100;
         }
 
         FinishGame(false,false);

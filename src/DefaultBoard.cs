@@ -158,7 +158,7 @@ public class DefaultBoard : MonoBehaviour
         {
             ReactionTime += reactionTimeEntry;
         }
-        ReactionTime /= ReactionTimeEntrys.Count;
+        ReactionTime = ReactionTimeEntrys.Count == 0 ? 100 : ReactionTime / ReactionTimeEntrys.Count;
     }
 
     /// <summary>

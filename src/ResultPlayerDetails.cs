@@ -71,10 +71,10 @@ public class ResultPlayerDetails : MonoBehaviour
 		RightTimeText.text = rightTime + " s";
 	}
 
-	// 100 is the package's value for "no reaction time", and a game without a hit gives NaN.
+	// 100 is the package's value for "no reaction time", which a game without a hit also gives.
 	private string GetReactionTimeString(double reactionTime)
 	{
-		if (double.IsNaN(reactionTime) || reactionTime >= 100)
+		if (reactionTime >= 100)
 			return "-";
 
 		return reactionTime.ToString("0.00", CultureInfo.InvariantCulture) + " s";

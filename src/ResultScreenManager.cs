@@ -102,6 +102,10 @@ public class ResultScreenManager : MonoBehaviour
             {
                 resultText.text = ScriptLocalization.Get("Game.Canceled");
             }
+            else
+            {
+                resultText.text = string.Empty;
+            }
         }
         else
         {

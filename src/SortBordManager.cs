@@ -1702,19 +1702,9 @@ public class SortBordManager : DefaultBoard
 		}
     }
 
-    /// <summary>
-    /// Falls back to the first animal if no id matches.
-    /// </summary>
     void AIChooseAnimalSide()
     {
-		SortAnimal currentAnimal = Animals[0];
-		foreach (var animal in Animals)
-		{
-			if (animal.Id == HitThisAnimalId)
-			{
-				currentAnimal = animal;
-			}
-		}
+		SortAnimal currentAnimal = CurrentSortAnimal;
 
 		int rightSlotsFull = 0;
 		foreach (var rightSlot in rightSlots)

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Text.RegularExpressions;
 using Xunit;
 
@@ -41,6 +42,11 @@ public class ChallengeTests
 		return int.Parse(Regex.Match(show, "ChallengeTimerText: \"(\\d+) s\"").Groups[1].Value);
 	}
 
+	static int[] TowerLeft(string show)
+	{
+		return Regex.Matches(Regex.Match(show, "tower Left:(.*)").Groups[1].Value, "\\((\\d+)\\)").Select(m => int.Parse(m.Groups[1].Value)).ToArray();
+	}
+
 	[Fact]
 	public void DailyChallengeCountsUpEndsAtSixScoresAndLocksTheButton()
 	{
@@ -56,15 +62,25 @@ public class ChallengeTests
 		Assert.Equal(Timer(board) + 10, Timer(afterMiss));
 		game.Run("wait 2.5");
 
-		// Each match is left to the 5 s choice countdown, which puts it on the left totem.
+		// A light match (5 to 9 at the bottom, then at most 2 below the top) is left to the 5 s
+		// choice countdown, which puts it on the left totem; the others go to the trash.
 		string output = "";
-		for (int round = 0; round < 40; round++)
+		for (int round = 0; round < 150; round++)
 		{
 			string show = game.Run("show");
 			if (!show.Contains("screen Challenge,"))
 				break;
-			var match = Regex.Match(show, "side Left weight \\d+ match at (\\d+) (\\d+)");
-			output += game.Run(match.Success ? "tap " + match.Groups[1].Value + " " + match.Groups[2].Value : "wait 0.5", "wait 6");
+			var match = Regex.Match(show, "side Left weight (\\d+) match at (\\d+) (\\d+)");
+			if (!match.Success)
+			{
+				output += game.Run("wait 0.5");
+				continue;
+			}
+			var tower = TowerLeft(show);
+			int weight = int.Parse(match.Groups[1].Value);
+			bool place = tower.Length == 0 ? weight >= 5 && weight <= 9 : weight <= tower[^1] && weight >= tower[^1] - 2;
+			string tap = "tap " + match.Groups[2].Value + " " + match.Groups[3].Value;
+			output += place ? game.Run(tap, "wait 6") : game.Run(tap, "wait 0.5", "press ChallengeBordManager.ActionAddToTrash", "wait 2.5");
 		}
 		string result = game.Run("wait 3", "show");
 
@@ -74,7 +90,9 @@ public class ChallengeTests
 		int time = int.Parse(Regex.Match(result, "scoreText: \"(\\d+) s\"").Groups[1].Value);
 		var submitted = Regex.Match(output, "p1 submitted score (\\d+) to " + BoardId(PstNow));
 		Assert.True(submitted.Success, output);
-		Assert.Equal(time, Helpers.GetChallengeTimeOfHighscore(long.Parse(submitted.Groups[1].Value)));
+		long score = long.Parse(submitted.Groups[1].Value);
+		Assert.Equal(time, Helpers.GetChallengeTimeOfHighscore(score));
+		Assert.Equal(TowerLeft(result), Helpers.GetTotemInformationOfHighscore(score / 100));
 		Assert.Matches("p1 submitted score 6 to YOUR_(MAYA|NATIVE)_LEADERBOARD_ID", output);
 		Assert.Matches("\"TeamHighscore\\.(Maya|Native)\\.p1\":6", File.ReadAllText(Path.Combine(data, "playerprefs.json")));
 

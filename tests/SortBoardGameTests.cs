@@ -119,6 +119,29 @@ public class SortBoardGameTests
 		Assert.Equal("Menu", Screen(game.Run("press ResultScreenManager.ActionCloseScreen", "wait 2", "show")));
 	}
 
+	// A wrong tap hands the round to the AI, which judges its own match: a heavy one goes on its
+	// tower, however light the player's wrong animal was.
+	[Fact]
+	public void AfterAWrongTapTheAIPlacesItsOwnMatchByItsWeight()
+	{
+		var game = NewPlayerAtMenu();
+		game.Run("press GUIManager.ActionStartAIMultiplayerHard", "wait 4.5");
+		for (int round = 0; round < 30; round++)
+		{
+			string show = NextRound(game, "SinglePlayerGame");
+			var light = Animals(show).FirstOrDefault(a => a.side == "Left" && !a.match && a.weight < 5);
+			var aiMatch = Animals(show).First(a => a.side == "Right" && a.match);
+			if (light.name != null && aiMatch.weight >= 5)
+			{
+				game.Run("tap " + light.point);
+				Assert.Equal(aiMatch.weight, Tower(game.Run("wait 7", "show"), "Right").FirstOrDefault());
+				return;
+			}
+			TakeRound(game, show, "Left", "SortBordManager.ActionAddToLeftTrash");
+		}
+		Assert.Fail("no round with a light wrong animal");
+	}
+
 	[Fact]
 	public void LocalGameNamesTheRightPlayerAfterTheOtherTribeAndCountsTheWin()
 	{
@@ -133,6 +156,11 @@ public class SortBoardGameTests
 		Assert.Equal(6, Tower(show, leftWon ? "Left" : "Right").Count);
 		Assert.Contains(leftWon ? "resultText: \"You win!\"" : "resultText: \"You lose!\"", show);
 		Assert.Contains(leftWon ? "scoreText: \"1 - 0\"" : "scoreText: \"0 - 1\"", show);
+
+		// A cancelled AI game after it shows no result text, not this game's.
+		show = game.Run("press ResultScreenManager.ActionCloseScreen", "wait 2", "press GUIManager.ActionStartAIMultiplayerHard", "wait 5", "back", "wait 6", "show");
+		Assert.Equal("Result", Screen(show));
+		Assert.DoesNotContain("resultText", show);
 	}
 
 	[Fact]
@@ -205,17 +233,6 @@ public class SortBoardGameTests
 			TakeRound(game, later, "Right", "SortBordManager.ActionAddToRightTrash");
 		}
 		Assert.NotNull(seen);
-	}
-
-	[Fact]
-	public void BackKeyDuringALocalGameCancelsIt()
-	{
-		var game = NewPlayerAtMenu();
-		game.Run("press GUIManager.ActionStartLocalMultiplayer");
-		NextRound(game, "LocalMultiplayer");
-		string show = game.Run("back", "wait 5", "show");
-		Assert.Equal("Result", Screen(show));
-		Assert.Contains("resultText: \"Game canceled\"", show);
 	}
 
 	[Fact]

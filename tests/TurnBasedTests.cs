@@ -87,6 +87,23 @@ public class TurnBasedTests
 		Assert.Contains("textPlayerName: \"Alice\"", invited);
 	}
 
+	// The answer given up with the back key before its first tap: a lost match, with no reaction time.
+	[Fact]
+	public void AnswerGivenUpBeforeTheFirstTapShowsTheLostResult()
+	{
+		string data = GameProcess.NewDataFolder();
+		var alice = AtMenu(data, "p1", "Alice");
+		var bob = AtMenu(data, "p2", "Bob");
+		alice.Run("press GooglePlayMultiplayerManager.CreateChallengeQuickPlayerGame", "wait 8");
+		Play(alice);
+
+		string result = bob.Run("press GooglePlayMultiplayerManager.CreateChallengeQuickPlayerGame", "wait 8", "back", "wait 6", "show");
+		Assert.Contains("screen Result,", result);
+		Assert.Contains("resultText: \"You lose!\"", result);
+		Assert.Contains("LeftReactionTimeText: \"-\"", result);
+		Assert.Contains("p2 finished match", result);
+	}
+
 	[Fact]
 	public void OpponentAnswersOnTheSameBoardAndBothRecordTheResult()
 	{
