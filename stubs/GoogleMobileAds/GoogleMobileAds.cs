@@ -65,7 +65,6 @@ namespace GoogleMobileAds.Api
 		public AdPosition Position { get; private set; }
 		public bool IsLoaded { get; private set; }
 		public bool IsShown { get; private set; }
-		public bool IsDestroyed { get; private set; }
 
 		public BannerView(string adUnitId, AdSize adSize, AdPosition position)
 		{
@@ -93,14 +92,6 @@ namespace GoogleMobileAds.Api
 		{
 			IsShown = false;
 			Print("hidden");
-		}
-
-		public void Destroy()
-		{
-			IsShown = false;
-			IsLoaded = false;
-			IsDestroyed = true;
-			Print("destroyed");
 		}
 
 		private void Print(string what)
@@ -149,13 +140,6 @@ namespace GoogleMobileAds.Api
 			Console.WriteLine("[Ads] interstitial closed");
 			if (AdClosed != null)
 				AdClosed(this, EventArgs.Empty);
-		}
-
-		public void Destroy()
-		{
-			loaded = false;
-			IsShown = false;
-			Console.WriteLine("[Ads] interstitial destroyed");
 		}
 	}
 }

@@ -43,13 +43,6 @@ public class JSONObject
 		this.b = b;
 	}
 
-	public JSONObject(double d)
-	{
-		type = Type.NUMBER;
-		n = d;
-		i = (long)d;
-	}
-
 	public JSONObject(long l)
 	{
 		type = Type.NUMBER;
@@ -73,14 +66,6 @@ public class JSONObject
 		{
 			Console.WriteLine("[JSONObject] improper JSON formatting: " + e.Message);
 		}
-	}
-
-	public static JSONObject obj { get { return new JSONObject(Type.OBJECT); } }
-	public static JSONObject arr { get { return new JSONObject(Type.ARRAY); } }
-
-	public static JSONObject Create()
-	{
-		return new JSONObject();
 	}
 
 	public static JSONObject StringObject(string val)
@@ -147,18 +132,8 @@ public class JSONObject
 		}
 	}
 
-	public bool IsNumber { get { return type == Type.NUMBER; } }
-	public bool IsNull { get { return type == Type.NULL; } }
-	public bool IsString { get { return type == Type.STRING; } }
-	public bool IsBool { get { return type == Type.BOOL; } }
 	public bool IsArray { get { return type == Type.ARRAY; } }
 	public bool IsObject { get { return type == Type.OBJECT; } }
-	public float f { get { return (float)n; } }
-
-	public int Count
-	{
-		get { return list == null ? -1 : list.Count; }
-	}
 
 	public void Add(JSONObject obj)
 	{
@@ -199,39 +174,6 @@ public class JSONObject
 	public void AddField(string name, string val) { AddField(name, StringObject(val)); }
 	public void AddField(string name, bool val) { AddField(name, new JSONObject(val)); }
 	public void AddField(string name, int val) { AddField(name, new JSONObject((long)val)); }
-	public void AddField(string name, long val) { AddField(name, new JSONObject(val)); }
-	public void AddField(string name, float val) { AddField(name, new JSONObject((double)val)); }
-	public void AddField(string name, double val) { AddField(name, new JSONObject(val)); }
-
-	public void SetField(string name, JSONObject obj)
-	{
-		RemoveField(name);
-		AddField(name, obj);
-	}
-
-	public void SetField(string name, string val) { SetField(name, StringObject(val)); }
-	public void SetField(string name, bool val) { SetField(name, new JSONObject(val)); }
-	public void SetField(string name, int val) { SetField(name, new JSONObject((long)val)); }
-	public void SetField(string name, long val) { SetField(name, new JSONObject(val)); }
-	public void SetField(string name, float val) { SetField(name, new JSONObject((double)val)); }
-	public void SetField(string name, double val) { SetField(name, new JSONObject(val)); }
-
-	public void RemoveField(string name)
-	{
-		if (!IsObject)
-			return;
-		int index = keys.IndexOf(name);
-		if (index >= 0)
-		{
-			keys.RemoveAt(index);
-			list.RemoveAt(index);
-		}
-	}
-
-	public bool HasField(string name)
-	{
-		return IsObject && keys.IndexOf(name) >= 0;
-	}
 
 	// The first field of that name, or null.
 	public JSONObject GetField(string name)
@@ -262,54 +204,6 @@ public class JSONObject
 			return false;
 		field = o.useInt ? (int)o.i : (int)o.n;
 		return true;
-	}
-
-	public bool GetField(ref long field, string name)
-	{
-		JSONObject o = GetField(name);
-		if (o == null)
-			return false;
-		field = o.useInt ? o.i : (long)o.n;
-		return true;
-	}
-
-	public bool GetField(ref float field, string name)
-	{
-		JSONObject o = GetField(name);
-		if (o == null)
-			return false;
-		field = (float)o.n;
-		return true;
-	}
-
-	public bool GetField(ref double field, string name)
-	{
-		JSONObject o = GetField(name);
-		if (o == null)
-			return false;
-		field = o.n;
-		return true;
-	}
-
-	public bool GetField(ref bool field, string name)
-	{
-		JSONObject o = GetField(name);
-		if (o == null)
-			return false;
-		field = o.b;
-		return true;
-	}
-
-	public JSONObject this[int index]
-	{
-		get { return list != null && index >= 0 && index < list.Count ? list[index] : null; }
-		set { if (list != null && index >= 0 && index < list.Count) list[index] = value; }
-	}
-
-	public JSONObject this[string index]
-	{
-		get { return GetField(index); }
-		set { SetField(index, value); }
 	}
 
 	public override string ToString()

@@ -9,8 +9,6 @@ namespace UnityStandardAssets.ImageEffects
 
 	public class BlurOptimized : PostEffectsBase
 	{
-		public int downsample = 1;
 		public float blurSize = 3.0f;
-		public int blurIterations = 2;
 	}
 }

@@ -9,19 +9,7 @@ namespace UnityEngine
 	// Orthographic: the screen centre is the camera position, Screen.height pixels span 2 * orthographicSize world units.
 	public class Camera : Behaviour
 	{
-		[SerializeField] bool m_Orthographic = true;
 		[SerializeField] float m_OrthographicSize = 5f;
-		[SerializeField] float m_Depth;
-		[SerializeField] Color m_BackgroundColor = new Color(0.19f, 0.3f, 0.47f, 1f);
-
-		public bool orthographic { get { return m_Orthographic; } set { m_Orthographic = value; } }
-		public float orthographicSize { get { return m_OrthographicSize; } set { m_OrthographicSize = value; } }
-		public float depth { get { return m_Depth; } set { m_Depth = value; } }
-		public Color backgroundColor { get { return m_BackgroundColor; } set { m_BackgroundColor = value; } }
-
-		public Rect pixelRect { get { return new Rect(0f, 0f, Screen.width, Screen.height); } }
-		public int pixelWidth { get { return Screen.width; } }
-		public int pixelHeight { get { return Screen.height; } }
 
 		float PixelsPerUnit { get { return Screen.height / (2f * m_OrthographicSize); } }
 
@@ -78,67 +66,40 @@ namespace UnityEngine
 				return list.ToArray();
 			}
 		}
-
-		public static int allCamerasCount { get { return allCameras.Length; } }
-	}
-
-	public enum RenderMode
-	{
-		ScreenSpaceOverlay,
-		ScreenSpaceCamera,
-		WorldSpace
 	}
 
 	public class Canvas : Behaviour
 	{
 		[SerializeField] Camera m_Camera;
 		[SerializeField] float m_ScaleFactor = 1f;
-		[SerializeField] RenderMode m_RenderMode = RenderMode.ScreenSpaceCamera;
-		[SerializeField] int m_SortingOrder;
 
 		public Camera worldCamera { get { return m_Camera; } set { m_Camera = value; } }
 		public float scaleFactor { get { return m_ScaleFactor; } set { m_ScaleFactor = value; } }
-		public RenderMode renderMode { get { return m_RenderMode; } set { m_RenderMode = value; } }
-		public int sortingOrder { get { return m_SortingOrder; } set { m_SortingOrder = value; } }
 		public Rect pixelRect { get { return new Rect(0f, 0f, Screen.width, Screen.height); } }
 	}
 
 	public class CanvasGroup : Behaviour
 	{
 		[SerializeField] float m_Alpha = 1f;
-		[SerializeField] bool m_Interactable = true;
-		[SerializeField] bool m_BlocksRaycasts = true;
 
 		public float alpha { get { return m_Alpha; } set { m_Alpha = Mathf.Clamp01(value); } }
-		public bool interactable { get { return m_Interactable; } set { m_Interactable = value; } }
-		public bool blocksRaycasts { get { return m_BlocksRaycasts; } set { m_BlocksRaycasts = value; } }
 	}
 
 	// ---- renderers ----
 
 	public class Renderer : Component
 	{
-		[SerializeField] bool m_Enabled = true;
 		[SerializeField] int m_SortingOrder;
-		[SerializeField] string m_SortingLayerName = "Default";
-
-		public bool enabled { get { return m_Enabled; } set { m_Enabled = value; } }
 		public int sortingOrder { get { return m_SortingOrder; } set { m_SortingOrder = value; } }
-		public string sortingLayerName { get { return m_SortingLayerName; } set { m_SortingLayerName = value; } }
-		public bool isVisible { get { return m_Enabled && gameObject.activeInHierarchy; } }
 	}
 
 	public class SpriteRenderer : Renderer
 	{
 		[SerializeField] Sprite m_Sprite;
 		[SerializeField] Color m_Color = Color.white;
-		[SerializeField] bool m_FlipX;
-		[SerializeField] bool m_FlipY;
 
 		public Sprite sprite { get { return m_Sprite; } set { m_Sprite = value; } }
 		public Color color { get { return m_Color; } set { m_Color = value; } }
-		public bool flipX { get { return m_FlipX; } set { m_FlipX = value; } }
-		public bool flipY { get { return m_FlipY; } set { m_FlipY = value; } }
 	}
 
 	public class ParticleSystemRenderer : Renderer
@@ -163,47 +124,7 @@ namespace UnityEngine
 		}
 
 		public bool loop { get { return m_Loop; } set { m_Loop = value; } }
-		public float duration { get { return m_Duration; } set { m_Duration = value; } }
-		public float startLifetime { get { return m_StartLifetime; } set { m_StartLifetime = value; } }
 		public bool enableEmission { get { return m_EnableEmission; } set { m_EnableEmission = value; } }
-		public bool playOnAwake { get { return m_PlayOnAwake; } set { m_PlayOnAwake = value; } }
-
-		public bool isPlaying
-		{
-			get { return playing && (m_Loop || Time.timeAsDouble < playStart + m_Duration); }
-		}
-
-		public bool isStopped { get { return !IsAlive(true); } }
-
-		public void Play()
-		{
-			playing = true;
-			playStart = Time.timeAsDouble;
-		}
-
-		public void Play(bool withChildren)
-		{
-			Play();
-		}
-
-		public void Stop()
-		{
-			playing = false;
-		}
-
-		public void Stop(bool withChildren)
-		{
-			Stop();
-		}
-
-		public void Clear()
-		{
-		}
-
-		public bool IsAlive()
-		{
-			return IsAlive(true);
-		}
 
 		public bool IsAlive(bool withChildren)
 		{
@@ -225,16 +146,11 @@ namespace UnityEngine
 	public class Rigidbody2D : Component
 	{
 		[SerializeField] bool m_IsKinematic;
-		[SerializeField] float m_GravityScale = 1f;
 		[SerializeField] float m_Mass = 1f;
 		Vector2 currentVelocity;
 		bool sleeping;
 
 		public bool isKinematic { get { return m_IsKinematic; } set { m_IsKinematic = value; } }
-		public float gravityScale { get { return m_GravityScale; } set { m_GravityScale = value; } }
-		public float mass { get { return m_Mass; } set { m_Mass = value; } }
-		public Vector2 velocity { get { return currentVelocity; } set { currentVelocity = value; } }
-		public float angularVelocity { get; set; }
 
 		public void AddForce(Vector2 force)
 		{
@@ -255,20 +171,13 @@ namespace UnityEngine
 		{
 			sleeping = false;
 		}
-
-		public bool IsSleeping()
-		{
-			return sleeping;
-		}
 	}
 
 	public class Collider2D : Behaviour
 	{
 		[SerializeField] Vector2 m_Offset;
-		[SerializeField] bool m_IsTrigger;
 
 		public Vector2 offset { get { return m_Offset; } set { m_Offset = value; } }
-		public bool isTrigger { get { return m_IsTrigger; } set { m_IsTrigger = value; } }
 		public Rigidbody2D attachedRigidbody { get { return GetComponentInParent<Rigidbody2D>(); } }
 
 		internal virtual bool OverlapPoint(Vector2 point)
@@ -280,8 +189,6 @@ namespace UnityEngine
 	public class BoxCollider2D : Collider2D
 	{
 		[SerializeField] Vector2 m_Size = new Vector2(1f, 1f);
-
-		public Vector2 size { get { return m_Size; } set { m_Size = value; } }
 
 		// world box: transform position + offset (scaled), size * lossyScale; rotation ignored
 		internal override bool OverlapPoint(Vector2 point)
@@ -297,7 +204,6 @@ namespace UnityEngine
 	public class Collision2D
 	{
 		public Collider2D collider;
-		public Rigidbody2D rigidbody { get { return collider == null ? null : collider.attachedRigidbody; } }
 		public GameObject gameObject { get { return collider == null ? null : collider.gameObject; } }
 		public Transform transform { get { return collider == null ? null : collider.transform; } }
 	}
@@ -315,30 +221,10 @@ namespace UnityEngine
 
 		public Collider2D collider { get { return hitCollider; } }
 		public Rigidbody2D rigidbody { get { return hitCollider == null ? null : hitCollider.attachedRigidbody; } }
-		public Transform transform { get { return hitCollider == null ? null : hitCollider.transform; } }
-		public Vector2 point { get { return hitPoint; } }
-		public float distance { get { return 0f; } }
-
-		public static implicit operator bool(RaycastHit2D hit)
-		{
-			return hit.hitCollider != null;
-		}
 	}
 
 	public static class Physics2D
 	{
-		public const int DefaultRaycastLayers = -5;
-
-		public static RaycastHit2D Raycast(Vector2 origin, Vector2 direction)
-		{
-			return Raycast(origin, direction, Mathf.Infinity, DefaultRaycastLayers);
-		}
-
-		public static RaycastHit2D Raycast(Vector2 origin, Vector2 direction, float distance)
-		{
-			return Raycast(origin, direction, distance, DefaultRaycastLayers);
-		}
-
 		// point picking: the first active, enabled BoxCollider2D (creation order) on a layer in the mask that contains origin
 		public static RaycastHit2D Raycast(Vector2 origin, Vector2 direction, float distance, int layerMask)
 		{
@@ -365,41 +251,9 @@ namespace UnityEngine
 		// the project's layers: Unity's built-in ones, 8 = the animals (tap targets), 9 = Dialog
 		static readonly string[] names = { "Default", "TransparentFX", "Ignore Raycast", null, "Water", "UI", null, null, "Animals", "Dialog" };
 
-		int mask;
-
-		public int value { get { return mask; } set { mask = value; } }
-
-		public static implicit operator int(LayerMask m) { return m.mask; }
-
-		public static implicit operator LayerMask(int intVal)
-		{
-			LayerMask m = new LayerMask();
-			m.mask = intVal;
-			return m;
-		}
-
 		public static int NameToLayer(string layerName)
 		{
 			return Array.IndexOf(names, layerName);
-		}
-
-		public static string LayerToName(int layer)
-		{
-			return layer >= 0 && layer < names.Length && names[layer] != null ? names[layer] : "";
-		}
-
-		public static int GetMask(params string[] layerNames)
-		{
-			int m = 0;
-			foreach (string n in layerNames)
-			{
-				int layer = NameToLayer(n);
-				if (layer >= 0)
-				{
-					m |= 1 << layer;
-				}
-			}
-			return m;
 		}
 	}
 
@@ -410,25 +264,13 @@ namespace UnityEngine
 	{
 		readonly Dictionary<string, bool> bools = new Dictionary<string, bool>();
 		readonly Dictionary<string, float> floats = new Dictionary<string, float>();
-		readonly Dictionary<string, int> ints = new Dictionary<string, int>();
 		readonly HashSet<string> triggers = new HashSet<string>();
-		[SerializeField] float m_Speed = 1f;
-
-		public float speed { get { return m_Speed; } set { m_Speed = value; } }
 		public string currentState { get; private set; }
 
 		public void SetTrigger(string name) { triggers.Add(name); }
 		public void ResetTrigger(string name) { triggers.Remove(name); }
-		public bool IsTriggerSet(string name) { return triggers.Contains(name); }
 		public void SetBool(string name, bool value) { bools[name] = value; }
-		public bool GetBool(string name) { bool v; bools.TryGetValue(name, out v); return v; }
 		public void SetFloat(string name, float value) { floats[name] = value; }
-		public float GetFloat(string name) { float v; floats.TryGetValue(name, out v); return v; }
-		public void SetInteger(string name, int value) { ints[name] = value; }
-		public int GetInteger(string name) { int v; ints.TryGetValue(name, out v); return v; }
-
-		public void Play(string stateName) { Play(stateName, -1, 0f); }
-		public void Play(string stateName, int layer) { Play(stateName, layer, 0f); }
 
 		public void Play(string stateName, int layer, float normalizedTime)
 		{
@@ -439,7 +281,6 @@ namespace UnityEngine
 	public class AudioListener : Behaviour
 	{
 		public static bool pause { get; set; }
-		public static float volume { get; set; } = 1f;
 	}
 
 	public class AudioSource : Behaviour
@@ -458,11 +299,6 @@ namespace UnityEngine
 		public AudioClip()
 		{
 		}
-
-		public AudioClip(string name)
-		{
-			this.name = name;
-		}
 	}
 
 	public class Texture : Object
@@ -478,20 +314,11 @@ namespace UnityEngine
 			this.width = width;
 			this.height = height;
 		}
-
-		public bool LoadImage(byte[] data)
-		{
-			return false;
-		}
 	}
 
 	// A blank placeholder: a name, a rect and a pivot.
 	public class Sprite : Object
 	{
-		public Sprite()
-		{
-		}
-
 		public Sprite(string name)
 		{
 			this.name = name;
@@ -526,7 +353,6 @@ namespace UnityEngine
 	{
 		public int fingerId { get; set; }
 		public Vector2 position { get; set; }
-		public Vector2 deltaPosition { get; set; }
 		public TouchPhase phase { get; set; }
 		public int tapCount { get; set; }
 	}
@@ -577,20 +403,11 @@ namespace UnityEngine
 
 		public static Touch[] touches { get { return (Touch[])currentTouches.Clone(); } }
 		public static int touchCount { get { return currentTouches.Length; } }
-		public static bool touchSupported { get { return true; } }
-		public static bool multiTouchEnabled { get; set; } = true;
 		public static Vector3 mousePosition { get { return mouse; } }
-
-		public static Touch GetTouch(int index)
-		{
-			return currentTouches[index];
-		}
 
 		public static bool GetMouseButtonDown(int button) { return button == 0 && mouseDown; }
 		public static bool GetMouseButton(int button) { return button == 0 && mouseDown; }
 		public static bool GetMouseButtonUp(int button) { return false; }
 		public static bool GetKeyDown(KeyCode key) { return keysDown.Contains(key); }
-		public static bool GetKey(KeyCode key) { return keysDown.Contains(key); }
-		public static bool GetKeyUp(KeyCode key) { return false; }
 	}
 }

@@ -597,18 +597,6 @@ namespace UnityEngine
 				}
 			}
 		}
-
-		internal static bool IsInvoking(MonoBehaviour owner, string methodName)
-		{
-			foreach (InvokeCall call in invokes)
-			{
-				if (call.owner == owner && !call.cancelled && (methodName == null || call.name == methodName))
-				{
-					return true;
-				}
-			}
-			return false;
-		}
 	}
 
 	public class Behaviour : Component
@@ -627,11 +615,6 @@ namespace UnityEngine
 				isEnabled = value;
 				Engine.EnabledChanged(this);
 			}
-		}
-
-		public bool isActiveAndEnabled
-		{
-			get { return isEnabled && gameObject != null && gameObject.activeInHierarchy; }
 		}
 
 		internal void SetEnabledSilently(bool value)
@@ -690,14 +673,6 @@ namespace UnityEngine
 			}
 		}
 
-		public void StopCoroutine(Coroutine routine)
-		{
-			if (routine != null && routine.owner == this)
-			{
-				Engine.StopCoroutine(routine);
-			}
-		}
-
 		// stops the coroutines started with StartCoroutine(methodName), as Unity does
 		public void StopCoroutine(string methodName)
 		{
@@ -731,16 +706,6 @@ namespace UnityEngine
 		public void CancelInvoke(string methodName)
 		{
 			Engine.CancelInvoke(this, methodName);
-		}
-
-		public bool IsInvoking()
-		{
-			return Engine.IsInvoking(this, null);
-		}
-
-		public bool IsInvoking(string methodName)
-		{
-			return Engine.IsInvoking(this, methodName);
 		}
 
 		public static void print(object message)
@@ -845,14 +810,10 @@ namespace UnityEngine
 		internal static double unscaledTimeAsDouble;
 
 		public static float time { get { return (float)timeAsDouble; } }
-		public static float unscaledTime { get { return (float)unscaledTimeAsDouble; } }
 		public static float deltaTime { get; internal set; }
 		public static float unscaledDeltaTime { get; internal set; }
 		public static float fixedDeltaTime { get; set; } = 0.02f;
 		public static float timeScale { get; set; } = 1f;
 		public static int frameCount { get; internal set; }
-
-		// frame time, not the wall clock: the host steps frames itself (deterministic for tests)
-		public static float realtimeSinceStartup { get { return (float)unscaledTimeAsDouble; } }
 	}
 }

@@ -15,21 +15,9 @@ namespace UnityEngine
 		public int layer;
 		public string tag = "Untagged";
 
-		public GameObject() : this("New Game Object")
-		{
-		}
-
 		public GameObject(string name) : this(name, false)
 		{
 			Engine.Register(this);
-		}
-
-		public GameObject(string name, params Type[] components) : this(name)
-		{
-			foreach (Type t in components)
-			{
-				AddComponent(t);
-			}
 		}
 
 		// made by Instantiate: registered, no messages until Engine.Introduce
@@ -213,41 +201,7 @@ namespace UnityEngine
 			return default(T);
 		}
 
-		public bool CompareTag(string tag)
-		{
-			return this.tag == tag;
-		}
-
 		// ---- finding (active scene objects only, as in Unity) ----
-
-		public static GameObject Find(string name)
-		{
-			foreach (GameObject go in Engine.SceneObjects)
-			{
-				if (!go.activeInHierarchy)
-				{
-					continue;
-				}
-				if (name.Contains("/"))
-				{
-					string path = name.TrimStart('/');
-					int slash = path.IndexOf('/');
-					if (go.transform.parent == null && go.name == path.Substring(0, slash))
-					{
-						Transform t = go.transform.Find(path.Substring(slash + 1));
-						if (t != null && t.gameObject.activeInHierarchy)
-						{
-							return t.gameObject;
-						}
-					}
-				}
-				else if (go.name == name)
-				{
-					return go;
-				}
-			}
-			return null;
-		}
 
 		public static GameObject FindGameObjectWithTag(string tag)
 		{
@@ -259,19 +213,6 @@ namespace UnityEngine
 				}
 			}
 			return null;
-		}
-
-		public static GameObject[] FindGameObjectsWithTag(string tag)
-		{
-			List<GameObject> list = new List<GameObject>();
-			foreach (GameObject go in Engine.SceneObjects)
-			{
-				if (go.tag == tag && go.activeInHierarchy)
-				{
-					list.Add(go);
-				}
-			}
-			return list.ToArray();
 		}
 	}
 
@@ -298,20 +239,9 @@ namespace UnityEngine
 			}
 		}
 
-		public string tag
-		{
-			get { return owner.tag; }
-			set { owner.tag = value; }
-		}
-
-		public bool CompareTag(string tag) { return owner.tag == tag; }
 		public T GetComponent<T>() { return owner.GetComponent<T>(); }
-		public Component GetComponent(Type type) { return owner.GetComponent(type); }
 		public T[] GetComponents<T>() { return owner.GetComponents<T>(); }
-		public T GetComponentInChildren<T>() { return owner.GetComponentInChildren<T>(); }
-		public T GetComponentInChildren<T>(bool includeInactive) { return owner.GetComponentInChildren<T>(includeInactive); }
 		public T[] GetComponentsInChildren<T>() { return owner.GetComponentsInChildren<T>(); }
-		public T[] GetComponentsInChildren<T>(bool includeInactive) { return owner.GetComponentsInChildren<T>(includeInactive); }
 		public T GetComponentInParent<T>() { return owner.GetComponentInParent<T>(); }
 	}
 
@@ -362,19 +292,6 @@ namespace UnityEngine
 		{
 			get { return parentTransform; }
 			set { SetParent(value, true); }
-		}
-
-		public Transform root
-		{
-			get
-			{
-				Transform t = this;
-				while (t.parentTransform != null)
-				{
-					t = t.parentTransform;
-				}
-				return t;
-			}
 		}
 
 		public void SetParent(Transform p)
@@ -431,46 +348,6 @@ namespace UnityEngine
 			return children[index];
 		}
 
-		public Transform Find(string name)
-		{
-			Transform current = this;
-			foreach (string part in name.Split('/'))
-			{
-				Transform found = null;
-				foreach (Transform c in current.children)
-				{
-					if (c.name == part)
-					{
-						found = c;
-						break;
-					}
-				}
-				if (found == null)
-				{
-					return null;
-				}
-				current = found;
-			}
-			return current;
-		}
-
-		public bool IsChildOf(Transform p)
-		{
-			for (Transform t = this; t != null; t = t.parentTransform)
-			{
-				if (t == p)
-				{
-					return true;
-				}
-			}
-			return false;
-		}
-
-		public int GetSiblingIndex()
-		{
-			return parentTransform == null ? 0 : parentTransform.children.IndexOf(this);
-		}
-
 		public void SetSiblingIndex(int index)
 		{
 			if (parentTransform != null)
@@ -485,11 +362,6 @@ namespace UnityEngine
 			SetSiblingIndex(0);
 		}
 
-		public void SetAsLastSibling()
-		{
-			SetSiblingIndex(int.MaxValue);
-		}
-
 		public IEnumerator GetEnumerator()
 		{
 			return Children().GetEnumerator();
@@ -501,12 +373,6 @@ namespace UnityEngine
 		{
 			get { return localPos; }
 			set { localPos = value; }
-		}
-
-		public Quaternion localRotation
-		{
-			get { return localRot; }
-			set { localRot = value; }
 		}
 
 		public Vector3 localScale
@@ -547,10 +413,6 @@ namespace UnityEngine
 			get { return parentTransform == null ? localScl : Vector3.Scale(parentTransform.lossyScale, localScl); }
 		}
 
-		public Vector3 right { get { return rotation * Vector3.right; } }
-		public Vector3 up { get { return rotation * Vector3.up; } }
-		public Vector3 forward { get { return rotation * Vector3.forward; } }
-
 		public Vector3 TransformPoint(Vector3 p)
 		{
 			Vector3 local = localPos + localRot * Vector3.Scale(localScl, p);
@@ -562,16 +424,6 @@ namespace UnityEngine
 			Vector3 inParent = parentTransform == null ? p : parentTransform.InverseTransformPoint(p);
 			Vector3 v = Quaternion.Inverse(localRot) * (inParent - localPos);
 			return new Vector3(Div(v.x, localScl.x), Div(v.y, localScl.y), Div(v.z, localScl.z));
-		}
-
-		public void Translate(Vector3 translation)
-		{
-			position = position + rotation * translation;
-		}
-
-		public void Rotate(Vector3 eulers)
-		{
-			localRot = localRot * Quaternion.Euler(eulers);
 		}
 	}
 
@@ -610,11 +462,6 @@ namespace UnityEngine
 		{
 			get { return localPosition; }
 			set { localPosition = value; }
-		}
-
-		public Rect rect
-		{
-			get { return new Rect(-sizeDelta.x * pivot.x, -sizeDelta.y * pivot.y, sizeDelta.x, sizeDelta.y); }
 		}
 	}
 }

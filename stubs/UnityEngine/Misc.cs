@@ -23,24 +23,16 @@ namespace UnityEngine
 		ReachableViaLocalAreaNetwork
 	}
 
-	public enum RuntimePlatform
-	{
-		Android = 11
-	}
-
 	public static class Application
 	{
 		static string dataPath = Path.Combine(Path.GetTempPath(), "unity-standin");
 
 		public static bool isEditor { get { return false; } }
-		public static bool isMobilePlatform { get { return true; } }
-		public static RuntimePlatform platform { get { return RuntimePlatform.Android; } }
 		public static ApplicationInstallMode installMode { get; set; } = ApplicationInstallMode.Store;
 		public static NetworkReachability internetReachability { get; set; } = NetworkReachability.ReachableViaLocalAreaNetwork;
 		public static string version { get; set; } = "1.0";
 		public static string identifier { get; set; } = "com.example.game";
 		public static int targetFrameRate { get; set; } = -1;
-		public static bool runInBackground { get; set; }
 
 		public static string persistentDataPath
 		{
@@ -55,11 +47,6 @@ namespace UnityEngine
 		public static void Quit()
 		{
 			Engine.Quit();
-		}
-
-		public static void OpenURL(string url)
-		{
-			Debug.Log("Application.OpenURL: " + url);
 		}
 	}
 
@@ -118,17 +105,12 @@ namespace UnityEngine
 
 		public static void SetString(string key, string value) { Set(key, value); }
 		public static void SetInt(string key, int value) { Set(key, value); }
-		public static void SetFloat(string key, float value) { Set(key, value); }
-
-		public static string GetString(string key) { return GetString(key, ""); }
 
 		public static string GetString(string key, string defaultValue)
 		{
 			JsonElement e;
 			return Values.TryGetValue(key, out e) && e.ValueKind == JsonValueKind.String ? e.GetString() : defaultValue;
 		}
-
-		public static int GetInt(string key) { return GetInt(key, 0); }
 
 		public static int GetInt(string key, int defaultValue)
 		{
@@ -137,57 +119,19 @@ namespace UnityEngine
 			return Values.TryGetValue(key, out e) && e.ValueKind == JsonValueKind.Number && e.TryGetInt32(out v) ? v : defaultValue;
 		}
 
-		public static float GetFloat(string key) { return GetFloat(key, 0f); }
-
-		public static float GetFloat(string key, float defaultValue)
-		{
-			JsonElement e;
-			return Values.TryGetValue(key, out e) && e.ValueKind == JsonValueKind.Number ? e.GetSingle() : defaultValue;
-		}
-
-		public static bool HasKey(string key) { return Values.ContainsKey(key); }
-
-		public static void DeleteKey(string key)
-		{
-			Values.Remove(key);
-			Save();
-		}
-
-		public static void DeleteAll()
-		{
-			Values.Clear();
-			Save();
-		}
-
 		public static void Save()
 		{
 			File.WriteAllText(FilePath, JsonSerializer.Serialize(Values));
 		}
 	}
 
-	public enum LogType
-	{
-		Error,
-		Assert,
-		Warning,
-		Log,
-		Exception
-	}
-
 	// Unity's console: every line goes to standard output.
 	public static class Debug
 	{
-		public static bool isDebugBuild { get { return false; } }
-
 		public static void Log(object message) { Console.WriteLine(Text(message)); }
 		public static void Log(object message, Object context) { Log(message); }
 		public static void LogWarning(object message) { Console.WriteLine("Warning: " + Text(message)); }
-		public static void LogWarning(object message, Object context) { LogWarning(message); }
 		public static void LogError(object message) { Console.WriteLine("Error: " + Text(message)); }
-		public static void LogError(object message, Object context) { LogError(message); }
-		public static void LogFormat(string format, params object[] args) { Log(string.Format(format, args)); }
-		public static void LogErrorFormat(string format, params object[] args) { LogError(string.Format(format, args)); }
-		public static void LogWarningFormat(string format, params object[] args) { LogWarning(string.Format(format, args)); }
 
 		// as Unity's console shows it: the exception and the script frames (the reflection frames of the message call left out)
 		public static void LogException(Exception exception)
@@ -245,12 +189,6 @@ namespace UnityEngine
 			}
 			return asset as T;
 		}
-
-		public static Object Load(string path, Type systemTypeInstance)
-		{
-			Object asset = Load(path);
-			return asset != null && systemTypeInstance.IsInstanceOfType(asset) ? asset : null;
-		}
 	}
 
 	// There is no network: every request is done at once and fails like an offline device's.
@@ -263,12 +201,9 @@ namespace UnityEngine
 			requestUrl = url;
 		}
 
-		public string url { get { return requestUrl; } }
 		public bool isDone { get { return true; } }
-		public float progress { get { return 1f; } }
 		public string error { get { return "Cannot resolve destination host"; } }
 		public byte[] bytes { get { return new byte[0]; } }
-		public string text { get { return ""; } }
 		public Texture2D texture { get { return null; } }
 
 		public static string EscapeURL(string s)

@@ -20,11 +20,6 @@ namespace UnityEngine
 			set { objectName = value; }
 		}
 
-		public int GetInstanceID()
-		{
-			return instanceId;
-		}
-
 		public override string ToString()
 		{
 			return name + " (" + GetType().FullName + ")";
@@ -73,16 +68,6 @@ namespace UnityEngine
 			Engine.ScheduleDestroy(obj, 0f);
 		}
 
-		public static void Destroy(Object obj, float t)
-		{
-			Engine.ScheduleDestroy(obj, t);
-		}
-
-		public static void DestroyImmediate(Object obj)
-		{
-			Engine.DestroyNow(obj);
-		}
-
 		// ---- Instantiate ----
 
 		public static Object Instantiate(Object original)
@@ -90,30 +75,9 @@ namespace UnityEngine
 			return CloneObject(original, null, false, Vector3.zero, Quaternion.identity);
 		}
 
-		public static Object Instantiate(Object original, Transform parent)
-		{
-			return CloneObject(original, parent, false, Vector3.zero, Quaternion.identity);
-		}
-
-		public static Object Instantiate(Object original, Transform parent, bool instantiateInWorldSpace)
-		{
-			Object clone = CloneObject(original, null, false, Vector3.zero, Quaternion.identity);
-			Transform t = TransformOf(clone);
-			if (t != null && parent != null)
-			{
-				t.SetParent(parent, instantiateInWorldSpace);
-			}
-			return clone;
-		}
-
 		public static Object Instantiate(Object original, Vector3 position, Quaternion rotation)
 		{
 			return CloneObject(original, null, true, position, rotation);
-		}
-
-		public static Object Instantiate(Object original, Vector3 position, Quaternion rotation, Transform parent)
-		{
-			return CloneObject(original, parent, true, position, rotation);
 		}
 
 		public static T Instantiate<T>(T original) where T : Object
@@ -121,32 +85,9 @@ namespace UnityEngine
 			return (T)Instantiate((Object)original);
 		}
 
-		public static T Instantiate<T>(T original, Transform parent) where T : Object
-		{
-			return (T)Instantiate((Object)original, parent);
-		}
-
 		public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object
 		{
 			return (T)Instantiate((Object)original, position, rotation);
-		}
-
-		public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object
-		{
-			return (T)Instantiate((Object)original, position, rotation, parent);
-		}
-
-		static Transform TransformOf(Object o)
-		{
-			if (o is GameObject)
-			{
-				return ((GameObject)o).transform;
-			}
-			if (o is Component)
-			{
-				return ((Component)o).transform;
-			}
-			return null;
 		}
 
 		static Object CloneObject(Object original, Transform parent, bool placed, Vector3 position, Quaternion rotation)
@@ -372,11 +313,6 @@ namespace UnityEngine
 
 	[AttributeUsage(AttributeTargets.Field)]
 	public sealed class SerializeField : Attribute
-	{
-	}
-
-	[AttributeUsage(AttributeTargets.Field)]
-	public sealed class HideInInspector : Attribute
 	{
 	}
 

@@ -5,10 +5,6 @@ namespace UnityEngine.EventSystems
 {
 	public class UIBehaviour : MonoBehaviour
 	{
-		public virtual bool IsActive()
-		{
-			return isActiveAndEnabled;
-		}
 	}
 }
 
@@ -25,10 +21,8 @@ namespace UnityEngine.UI
 	public class Graphic : UnityEngine.EventSystems.UIBehaviour
 	{
 		[SerializeField] Color m_Color = Color.white;
-		[SerializeField] bool m_RaycastTarget = true;
 
 		public virtual Color color { get { return m_Color; } set { m_Color = value; } }
-		public bool raycastTarget { get { return m_RaycastTarget; } set { m_RaycastTarget = value; } }
 		public RectTransform rectTransform { get { return (RectTransform)transform; } }
 
 		public virtual void SetNativeSize()
@@ -43,35 +37,20 @@ namespace UnityEngine.UI
 	public class Text : MaskableGraphic
 	{
 		[SerializeField] string m_Text = "";
-		[SerializeField] int m_FontSize = 14;
 
 		public virtual string text { get { return m_Text; } set { m_Text = value ?? ""; } }
-		public int fontSize { get { return m_FontSize; } set { m_FontSize = value; } }
 	}
 
 	public class Image : MaskableGraphic
 	{
-		public enum Type
-		{
-			Simple,
-			Sliced,
-			Tiled,
-			Filled
-		}
-
 		[SerializeField] Sprite m_Sprite;
 		[SerializeField] float m_FillAmount = 1f;
-		[SerializeField] Type m_Type = Type.Simple;
-		[SerializeField] bool m_PreserveAspect;
 
 		public Sprite sprite { get { return m_Sprite; } set { m_Sprite = value; } }
 		public float fillAmount { get { return m_FillAmount; } set { m_FillAmount = Mathf.Clamp01(value); } }
-		public Type type { get { return m_Type; } set { m_Type = value; } }
-		public bool preserveAspect { get { return m_PreserveAspect; } set { m_PreserveAspect = value; } }
 
 		// the sprite's width, or 0 without a sprite (as Unity's layout does)
 		public virtual float preferredWidth { get { return m_Sprite == null ? 0f : m_Sprite.rect.width; } }
-		public virtual float preferredHeight { get { return m_Sprite == null ? 0f : m_Sprite.rect.height; } }
 
 		public override void SetNativeSize()
 		{
@@ -93,11 +72,7 @@ namespace UnityEngine.UI
 		[SerializeField] float m_FadeDuration;
 
 		public Color normalColor { get { return m_NormalColor; } set { m_NormalColor = value; } }
-		public Color highlightedColor { get { return m_HighlightedColor; } set { m_HighlightedColor = value; } }
-		public Color pressedColor { get { return m_PressedColor; } set { m_PressedColor = value; } }
 		public Color disabledColor { get { return m_DisabledColor; } set { m_DisabledColor = value; } }
-		public float colorMultiplier { get { return m_ColorMultiplier; } set { m_ColorMultiplier = value; } }
-		public float fadeDuration { get { return m_FadeDuration; } set { m_FadeDuration = value; } }
 
 		public static ColorBlock defaultColorBlock
 		{
@@ -119,16 +94,9 @@ namespace UnityEngine.UI
 	{
 		[SerializeField] bool m_Interactable = true;
 		[SerializeField] ColorBlock m_Colors = ColorBlock.defaultColorBlock;
-		[SerializeField] Graphic m_TargetGraphic;
 
 		public bool interactable { get { return m_Interactable; } set { m_Interactable = value; } }
 		public ColorBlock colors { get { return m_Colors; } set { m_Colors = value; } }
-		public Graphic targetGraphic { get { return m_TargetGraphic; } set { m_TargetGraphic = value; } }
-
-		public bool IsInteractable()
-		{
-			return m_Interactable;
-		}
 	}
 
 	public class Button : Selectable
@@ -142,10 +110,8 @@ namespace UnityEngine.UI
 	public class Shadow : BaseMeshEffect
 	{
 		[SerializeField] Color m_EffectColor = new Color(0f, 0f, 0f, 0.5f);
-		[SerializeField] Vector2 m_EffectDistance = new Vector2(1f, -1f);
 
 		public Color effectColor { get { return m_EffectColor; } set { m_EffectColor = value; } }
-		public Vector2 effectDistance { get { return m_EffectDistance; } set { m_EffectDistance = value; } }
 	}
 
 	public class Outline : Shadow

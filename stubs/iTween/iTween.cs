@@ -496,35 +496,13 @@ public class iTween : MonoBehaviour
 		float s = 1.70158f;
 		switch (easeType)
 		{
-			case EaseType.easeInQuad: return c * v * v + start;
-			case EaseType.easeOutQuad: return -c * v * (v - 2) + start;
-			case EaseType.easeInOutQuad: v *= 2; if (v < 1) return c / 2 * v * v + start; v--; return -c / 2 * (v * (v - 2) - 1) + start;
-			case EaseType.easeInCubic: return c * v * v * v + start;
-			case EaseType.easeOutCubic: v--; return c * (v * v * v + 1) + start;
-			case EaseType.easeInOutCubic: v *= 2; if (v < 1) return c / 2 * v * v * v + start; v -= 2; return c / 2 * (v * v * v + 2) + start;
-			case EaseType.easeInQuart: return c * v * v * v * v + start;
-			case EaseType.easeOutQuart: v--; return -c * (v * v * v * v - 1) + start;
-			case EaseType.easeInOutQuart: v *= 2; if (v < 1) return c / 2 * v * v * v * v + start; v -= 2; return -c / 2 * (v * v * v * v - 2) + start;
 			case EaseType.easeInQuint: return c * v * v * v * v * v + start;
 			case EaseType.easeOutQuint: v--; return c * (v * v * v * v * v + 1) + start;
 			case EaseType.easeInOutQuint: v *= 2; if (v < 1) return c / 2 * v * v * v * v * v + start; v -= 2; return c / 2 * (v * v * v * v * v + 2) + start;
-			case EaseType.easeInSine: return -c * Mathf.Cos(v * (Mathf.PI / 2)) + c + start;
 			case EaseType.easeOutSine: return c * Mathf.Sin(v * (Mathf.PI / 2)) + start;
 			case EaseType.easeInOutSine: return -c / 2 * (Mathf.Cos(Mathf.PI * v) - 1) + start;
-			case EaseType.easeInExpo: return c * Mathf.Pow(2, 10 * (v - 1)) + start;
 			case EaseType.easeOutExpo: return c * (-Mathf.Pow(2, -10 * v) + 1) + start;
-			case EaseType.easeInOutExpo: v *= 2; if (v < 1) return c / 2 * Mathf.Pow(2, 10 * (v - 1)) + start; v--; return c / 2 * (-Mathf.Pow(2, -10 * v) + 2) + start;
-			case EaseType.easeInCirc: return -c * (Mathf.Sqrt(1 - v * v) - 1) + start;
-			case EaseType.easeOutCirc: v--; return c * Mathf.Sqrt(1 - v * v) + start;
-			case EaseType.easeInOutCirc: v *= 2; if (v < 1) return -c / 2 * (Mathf.Sqrt(1 - v * v) - 1) + start; v -= 2; return c / 2 * (Mathf.Sqrt(1 - v * v) + 1) + start;
-			case EaseType.spring:
-				v = (Mathf.Sin(v * Mathf.PI * (0.2f + 2.5f * v * v * v)) * Mathf.Pow(1f - v, 2.2f) + v) * (1f + (1.2f * (1f - v)));
-				return start + c * v;
-			case EaseType.easeInBounce: return c - Bounce(1f - v) * c + start;
 			case EaseType.easeOutBounce: return Bounce(v) * c + start;
-			case EaseType.easeInOutBounce:
-				if (v < 0.5f) return (c - Bounce(1f - v * 2) * c) * 0.5f + start;
-				return Bounce(v * 2 - 1) * c * 0.5f + c * 0.5f + start;
 			case EaseType.easeInBack: return c * v * v * ((s + 1) * v - s) + start;
 			case EaseType.easeOutBack: v--; return c * (v * v * ((s + 1) * v + s) + 1) + start;
 			case EaseType.easeInOutBack:
@@ -533,13 +511,6 @@ public class iTween : MonoBehaviour
 				if (v < 1) return c / 2 * (v * v * ((s + 1) * v - s)) + start;
 				v -= 2;
 				return c / 2 * (v * v * ((s + 1) * v + s) + 2) + start;
-			case EaseType.easeInElastic: v--; return -(c * Mathf.Pow(2, 10 * v) * Mathf.Sin((v - 0.075f) * (2 * Mathf.PI) / 0.3f)) + start;
-			case EaseType.easeOutElastic: return c * Mathf.Pow(2, -10 * v) * Mathf.Sin((v - 0.075f) * (2 * Mathf.PI) / 0.3f) + c + start;
-			case EaseType.easeInOutElastic:
-				v = v * 2 - 1;
-				if (v < 0) return -0.5f * (c * Mathf.Pow(2, 10 * v) * Mathf.Sin((v - 0.075f) * (2 * Mathf.PI) / 0.3f)) + start;
-				return c * Mathf.Pow(2, -10 * v) * Mathf.Sin((v - 0.075f) * (2 * Mathf.PI) / 0.3f) * 0.5f + c + start;
-			case EaseType.punch: return start + Punch(c, v);
 			default: return Mathf.Lerp(start, end, v);
 		}
 	}
