@@ -109,15 +109,6 @@ public static class Driver
 		return !Engine.QuitRequested;
 	}
 
-	/// <summary>Runs n frames without sleeping (tests).</summary>
-	public static void Frames(int n)
-	{
-		for (int i = 0; i < n; i++)
-		{
-			Engine.Step();
-		}
-	}
-
 	static void Step(bool realTime)
 	{
 		Engine.Step();

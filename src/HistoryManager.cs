@@ -113,7 +113,7 @@ public class HistoryManager : MonoBehaviour
         int itemCount = 0;
 
         // Each set starts with every opponent seen, whatever the match type. The second loop
-        // removes an opponent on first use, so only the newest Battle and the newest TimeAttack
+        // removes an opponent on first use, so only the newest Battle and the newest Challenge
         // result per opponent are shown.
         List<string> usedIDsBattle = new List<string>();
         List<string> usedIDsClassic = new List<string>();
@@ -169,7 +169,7 @@ public class HistoryManager : MonoBehaviour
 
         int _numberOfInvitesAdded = 0;
 
-        // Real time invites belong to the Battle filter and turn based invites to the TimeAttack
+        // Real time invites belong to the Battle filter and turn based invites to the Challenge
         // filter; any other invitation type passes every filter.
         foreach (GP_Invite invitation in GameState.Instance.PendingInvitations)
         {

@@ -67,7 +67,7 @@ public class InviteItemData : MonoBehaviour
 
         invitation = invite;
 
-        // Any team other than Maya loads the avatar with the Aztec fallback.
+        // Any team other than Maya loads the avatar with the Native fallback.
         StartCoroutine(Helpers.LoadImage(avatar, Helpers.CorrectHighResURL(invite.Participant.HiResImageUrl), GameState.Instance.CurrentTeam == GameState.Team.Maya ? GameState.Team.Maya : GameState.Team.Native));
         avatar.enabled = true;
     }

@@ -48,11 +48,6 @@ public class PowerUp
 
 		PowerUp powerUp = new PowerUp();
 		powerUp.PowerType = types[Helpers.PowerUpRandom.Next(types.Length)];
-		// Time and Plopp last for the next round too; the others act once.
-		if (powerUp.PowerType == PowerUpType.Time || powerUp.PowerType == PowerUpType.Plopp)
-		{
-			powerUp.RoundsActive = 1;
-		}
 		return powerUp;
 	}
 }

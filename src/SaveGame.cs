@@ -89,7 +89,6 @@ public class SaveGame
 	public JSONObject GetJSON()
 	{
 		JSONObject data = new JSONObject();
-		data.AddField("version", 1);
 		data.AddField("currentTeam", (int)CurrentTeam);
 		data.AddField("currentLevel", CurrentLevel);
 		data.AddField("currentPointsInThisRound", CurrentPointsInThisRound);

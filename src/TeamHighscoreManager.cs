@@ -19,9 +19,6 @@ public static class TeamHighscoreManager
 	/// </summary>
 	public static void IncreaseTeamHighscoreBy(int amount, GameState.Team team)
 	{
-		if (team == GameState.Team.None)
-			return;
-
 		string playerId = string.Empty;
 		if (GooglePlayManager.instance.player != null)
 			playerId = GooglePlayManager.instance.player.playerId;
@@ -32,9 +29,6 @@ public static class TeamHighscoreManager
 		PlayerPrefs.Save();
 
 		DebugController.Log("Team highscore " + team + ": " + total);
-
-		if (LeaderboardController.Instance == null)
-			return;
 
 		string leaderboardId = team == GameState.Team.Maya ? LeaderboardController.Instance.MayaLeaderboardId : LeaderboardController.Instance.NativeLeaderboardId;
 		SA_Singleton<GooglePlayManager>.instance.SubmitScoreById(leaderboardId, total);

@@ -4,7 +4,7 @@ using System.Text.RegularExpressions;
 using Xunit;
 
 // Offline mode and reconnect, options, local notifications, the back key, ads and analytics, and
-// the cloud save across starts (issues 15 and 7).
+// the cloud save across starts.
 public class AppTests
 {
 	// A player who chose a tribe and skipped the first tutorial: on the main menu, online.
@@ -61,6 +61,7 @@ public class AppTests
 
 		var game = new GameProcess("--offline", "--player", "p1", "--name", "Alice", "--data", data);
 		string paused = game.Run("wait 8", "pause", "resume", "wait 1");
+		File.Delete(Path.Combine(data, "playerprefs.json"));
 		game.Run("quit");
 
 		// Notifications off: a pause schedules nothing.

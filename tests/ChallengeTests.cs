@@ -124,7 +124,7 @@ public class ChallengeTests
 		string data = GameProcess.NewDataFolder();
 		DateTime pst = PstNow;
 		SeedScore(data, BoardId(pst), "p2", "Bob Stone", 30 * 100000000000000L + Tower, DateTime.UtcNow);
-		SeedScore(data, BoardId(pst.AddDays(-1)), "p2", "Bob Stone", 40 * 100000000000000L + Tower, DateTime.UtcNow.AddDays(-1));
+		SeedScore(data, BoardId(pst.AddDays(-1)), "p2", "Bob Stone", 40 * 100000000000000L + Tower, DateTime.UtcNow);
 		SeedScore(data, BoardId(pst), "p9", "Zed", 50 * 100000000000000L + Tower, DateTime.UtcNow, friend: false);
 		var game = NewPlayerAtMenu("p1", "Alice", data);
 
@@ -143,16 +143,13 @@ public class ChallengeTests
 
 		Assert.Contains("PlayerName: \"Zed\"", game.Run("press HighscoreManager.ActionShowGlobalHighscore", "wait 8", "show"));
 
-		if (pst.DayOfWeek != DayOfWeek.Sunday)
-		{
-			// A past day shows its weekday and the leader's tower, the frozen spider at the bottom.
-			string yesterday = game.Run("press HighscoreManager.ActionShowLocalHighscore", "wait 3",
-				"press HighscoreManager.OnPrevDayButtonClickHandler", "wait 8", "show");
-			Assert.Contains("dayText: \"" + pst.AddDays(-1).DayOfWeek + "\"", yesterday);
-			Assert.Contains("Score: \"40 s\"", yesterday);
-			Assert.Contains("tower Right: Spider_Rig(0) Hippo_Rig(15) Hippo_Rig(15) Giraffe_Rig(14) Bear_Rig(11) Wolf_Rig(8)", yesterday);
-			Assert.Contains("Score: \"30 s\"", game.Run("press HighscoreManager.OnNextDayButtonClickHandler", "wait 8", "show"));
-		}
+		// A past day shows its weekday and the leader's tower, the frozen spider at the bottom.
+		string yesterday = game.Run("press HighscoreManager.ActionShowLocalHighscore", "wait 3",
+			"press HighscoreManager.OnPrevDayButtonClickHandler", "wait 8", "show");
+		Assert.Contains("dayText: \"" + pst.AddDays(-1).DayOfWeek + "\"", yesterday);
+		Assert.Contains("Score: \"40 s\"", yesterday);
+		Assert.Contains("tower Right: Spider_Rig(0) Hippo_Rig(15) Hippo_Rig(15) Giraffe_Rig(14) Bear_Rig(11) Wolf_Rig(8)", yesterday);
+		Assert.Contains("Score: \"30 s\"", game.Run("press HighscoreManager.OnNextDayButtonClickHandler", "wait 8", "show"));
 
 		Assert.Contains("screen Menu,", game.Run("back", "wait 2", "show"));
 	}
@@ -161,12 +158,9 @@ public class ChallengeTests
 	public void YesterdaysWinnerInTheNewsfeedOpensYesterdaysBoard()
 	{
 		DateTime pst = PstNow;
-		if (pst.DayOfWeek == DayOfWeek.Sunday)
-			return; // yesterday's board is last week's, which the weekly span leaves out
-
 		string data = GameProcess.NewDataFolder();
-		SeedScore(data, BoardId(pst.AddDays(-1)), "p2", "Bob", 40 * 100000000000000L + Tower, DateTime.UtcNow.AddDays(-1));
-		SeedScore(data, BoardId(pst.AddDays(-1)), "p3", "Carol", 50 * 100000000000000L + Tower, DateTime.UtcNow.AddDays(-1));
+		SeedScore(data, BoardId(pst.AddDays(-1)), "p2", "Bob", 40 * 100000000000000L + Tower, DateTime.UtcNow);
+		SeedScore(data, BoardId(pst.AddDays(-1)), "p3", "Carol", 50 * 100000000000000L + Tower, DateTime.UtcNow);
 		var game = NewPlayerAtMenu("p1", "Alice", data);
 
 		Assert.Contains("challengerText: \"Bob won yesterday's daily challenge!\"", game.Run("press GUIManager.OpenNewsfeed", "wait 3", "show"));

@@ -25,6 +25,7 @@ public class TutorialTests
 	public void FirstStartSavesTheChangedTribeAndStartsTheMatchGame()
 	{
 		string before = game.Run("wait 8", "show");
+		Assert.Contains("signed in p1 (Alice)", before);
 		Assert.Contains("p1 has 0 saved game(s)", before);
 		Assert.Contains("screen ChooseTribe", before);
 		Assert.Contains("\"Welcome! Choose your tribe.\"", before);

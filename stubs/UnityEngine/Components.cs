@@ -136,7 +136,7 @@ namespace UnityEngine
 			{
 				return true;
 			}
-			// after Stop the particles already emitted live out their lifetime
+			// a system that does not loop lives for its duration and its particles' lifetime
 			return Time.timeAsDouble < playStart + m_Duration + m_StartLifetime;
 		}
 	}
