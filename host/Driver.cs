@@ -34,8 +34,10 @@ public static class Driver
 		{
 			GooglePlayServer.DataFolder = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "totem");
 		}
-		System.IO.Directory.CreateDirectory(GooglePlayServer.DataFolder);
-		Application.persistentDataPath = GooglePlayServer.DataFolder;
+		// PlayerPrefs belong to a device: each signed-in player's are kept in a folder of its own.
+		Application.persistentDataPath = string.IsNullOrEmpty(GooglePlayServer.PlayerId) ? GooglePlayServer.DataFolder
+			: System.IO.Path.Combine(GooglePlayServer.DataFolder, "devices", GooglePlayServer.PlayerId);
+		System.IO.Directory.CreateDirectory(Application.persistentDataPath);
 		// The game is played in landscape: the boards span x -4..3.5 and the towers stand at x ±5.55.
 		Screen.width = 1920;
 		Screen.height = 1080;

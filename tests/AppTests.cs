@@ -56,17 +56,18 @@ public class AppTests
 	public void OptionsAreReadAtStartAndWrittenBackOnQuit()
 	{
 		string data = GameProcess.NewDataFolder();
+		string prefs = Path.Combine(Directory.CreateDirectory(Path.Combine(data, "devices", "p1")).FullName, "playerprefs.json");
 		string options = "{\"Sound\":false,\"BatteryMode\":true,\"Language\":\"English\",\"Notifications\":false}";
-		File.WriteAllText(Path.Combine(data, "playerprefs.json"), "{\"Options\":" + System.Text.Json.JsonSerializer.Serialize(options) + "}");
+		File.WriteAllText(prefs, "{\"Options\":" + System.Text.Json.JsonSerializer.Serialize(options) + "}");
 
 		var game = new GameProcess("--offline", "--player", "p1", "--name", "Alice", "--data", data);
 		string paused = game.Run("wait 8", "pause", "resume", "wait 1");
-		File.Delete(Path.Combine(data, "playerprefs.json"));
+		File.Delete(prefs);
 		game.Run("quit");
 
 		// Notifications off: a pause schedules nothing.
 		Assert.DoesNotContain("scheduled", paused);
-		string stored = System.Text.Json.JsonDocument.Parse(File.ReadAllText(Path.Combine(data, "playerprefs.json"))).RootElement.GetProperty("Options").GetString();
+		string stored = System.Text.Json.JsonDocument.Parse(File.ReadAllText(prefs)).RootElement.GetProperty("Options").GetString();
 		Assert.Equal(options, stored);
 	}
 

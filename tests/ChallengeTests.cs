@@ -94,7 +94,7 @@ public class ChallengeTests
 		Assert.Equal(time, Helpers.GetChallengeTimeOfHighscore(score));
 		Assert.Equal(TowerLeft(result), Helpers.GetTotemInformationOfHighscore(score / 100));
 		Assert.Matches("p1 submitted score 6 to YOUR_(MAYA|NATIVE)_LEADERBOARD_ID", output);
-		Assert.Matches("\"TeamHighscore\\.(Maya|Native)\\.p1\":6", File.ReadAllText(Path.Combine(data, "playerprefs.json")));
+		Assert.Matches("\"TeamHighscore\\.(Maya|Native)\\.p1\":6", File.ReadAllText(Path.Combine(data, "devices", "p1", "playerprefs.json")));
 
 		// Back on the menu the button is locked and counts down to the next challenge, also after a restart.
 		Assert.Matches("ChallengeButton/notAvailable/timerText: \"\\d\\d:\\d\\d:\\d\\d\"", game.Run("press ResultScreenManager.ActionCloseScreen", "wait 2", "show"));

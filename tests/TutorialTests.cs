@@ -127,6 +127,26 @@ public class TutorialTests
 	}
 
 	[Fact]
+	public void WeightGameFromTheMenuTapsOnAndReachesItsResult()
+	{
+		StartMatchGame();
+		string weight = game.Run("back", "wait 1", "press TutorialResultScreenManager.ActionCloseScreen", "wait 2",
+			"press GUIManager.ActionStartWeightGame", "wait 2", "show");
+		Assert.Contains("screen WeightGame", weight);
+		Assert.Contains(" maskDialogCollider ", weight);
+
+		string counting = game.Run("press DialogTutorialMask.DialogTutorialMaskClicked", "wait 2",
+			"press WeightGameManager.ActionAddToLeftTotem", "wait 2", "press WeightGameManager.ActionAddToLeftTotem", "wait 2",
+			"press WeightGameManager.ActionAddToLeftTotem", "wait 2", "press WeightGameManager.ActionAddToTrash", "wait 0.5", "show");
+		Assert.Contains("side/counterText: \"5\"", counting);
+		Assert.DoesNotContain("counterText", game.Run("press WeightGameManager.ActionAddToLeftTotem", "show"));
+
+		string result = game.Run("wait 2", "press WeightGameManager.ActionAddToLeftTotem", "wait 2",
+			"press WeightGameManager.ActionAddToLeftTotem", "wait 3", "show");
+		Assert.Contains("resultText: \"Great! You sorted all the animals.\"", result);
+	}
+
+	[Fact]
 	public void CoachedFirstGameExplainsAndSavesTheTutorialAsPlayed()
 	{
 		StartMatchGame();
@@ -144,7 +164,7 @@ public class TutorialTests
 		Assert.DoesNotContain("LeftCounter", decision);
 
 		string powerUp = game.Run("press SortBordManager.ActionAddToLeftTrash", "wait 2", "show");
-		Assert.Contains("\"Your power bar is full: tap it to use your power-up!\"", powerUp);
+		Assert.Contains("\"This is your power bar: each animal you trash fills it. When it is full, tap it for a power-up!\"", powerUp);
 		Assert.Empty(Animals(powerUp));
 		Assert.Equal(10, Animals(game.Run("press DialogTutorialMask.DialogTutorialMaskClicked", "wait 1", "show")).Count);
 
