@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using System.Linq;
 using System.Text.RegularExpressions;
 using Xunit;
 
@@ -42,11 +41,6 @@ public class ChallengeTests
 		return int.Parse(Regex.Match(show, "ChallengeTimerText: \"(\\d+) s\"").Groups[1].Value);
 	}
 
-	static int[] TowerLeft(string show)
-	{
-		return Regex.Matches(Regex.Match(show, "tower Left:(.*)").Groups[1].Value, "\\((\\d+)\\)").Select(m => int.Parse(m.Groups[1].Value)).ToArray();
-	}
-
 	[Fact]
 	public void DailyChallengeCountsUpEndsAtSixScoresAndLocksTheButton()
 	{
@@ -76,9 +70,9 @@ public class ChallengeTests
 				output += game.Run("wait 0.5");
 				continue;
 			}
-			var tower = TowerLeft(show);
+			var tower = SortBoardGameTests.Tower(show, "Left");
 			int weight = int.Parse(match.Groups[1].Value);
-			bool place = tower.Length == 0 ? weight >= 5 && weight <= 9 : weight <= tower[^1] && weight >= tower[^1] - 2;
+			bool place = tower.Count == 0 ? weight >= 5 && weight <= 9 : weight <= tower[^1] && weight >= tower[^1] - 2;
 			string tap = "tap " + match.Groups[2].Value + " " + match.Groups[3].Value;
 			output += place ? game.Run(tap, "wait 6") : game.Run(tap, "wait 0.5", "press ChallengeBordManager.ActionAddToTrash", "wait 2.5");
 		}
@@ -92,7 +86,7 @@ public class ChallengeTests
 		Assert.True(submitted.Success, output);
 		long score = long.Parse(submitted.Groups[1].Value);
 		Assert.Equal(time, Helpers.GetChallengeTimeOfHighscore(score));
-		Assert.Equal(TowerLeft(result), Helpers.GetTotemInformationOfHighscore(score / 100));
+		Assert.Equal(SortBoardGameTests.Tower(result, "Left"), Helpers.GetTotemInformationOfHighscore(score / 100));
 		Assert.Matches("p1 submitted score 6 to YOUR_(MAYA|NATIVE)_LEADERBOARD_ID", output);
 		Assert.Matches("\"TeamHighscore\\.(Maya|Native)\\.p1\":6", File.ReadAllText(Path.Combine(data, "devices", "p1", "playerprefs.json")));
 

@@ -28,7 +28,7 @@ public class SortBoardGameTests
 			.Select(m => (m.Groups[1].Value, m.Groups[2].Value, int.Parse(m.Groups[3].Value), m.Groups[4].Success, m.Groups[5].Value)).ToList();
 	}
 
-	static List<int> Tower(string show, string side)
+	internal static List<int> Tower(string show, string side)
 	{
 		string line = Regex.Match(show, "^tower " + side + ":(.*)$", RegexOptions.Multiline).Groups[1].Value;
 		return Regex.Matches(line, @"\((\d+)\)").Select(m => int.Parse(m.Groups[1].Value)).ToList();
