@@ -63,7 +63,8 @@ public class ChallengeButton : MonoBehaviour
 
     void EnableButton()
     {
-        if (isChallengeDone)
+        // Until both the save game and server time are known, a connection leaves it locked.
+        if (isChallengeDone || !GameState.Instance.CurrentSaveGame.IsLoaded || !TimeController.Instance.ServerTimeIsAvailable)
             return;
 
         this.button.interactable = true;
@@ -166,10 +167,11 @@ public class ChallengeButton : MonoBehaviour
 
     void DecreaseTimer()
     {
-        currentPstTime = TimeController.Instance.CurrentServerPSTTime;
-
+        // The midnight after the previous tick, so the tick that passes it unlocks the challenge.
         DateTime endTime = new DateTime(currentPstTime.Year, currentPstTime.Month, currentPstTime.Day, 0, 0, 0);
         endTime = endTime.Add(new TimeSpan(1, 0, 0, 0));
+
+        currentPstTime = TimeController.Instance.CurrentServerPSTTime;
 
         DateTime daily = DateTime.Today + endTime.Subtract(currentPstTime);
 

@@ -177,6 +177,8 @@ public class DialogManager : MonoBehaviour {
 	}
 
 	private void ShowDialog() {
+		// A close still pending from the last dialog would hide this one, so it is stopped.
+		StopCoroutine("CloseDialog");
 		dialogMatch.SetActive(true);
 		if (OnDialogOpenClosed != null) {
 			OnDialogOpenClosed(true);
@@ -217,6 +219,7 @@ public class DialogManager : MonoBehaviour {
 		}
 	}
 	public void OpenNoFriendsDialog() {
+		StopCoroutine("CloseNoFriendsDialog");
 		dialogNoFriends.SetActive(true);
 		if (OnDialogOpenClosed != null) {
 			OnDialogOpenClosed(true);
@@ -236,19 +239,19 @@ public class DialogManager : MonoBehaviour {
 	}
 
 	public void ActionCloseNoFriends() {
-		StartCoroutine(CloseNoFriendsDialog());
+		StartCoroutine("CloseNoFriendsDialog");
 	}
 
 	public void ActionPlayNow() {
 		GooglePlayMultiplayerManager.Instance.CreateQuickGame(string.Empty);
 		AnalyticsController.Instance.LogEvent("NoFriendsDialog", "Button", "PlayNow", true);
-		StartCoroutine(CloseNoFriendsDialog());
+		StartCoroutine("CloseNoFriendsDialog");
 	}
 
 	public void ActionInvite() {
 		AnalyticsController.Instance.LogEvent("NoFriendsDialog", "Button", "Invite", true);
 		GUIManager.Instance.OpenShareIntent();
-		StartCoroutine(CloseNoFriendsDialog());
+		StartCoroutine("CloseNoFriendsDialog");
 	}
 	#endregion PUBLIC_METHODS
 
@@ -264,7 +267,7 @@ public class DialogManager : MonoBehaviour {
 	}
 
 	public void ActionCloseMatchDialog() {
-		StartCoroutine(CloseDialog());
+		StartCoroutine("CloseDialog");
 	}
 
 	/// <summary>

@@ -179,12 +179,14 @@ public class DialogTutorialMask : MonoBehaviour
 
 
     /// <summary>
-    /// Runs on every screen change. Pending HideDialog calls are cancelled first, so a timed
-    /// wrong-side hint cannot close a dialog that the new screen opens.
+    /// Runs on every screen change. Pending HideDialog and SetMaskForMatchGame calls are cancelled
+    /// first, so a timed wrong-side hint cannot close a dialog that the new screen opens, nor the
+    /// playground text open on a screen after the match screen.
     /// </summary>
     private void HandleOnGameScreenChanged(GameState.GameScreen currentScreen)
     {
         CancelInvoke("HideDialog");
+        CancelInvoke("SetMaskForMatchGame");
 
         if (hideIfNextScreenIsShown)
         {
@@ -226,7 +228,7 @@ public class DialogTutorialMask : MonoBehaviour
         }
         
         // Delayed by one second, so the playground text appears after the match screen has
-        // started. HandleOnGameScreenChanged does not cancel this Invoke.
+        // started. A screen change within that second cancels it above.
         if (currentScreen == GameState.GameScreen.MatchGame)
         {
             Invoke("SetMaskForMatchGame",1.0f);
@@ -234,8 +236,11 @@ public class DialogTutorialMask : MonoBehaviour
         
        
 
+        // The weight game starts only once its dialog is clicked away, so entering it starts the
+        // tutorial, also from the menu.
         if (currentScreen == GameState.GameScreen.WeightGame)
         {
+            isTutorialStarted = true;
             if (OnDialogTutorialMaskShown != null)
             {
                 OnDialogTutorialMaskShown(true);    
@@ -248,9 +253,8 @@ public class DialogTutorialMask : MonoBehaviour
 
         
         
-        // The intro and weight texts above are set before this check. For a screen reached outside
-        // the tutorial they are hidden again here, so only WaitingScreen depends on
-        // isTutorialStarted.
+        // The intro and weight screens start the tutorial above. For a screen reached outside the
+        // tutorial the dialog is hidden here, so only WaitingScreen depends on isTutorialStarted.
         if (!isTutorialStarted)
         {
             maskDialog.SetActive(false);

@@ -81,9 +81,9 @@ public class GameState : MonoBehaviour {
                 return;
             }
 
-            // This checks BannerViewBottom for null but calls Hide on BannerViewTop.
+            // The top banner of the result and waiting screens is hidden when they are left.
             if (currentScreen == GameScreen.Result || currentScreen == GameScreen.WaitingScreen) {
-                if (GoogleMobileAdsController.Instance != null && GoogleMobileAdsController.Instance.BannerViewBottom != null) {
+                if (GoogleMobileAdsController.Instance != null && GoogleMobileAdsController.Instance.BannerViewTop != null) {
                     GoogleMobileAdsController.Instance.BannerViewTop.Hide();
                 }
             }

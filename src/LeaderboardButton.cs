@@ -46,6 +46,9 @@ public class LeaderboardButton : MonoBehaviour
 
     void EnableButton()
     {
+        // A connection before the save game has loaded leaves the button disabled.
+        if (!GameState.Instance.CurrentSaveGame.IsLoaded)
+            return;
         this.button.interactable = true;
         // The canvas group alpha follows the button's own colour alpha, so the whole group fades
         // along with the button.

@@ -166,13 +166,15 @@ public class BattleTests
 		string dialog = b.Run("wait 1", "show");
 		Assert.Contains("dialogMatch/textPlayerName: \"Alice\"", dialog);
 		Assert.Contains("challenged you to a match!", dialog);
-		b.Run("press DialogManager.ActionDeclineMatch", "wait 1");
+		b.Run("press DialogManager.ActionDeclineMatch");
 		string declined = a.Run("wait 1", "show");
 		Assert.Contains("Your opponent declined the invitation.", declined);
 		Assert.Contains("screen Menu,", declined);
 
+		// The next invite reaches Bob while the declined dialog is still closing: it stays open.
 		a.Run("press GooglePlayMultiplayerManager.CreateWithInvitationScreen", "wait 1");
-		b.Run("wait 1", "press DialogManager.ActionAcceptMatch", "wait 1");
+		Assert.Contains("dialogMatch/textPlayerName: \"Alice\"", b.Run("wait 1", "show"));
+		b.Run("press DialogManager.ActionAcceptMatch", "wait 1");
 		Both(a, b, 6);
 		Assert.Contains("board SortBordManager", a.Run("show"));
 		Assert.Contains("other player Alice (p1", b.Run("show"));

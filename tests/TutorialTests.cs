@@ -134,6 +134,7 @@ public class TutorialTests
 			"press GUIManager.ActionStartWeightGame", "wait 2", "show");
 		Assert.Contains("screen WeightGame", weight);
 		Assert.Contains(" maskDialogCollider ", weight);
+		Assert.Contains("\"Light animals go to the left, heavy animals go to the right.\"", weight);
 
 		string counting = game.Run("press DialogTutorialMask.DialogTutorialMaskClicked", "wait 2",
 			"press WeightGameManager.ActionAddToLeftTotem", "wait 2", "press WeightGameManager.ActionAddToLeftTotem", "wait 2",
@@ -144,6 +145,15 @@ public class TutorialTests
 		string result = game.Run("wait 2", "press WeightGameManager.ActionAddToLeftTotem", "wait 2",
 			"press WeightGameManager.ActionAddToLeftTotem", "wait 3", "show");
 		Assert.Contains("resultText: \"Great! You sorted all the animals.\"", result);
+	}
+
+	[Fact]
+	public void MatchGameLeftAtOnceShowsNoPlaygroundTextAfterwards()
+	{
+		string result = game.Run("wait 8", "press SetTribe.ActionChooseTeam", "wait 0.3", "back", "wait 2", "show");
+		Assert.Contains("screen TutorialResult", result);
+		Assert.DoesNotContain("This is the playground", result);
+		Assert.DoesNotContain("maskDialogCollider", result);
 	}
 
 	[Fact]
