@@ -91,6 +91,8 @@ public class HighscoreManager : MonoBehaviour
 
 	private int actualLeaderboardDayIncrement;
 
+	private int requestsInFlight;
+
 	public void LoadScore(GPCollectionType collectionType)
 	{
 		if (!this.requestIsPending)
@@ -101,10 +103,9 @@ public class HighscoreManager : MonoBehaviour
 			this.ClearHighscoreList();
 			this.waitingSpinner.SetActive(true);
 			DateTime currentServerPSTTime = TimeController.Instance.CurrentServerPSTTime;
-			// The day offset is zero or negative, so with Sunday as 0 the sum can go below zero;
-			// C# remainder keeps the sign, and a negative value cast to DayOfWeek is not a named
-			// day.
-			string leaderboardIdByDay = LeaderboardController.Instance.GetLeaderboardIdByDay((DayOfWeek)(((int)(currentServerPSTTime.DayOfWeek + this.actualLeaderboardDayIncrement) % 7)));
+			// The day offset is zero or negative; AddDays turns it into the weekday it lands on.
+			string leaderboardIdByDay = LeaderboardController.Instance.GetLeaderboardIdByDay(currentServerPSTTime.AddDays((double)this.actualLeaderboardDayIncrement).DayOfWeek);
+			this.requestsInFlight++;
 			GooglePlayManager.instance.LoadTopScores(leaderboardIdByDay, this.displayTime, collectionType, 10);
 		}
 	}
@@ -127,12 +128,13 @@ public class HighscoreManager : MonoBehaviour
 			}
 			else
 			{
-				// On Sunday this gives -1, which the remainder keeps as -1 rather than Saturday.
-				empty = LeaderboardController.Instance.GetLeaderboardIdByDay((DayOfWeek)((int)(currentServerPSTTime.DayOfWeek - 1) % 7));
+				// On Sunday this gives Saturday.
+				empty = LeaderboardController.Instance.GetLeaderboardIdByDay(currentServerPSTTime.AddDays(-1.0).DayOfWeek);
 				this.actualLeaderboardDayIncrement = -1;
 				LeaderboardController.Instance.CurrentLeaderboardTimeSpan = LeaderboardController.LeaderboardTimeSpan.Today;
 			}
 			this.waitingSpinner.SetActive(true);
+			this.requestsInFlight++;
 			GooglePlayManager.instance.LoadTopScores(empty, this.displayTime, this.displayCollection, 10);
 		}
 	}
@@ -193,9 +195,10 @@ public class HighscoreManager : MonoBehaviour
 		this.ClearHighscoreList();
 		this.waitingSpinner.SetActive(true);
 		DebugController.Log(" ### actualLeaderboardDayIncrement: " + this.actualLeaderboardDayIncrement, null);
-		// This path turns the offset into a weekday through AddDays, so a negative offset lands on
-		// a valid day, unlike the remainder form used elsewhere.
+		// The offset is turned into a weekday through AddDays, so a negative offset lands on a
+		// valid day.
 		string leaderboardIdByDay = LeaderboardController.Instance.GetLeaderboardIdByDay(TimeController.Instance.CurrentServerPSTTime.AddDays((double)this.actualLeaderboardDayIncrement).DayOfWeek);
+		this.requestsInFlight++;
 		GooglePlayManager.instance.LoadTopScores(leaderboardIdByDay, this.displayTime, this.displayCollection, 10);
 	}
 
@@ -362,6 +365,7 @@ public class HighscoreManager : MonoBehaviour
 		this.HideTitleUI();
 		this.actualLeaderboardDayIncrement = 0;
 		this.requestIsPending = false;
+		this.requestsInFlight = 0;
 		this.displayCollection = GPCollectionType.FRIENDS;
 		this.ShowLocalHighscore();
 	}
@@ -464,12 +468,18 @@ public class HighscoreManager : MonoBehaviour
 		{
 			return;
 		}
+		// A reply while a newer request is still out belongs to a request that was replaced (a
+		// day button tapped again before the reply came), so only the last reply is shown.
+		if (--this.requestsInFlight > 0)
+		{
+			return;
+		}
 		DebugController.Log("### ActionScoreRequestReceived in HighscoreManager", null);
 		DateTime currentServerPSTTime = TimeController.Instance.CurrentServerPSTTime;
-		DebugController.Log("###  day of week as int: " + (int)(currentServerPSTTime.DayOfWeek + this.actualLeaderboardDayIncrement) % 7, null);
-		// Works out the board id again from the day offset, so the offset must not change between
-		// the request and this callback.
-		string leaderboardIdByDay = LeaderboardController.Instance.GetLeaderboardIdByDay((DayOfWeek)(((int)(currentServerPSTTime.DayOfWeek + this.actualLeaderboardDayIncrement) % 7)));
+		DebugController.Log("###  day of week as int: " + (int)currentServerPSTTime.AddDays((double)this.actualLeaderboardDayIncrement).DayOfWeek, null);
+		// Works out the board id again from the day offset, which is the newest request's, since
+		// the replies to the requests it replaced were skipped above.
+		string leaderboardIdByDay = LeaderboardController.Instance.GetLeaderboardIdByDay(currentServerPSTTime.AddDays((double)this.actualLeaderboardDayIncrement).DayOfWeek);
 		DebugController.Log("### leaderboardId: " + leaderboardIdByDay, null);
 		this.loadedLeaderBoard = GooglePlayManager.instance.GetLeaderBoard(leaderboardIdByDay);
 		if (this.loadedLeaderBoard == null)

@@ -143,6 +143,11 @@ public class ChallengeTests
 		Assert.Contains("dayText: \"" + pst.AddDays(-1).DayOfWeek + "\"", yesterday);
 		Assert.Contains("Score: \"40 s\"", yesterday);
 		Assert.Contains("tower Right: Spider_Rig(0) Hippo_Rig(15) Hippo_Rig(15) Giraffe_Rig(14) Bear_Rig(11) Wolf_Rig(8)", yesterday);
+
+		// Next and back again before the first reply: only the last reply, yesterday's new score, is shown.
+		SeedScore(data, BoardId(pst.AddDays(-1)), "p3", "Carol", 35 * 100000000000000L + Tower, DateTime.UtcNow);
+		Assert.Contains("Score: \"35 s\"", game.Run("press HighscoreManager.OnNextDayButtonClickHandler",
+			"press HighscoreManager.OnPrevDayButtonClickHandler", "wait 8", "show"));
 		Assert.Contains("Score: \"30 s\"", game.Run("press HighscoreManager.OnNextDayButtonClickHandler", "wait 8", "show"));
 
 		Assert.Contains("screen Menu,", game.Run("back", "wait 2", "show"));
