@@ -211,6 +211,8 @@ public class GoogleSavedGames : MonoBehaviour
         }
         else
         {
+            // A new save starts with no play time, counted from now.
+            timeWhenSaveGameWasLoaded = DateTime.Now;
             saveGameLoaded = true;
         }
 

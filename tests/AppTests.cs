@@ -163,6 +163,9 @@ public class AppTests
 		PlayToTheEnd(game);
 		string first = game.Run("wait 8", "press ResultScreenManager.ActionCloseScreen", "wait 3", "show");
 		game.Run("quit");
+		// A new player's save counts play time from the first start, not from year 1.
+		string snapshot = File.ReadAllText(Path.Combine(data, "saves", "p1", "totemtower_12.json"));
+		Assert.InRange(long.Parse(Regex.Match(snapshot, "\"playedTime\":(\\d+)").Groups[1].Value), 0, TimeSpan.TicksPerHour);
 
 		string next = new GameProcess(Args(data, new string[0])).Run("wait 8", "show", "press GUIManager.OpenScreenMultiplayer", "wait 2", "show");
 
