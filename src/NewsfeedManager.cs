@@ -56,7 +56,9 @@ public class NewsfeedManager : MonoBehaviour
 
     GoogleSavedGames.OnSaveGameLoaded += HandleOnSaveGameLoaded;
 
-    Refresh();
+    // Without GameState the feed is built later, when the invitations are loaded.
+    if (GameState.Instance != null)
+      Refresh();
   }
 
   private void OnDisable()

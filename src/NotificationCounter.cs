@@ -36,7 +36,9 @@ public class NotificationCounter : MonoBehaviour
     if (GameState.Instance != null && GameState.Instance.CurrentSaveGame != null)
       HandleOnSaveGameLoaded(GameState.Instance.CurrentSaveGame);
 
-    RefreshNotificationCounter();
+    // Without GameState the badge is counted later, when the game state changes or invitations load.
+    if (GameState.Instance != null && GameState.Instance.CurrentSaveGame != null)
+      RefreshNotificationCounter();
   }
 
   private void OnDisable()
