@@ -26,6 +26,11 @@ public class LocalNotificationController : MonoBehaviour
         SA_Singleton<AndroidNotificationManager>.instance.OnNotificationIdLoaded += OnNotificationIdLoaded;
     }
 
+    void OnDisable()
+    {
+        SA_Singleton<AndroidNotificationManager>.instance.OnNotificationIdLoaded -= OnNotificationIdLoaded;
+    }
+
     private void OnNotificationIdLoaded(int notificationid)
     {
         // An id of -1 means the app was not opened from a notification, so only real notification
@@ -125,10 +130,8 @@ public class LocalNotificationController : MonoBehaviour
 
         int minutesToTimeOfDay;
 
-        // The comparison uses whole hours only, so at 18:45 with a target of 18:30 this branch is
-        // still taken and the result can be negative, e.g. -15 minutes when not within the
-        // 20-minute window.
-        if (notificationTimeOfDay.Hours >= currentTimeOfDay.Hours) {
+        // A target later today (or now) is taken today unless it is within 20 minutes of now.
+        if (notificationTimeOfDay.TotalMinutes >= currentTimeOfDay.TotalMinutes) {
             if (notificationTimeOfDay.TotalMinutes > currentTimeOfDay.TotalMinutes - 20 && notificationTimeOfDay.TotalMinutes < currentTimeOfDay.TotalMinutes + 20) {
                 // We know there is a little time left between the daily challenge and notification and don't want an overlap
                 minutesToTimeOfDay = (int)difference.TotalMinutes + day * 24 * 60;
@@ -136,7 +139,7 @@ public class LocalNotificationController : MonoBehaviour
                 minutesToTimeOfDay = (int)difference.TotalMinutes + (day - 1) * 24 * 60;
             }
         } else {
-            // Target hour already passed: e.g. at 20:00 for 18:30, difference is -90 and day 1
+            // Target time already passed: e.g. at 20:00 for 18:30, difference is -90 and day 1
             // adds 1440, giving 1350 minutes.
             minutesToTimeOfDay = (int)difference.TotalMinutes + day * 24 * 60;
         }

@@ -52,8 +52,8 @@ public class MainMenuScreen : MonoBehaviour
 
     void Awake()
     {
-        // Subscribed in Awake and never removed, so language changes relabel the buttons even
-        // while the menu is disabled.
+        // Subscribed in Awake and removed in OnDestroy, so language changes relabel the buttons
+        // even while the menu is disabled.
         LocalizationManager.OnLocalizeEvent += this.Localize;
     }
     void OnEnable()
@@ -81,6 +81,11 @@ public class MainMenuScreen : MonoBehaviour
     {
         GooglePlayConnection.ActionPlayerConnected -= EnableOnlineButtons;
         GooglePlayConnection.ActionPlayerDisconnected -= DisableOnlineButtons;
+    }
+
+    void OnDestroy()
+    {
+        LocalizationManager.OnLocalizeEvent -= this.Localize;
     }
 
     void Localize()
