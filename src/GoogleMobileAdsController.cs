@@ -54,7 +54,12 @@ public class GoogleMobileAdsController : MonoBehaviour {
 
         string interstitialID = "YOUR_INTERSTITIAL_AD_UNIT_ID";
 
-        // An interstitial can be shown only once, so a new one is created and loaded each time.
+        // An interstitial can be shown only once, so a new one is created and loaded each time;
+        // the one it replaces is released.
+        if (interstitial != null) {
+            interstitial.AdClosed -= HandleInterstitialClosed;
+            interstitial.Destroy();
+        }
         interstitial = new InterstitialAd(interstitialID);
 
         interstitial.AdClosed += HandleInterstitialClosed;

@@ -120,6 +120,8 @@ public static class Helpers
 
                 playerAvatarSprite.sprite = temp_sprite;
             }
+            // The sprite keeps its texture; the request itself is released.
+            wwwRequestUserAvatar.Dispose();
         }
         else
         {
@@ -159,6 +161,8 @@ public static class Helpers
 
                 playerAvatarSprite.sprite = temp_sprite;
             }
+            // The sprite keeps its texture; the request itself is released.
+            wwwRequestUserAvatar.Dispose();
         }
         else
         {
@@ -353,6 +357,10 @@ public static class Helpers
         // Replaces the "1.0" default with the package versionName; the Android calls here have no
         // exception handling.
         version = pInfo.Get<string>("versionName");
+        pInfo.Dispose();
+        pm.Dispose();
+        playerActivity.Dispose();
+        jcPlayer.Dispose();
 
         return version;
     }

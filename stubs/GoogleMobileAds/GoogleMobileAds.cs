@@ -141,5 +141,11 @@ namespace GoogleMobileAds.Api
 			if (AdClosed != null)
 				AdClosed(this, EventArgs.Empty);
 		}
+
+		public void Destroy()
+		{
+			loaded = false;
+			Console.WriteLine("[Ads] interstitial destroyed");
+		}
 	}
 }
