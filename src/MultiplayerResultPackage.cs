@@ -1,3 +1,5 @@
+using System.Globalization;
+
 public class MultiplayerResultPackage
 {
     public int PlayerTotemCount = 0;
@@ -21,13 +23,13 @@ public class MultiplayerResultPackage
         {
             // Reaction times travel as strings; a field that fails to parse leaves the double at
             // 0, not at its default of 100.
-            double.TryParse(playerReactionTimeJson.str, out PlayerReactionTime);
+            double.TryParse(playerReactionTimeJson.str, NumberStyles.Float, CultureInfo.InvariantCulture, out PlayerReactionTime);
         }
 
         JSONObject otherPlayerReactionTimeJson = jsonData.GetField("otherPlayerReactionTime");
         if (otherPlayerReactionTimeJson != null)
         {
-            double.TryParse(otherPlayerReactionTimeJson.str, out OtherPlayerReactionTime);
+            double.TryParse(otherPlayerReactionTimeJson.str, NumberStyles.Float, CultureInfo.InvariantCulture, out OtherPlayerReactionTime);
         }
     }
 
@@ -38,10 +40,9 @@ public class MultiplayerResultPackage
         data.AddField("otherPlayerTime", OtherPlayerTime);
         data.AddField("playerTotemCount", PlayerTotemCount);
         data.AddField("otherPlayerTotemCount", OtherPlayerTotemCount);
-        // ToString uses the current culture, so a comma decimal separator on one device may not
-        // parse on another.
-        data.AddField("playerReactionTime", PlayerReactionTime.ToString());
-        data.AddField("otherPlayerReactionTime", OtherPlayerReactionTime.ToString());
+        // Written and read in the invariant culture, so devices with other decimal separators agree.
+        data.AddField("playerReactionTime", PlayerReactionTime.ToString(CultureInfo.InvariantCulture));
+        data.AddField("otherPlayerReactionTime", OtherPlayerReactionTime.ToString(CultureInfo.InvariantCulture));
 
         return data;
     }

@@ -59,6 +59,10 @@ public class ResultScreenManager : MonoBehaviour
 
     private MultiplayerTBMFinalPackage tbmPackage;
     
+    // True while a result is shown again from history or a notification; its point was given the
+    // first time.
+    private bool isResultSeenBefore;
+    
     private int rematchCount = 0;
     
     public void RequestRematch()
@@ -227,6 +231,9 @@ public class ResultScreenManager : MonoBehaviour
     // next action depends on where result dialog was called from
     public void ActionNextOpponent()
     {
+        // As on close, the result animation or replay must not go on into the next game.
+        StopAllCoroutines();
+        
         if (OnResultScreenOpened != null)
             OnResultScreenOpened(false);
         
@@ -259,6 +266,8 @@ public class ResultScreenManager : MonoBehaviour
         // to trigger analytics duration RematchTime 
         byte[] data = System.BitConverter.GetBytes(500);
         SA_Singleton<GooglePlayRTM>.instance.SendDataToAll(data, GP_RTM_PackageType.RELIABLE);
+        
+        StopAllCoroutines();
         
         if (OnResultScreenOpened != null)
             OnResultScreenOpened(false);
@@ -358,11 +367,10 @@ public class ResultScreenManager : MonoBehaviour
                fromScreen == GameState.GameScreen.NetworkRealTimeMultiplayer || 
                fromScreen == GameState.GameScreen.BotGame)
            {
-               if (sideWhoWon == AnimalPlayerSide.Side.Left)
+               if (sideWhoWon == AnimalPlayerSide.Side.Left && !isResultSeenBefore)
                {
-                   // Points are only added for a Left win in the network or bot modes. This runs
-                   // once per ShowScore sequence, so opening the result screen again adds the
-                   // point again.
+                   // Points are only added for a Left win in the network or bot modes, and only
+                   // the first time a result is shown.
                    GameState.Instance.CurrentPointsInThisRound++;
                }
            }
@@ -398,12 +406,14 @@ public class ResultScreenManager : MonoBehaviour
         buttonNextOpponent.SetActive(true);
         buttonRematch.GetComponent<Button>().interactable = true;
         buttonDailyHighscore.SetActive(false);
+        leftSide.SetActive(true);
+        rightSide.SetActive(true);
     }
     
     private IEnumerator PlayAnimateResultScreen(AnimalPlayerSide.Side sideWhoWon, GameState.GameScreen fromScreen)
     {
-        // Every open starts from a hidden dialog with the default buttons shown, before any mode
-        // hides or shows its own buttons.
+        // Every open starts from a hidden dialog with the default buttons and both side panels
+        // shown, before any mode hides or shows its own.
         ResetDialog();
         
         switch (fromScreen)
@@ -704,6 +714,7 @@ public class ResultScreenManager : MonoBehaviour
         
         LogAnalyticsTimedEvent(GameState.Instance.CurrentScreen);
 
+        isResultSeenBefore = false;
         OpenScreen(sideWhoWon, GameState.Instance.CurrentScreen, resultPackage);
     }
     
@@ -749,6 +760,7 @@ public class ResultScreenManager : MonoBehaviour
 
         // This marks the result as seen before the screen opens, so the notification is not
         // offered again.
+        isResultSeenBefore = matchResult.IsResultSeen;
         matchResult.IsResultSeen = true;
 
         GameState.Instance.OtherPlayer = matchResult.OtherPlayer;

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Text.RegularExpressions;
 using Xunit;
@@ -62,7 +63,7 @@ public class TurnBasedTests
 
 	static string Time(string output, string side)
 	{
-		return Regex.Match(output.Substring(output.LastIndexOf("screen Result,")), side + "TimeText: \"(\\d+) s\"").Groups[1].Value;
+		return Regex.Match(output.Substring(output.LastIndexOf("screen Result,")), side + "TimeText: \"([\\d.]+) s\"").Groups[1].Value;
 	}
 
 	[Fact]
@@ -111,8 +112,12 @@ public class TurnBasedTests
 		var alice = AtMenu(data, "p1", "Alice");
 		var bob = AtMenu(data, "p2", "Bob");
 
-		// Quick challenge: the match waits for any opponent, whose quick challenge joins it.
+		// Quick challenge: the match waits for any opponent, whose quick challenge joins it. Alice's
+		// device writes decimals with a comma.
+		var culture = CultureInfo.CurrentCulture;
+		CultureInfo.CurrentCulture = new CultureInfo("de-DE");
 		string run = alice.Run("press GooglePlayMultiplayerManager.CreateChallengeQuickPlayerGame", "wait 8") + Play(alice);
+		CultureInfo.CurrentCulture = culture;
 		Assert.Contains("next: an auto-matched opponent", run);
 		string aliceTime = Time(run, "Left");
 
@@ -127,6 +132,7 @@ public class TurnBasedTests
 		Assert.Contains("scoreText: \"0 - 1\"", result);
 		Assert.Contains("LeftTimeText: \"600 s\"", result);
 		Assert.Contains("RightTimeText: \"" + aliceTime + " s\"", result);
+		Assert.Contains("RightReactionTimeText: \"" + Time(run, "LeftReaction") + " s\"", result);
 		Assert.Equal(Line(run, "tower Left:").Substring("tower Left:".Length), Line(result, "tower Right:").Substring("tower Right:".Length));
 		Assert.Contains("p2 finished match", answer);
 
@@ -172,6 +178,35 @@ public class TurnBasedTests
 		string known = alice.Run("press ResultScreenManager.ActionCloseScreen", "wait 2", "press GUIManager.OpenScreenMultiplayer", "wait 1", "show");
 		Assert.Contains("ResultItem(Clone)/scoreText: \"1 - 0\"", known);
 		Assert.Contains("eventDescriptionText: \"You beat Bob", known);
+	}
+
+	// Two challenges that Bob loses. The newer result, seen from the newsfeed, gives its point (a rank
+	// up); the older one's notice still marks it new in the history, and seen again from there it
+	// gives none. Next opponent during its tower replay leaves the towers of the new search empty.
+	[Fact]
+	public void AResultSeenAgainGivesNoPointAndNextOpponentStopsItsReplay()
+	{
+		string data = GameProcess.NewDataFolder();
+		var alice = AtMenu(data, "p1", "Alice");
+		var bob = AtMenu(data, "p2", "Bob");
+		for (int i = 0; i < 2; i++)
+		{
+			string run = alice.Run("press GooglePlayMultiplayerManager.CreateChallengeQuickPlayerGame", "wait 8") + Play(alice);
+			AnswerSlowly(bob, Time(run, "Left"), "press GooglePlayMultiplayerManager.CreateChallengeQuickPlayerGame");
+			bob.Run("press ResultScreenManager.ActionCloseScreen", "wait 2");
+			alice.Run("wait 2", "press ResultScreenManager.ActionCloseScreen", "wait 2");
+		}
+
+		string seen = alice.Run("press GUIManager.OpenNewsfeed", "wait 2", "press ResultNotificationItemData.ResultNotificationClickedAction", "wait 5.5", "show");
+		string next = alice.Run("press ResultScreenManager.ActionNextOpponent", "wait 2.5", "show");
+		Assert.Contains("level 1, points 0", seen);
+		Assert.Contains("screen WaitingScreen", next);
+		Assert.Contains("tower Left:\n", next.Replace("\r", ""));
+		Assert.Contains("tower Right:\n", next.Replace("\r", ""));
+
+		string again = alice.Run("back", "wait 2", "press GUIManager.OpenScreenMultiplayer", "wait 1", "press HistoryItem.ActionOnClick", "wait 6", "show");
+		Assert.Contains("resultText: \"You win!\"", again);
+		Assert.Contains("level 1, points 0", again);
 	}
 
 	[Fact]
