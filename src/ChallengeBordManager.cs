@@ -95,10 +95,11 @@ public class ChallengeBordManager : DefaultBoard
         // Save time for chanllenge with other player
         if (powerUp.PlayerSide == AnimalPlayerSide.Side.Left)
         {
-            // Left is this player; any other side is recorded as the opponent's use.
+            // Left is this player; any other side is recorded as the opponent's use, unless it is
+            // the opponent's replayed record, which OnEnable has already copied.
             TimePowerUpUsedByPlayer.Add(new Tuple<int, int>(challengeTimerValue, (int)(powerUp.PowerType)));
         }
-        else
+        else if (CurrentPlayMode != PlayMode.ChallengedByOtherPlayer)
         {
             TimePowerUpUsedByOtherPlayer.Add(new Tuple<int, int>(challengeTimerValue, (int)(powerUp.PowerType)));
         }

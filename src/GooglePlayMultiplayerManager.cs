@@ -260,10 +260,12 @@ public class GooglePlayMultiplayerManager : MonoBehaviour {
 		GooglePlayTBM.ActionMatchesResultLoaded -= HandleActionMatchesResultLoaded;
 		GooglePlayConnection.ActionPlayerConnected -= OnPlayerConnected;
 		GooglePlayConnection.ActionPlayerDisconnected -= OnPlayerDisconnected;
+		GooglePlayConnection.ActionConnectionStateChanged -= HandleOnActionConnectionStateChanged;
 		GooglePlayRTM.ActionDataRecieved -= OnGCDataReceived;
 		GooglePlayManager.ActionAppInstalled -= HandleActionAppInstalled;
 		BackButtonController.OnBackButtonPressed -= HandleOnBackButtonPressed;
 		GoogleSavedGames.OnSaveGameLoaded -= HandleOnSaveGameLoaded;
+		GooglePlayManager.ActionFriendsListLoaded -= OnFriendListLoaded;
 		DialogManager.OnChallengeMultiplayerInviteAccepted -= HandleOnChallengeMultiplayerInviteAccepted;
 		DialogManager.OnRealTimeMultiplayerInviteAccepted -= HandleOnRealTimeMultiplayerInviteAccepted;
 		DialogManager.OnChallengeMultiplayerInviteRejected -= HandleOnChallengeMultiplayerInviteRejected;
@@ -323,6 +325,7 @@ public class GooglePlayMultiplayerManager : MonoBehaviour {
 			tmpDeepLink = deepLink;
 			return;
 		}
+		tmpDeepLink = null;
 		deepLink = deepLink.Replace ("http://invite.example?data=", string.Empty);
 		MultiplayerInitPackage pakcage = new MultiplayerInitPackage ();
 		pakcage.ParseJSON (new JSONObject (WWW.UnEscapeURL (deepLink)));

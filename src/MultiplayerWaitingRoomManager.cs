@@ -150,17 +150,19 @@ public class MultiplayerWaitingRoomManager : MonoBehaviour
   }
 
   /// <summary>
-  /// Shows an opponent's data over the open room and stops any pending bot match. A CurrentLevel of
-  /// -1 marks an opponent whose data has not arrived yet, so the room keeps the spinner and hides
-  /// level and reaction time.
+  /// Shows an opponent's data over the open room and, once that data is complete, stops any pending
+  /// bot match. A CurrentLevel of -1 marks an opponent whose data has not arrived yet, so the room
+  /// keeps the spinner and hides level and reaction time.
   /// </summary>
   public void OpenDialogMultiplayerWaitingRoom(MultiplayerInitPackage packageInit, bool invited = false)
   {
     if (packageInit.CurrentLevel != -1)
+    {
       SoundController.Instance.PlayPlayerFoundSound();
 
-    CancelInvoke("StartBotGame");
-    CancelInvoke("PrepareBotGame");
+      CancelInvoke("StartBotGame");
+      CancelInvoke("PrepareBotGame");
+    }
 
     IsInviting = invited;
 
@@ -206,8 +208,11 @@ public class MultiplayerWaitingRoomManager : MonoBehaviour
   /// </summary>
   public void OpenDialogMultiplayerWaitingRoom(GameState.GameType waitingRoomType, MultiplayerInitPackage packageInit, bool invited = false)
   {
-    CancelInvoke("StartBotGame");
-    CancelInvoke("PrepareBotGame");
+    if (packageInit.CurrentLevel != -1)
+    {
+      CancelInvoke("StartBotGame");
+      CancelInvoke("PrepareBotGame");
+    }
 
     IsInviting = invited;
 
