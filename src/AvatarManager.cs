@@ -410,6 +410,7 @@ public class AvatarManager : MonoBehaviour {
         StopCoroutine("MoveAndScaleTo");
         StopCoroutine("MoveAndScaleToAnchorPosition");
         StopCoroutine("StartSimulateParenting");
+        StopTweens();
         simulateTotemParenting = false;
         playerPlayedTutorialWeightGame = false;
         CancelInvoke("ShowAvatarsAfterDelay");

@@ -47,8 +47,11 @@ public class MeterPointer : MonoBehaviour
         // Waiting one frame lets the stopped tween release before the new one starts from the
         // current angle.
         yield return new WaitForEndOfFrame();
+        // Euler z reads 0 to 360, so a resting negative angle is turned back below zero before
+        // the tween starts from it.
+        float fromAngle = this.pointer.transform.localEulerAngles.z;
         iTween.ValueTo(this.gameObject, iTween.Hash(
-            "from", this.pointer.transform.localEulerAngles.z,
+            "from", fromAngle > 180f ? fromAngle - 360f : fromAngle,
             "to", -this.weightAngle,
             "easetype", iTween.EaseType.easeOutBounce,
             "time", 1,

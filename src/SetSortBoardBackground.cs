@@ -130,12 +130,11 @@ public class SetSortBoardBackground : MonoBehaviour {
 
     /// <summary>
     /// When showEffect is false, only that side's overlay is hidden, and miss and animal are
-    /// ignored. The colour is set here but the overlay is not shown, so it only appears if
-    /// something else activates it.
+    /// ignored. Otherwise the overlay is shown and coloured.
     /// </summary>
     private void SetColorOfMatchBackgrounds(AnimalPlayerSide.Side side, bool showEffect, bool miss, SortAnimal animal) {
+        SetVisibilityOfMatchBackgrounds(side, showEffect);
         if (!showEffect) {
-            SetVisibilityOfMatchBackgrounds(side, showEffect);
             return;
         }
         // Green marks a match and red marks a miss; both are applied to all three overlay pieces

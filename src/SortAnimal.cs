@@ -196,7 +196,7 @@ public class SortAnimal : MonoBehaviour {
         transform.localScale = Vector3.one;
         iTween.PunchScale(gameObject, iTween.Hash("amount", new Vector3(0.2f, 0.2f, 0f), "time", 0.1f));
         if (rigidBody) rigidBody.WakeUp();
-        GetAnimator().gameObject.transform.localScale = Vector3.one;
+        if (GetAnimator() != null) GetAnimator().gameObject.transform.localScale = Vector3.one;
         WasCorrectHit = false;
         IsMatch = false; 
     }
@@ -262,7 +262,7 @@ public class SortAnimal : MonoBehaviour {
                     // for the left bar and rightwards for the right bar. A middle animal, or a
                     // missing bar, sends the effect to the world origin.
                     var adjutedLeftSpiritPosition = goLeft.transform.localPosition - new Vector3(leftSpiritFillbar.preferredWidth * leftSpiritFillbar.fillAmount - 10.0f, 0, 0);
-                    targetPosition = goLeft.transform.TransformPoint(adjutedLeftSpiritPosition);
+                    targetPosition = goLeft.transform.parent.TransformPoint(adjutedLeftSpiritPosition);
                 }
                 break;
             case AnimalPlayerSide.Side.Right:
@@ -272,7 +272,7 @@ public class SortAnimal : MonoBehaviour {
                     Image rightSpiritFillbar = goRight.GetComponent<Image>();                    
                     
                     var adjustedRightSpiritPosition = goRight.transform.localPosition + new Vector3(rightSpiritFillbar.preferredWidth * rightSpiritFillbar.fillAmount - 10.0f, 0, 0);
-                    targetPosition = goRight.transform.TransformPoint(adjustedRightSpiritPosition);
+                    targetPosition = goRight.transform.parent.TransformPoint(adjustedRightSpiritPosition);
                 }
                 break;
             case AnimalPlayerSide.Side.Middle:

@@ -153,9 +153,8 @@ public class TotemSlots : MonoBehaviour
 	}
 
 	private void DeFreezeTotems(PowerUp powerUp){
-		// The count is cleared even when the power-up belongs to the other side.
-		freezedTotems = 0;
 		if (powerUp.PlayerSide == CurrentTotemSide){
+			freezedTotems = 0;
 			for (int i = 0; i < totemAnimals.Count; i++)
 			{
 				if (Slots[i].GetComponent<SortAnimal>().IsFreezed()){
@@ -552,7 +551,8 @@ public class TotemSlots : MonoBehaviour
 		
 		// totemAnimals runs top to bottom while Slots runs bottom to top, so entry i sits in slot
 		// Count - i - 1. Stopping at Count - freezedTotems leaves the frozen bottom entries out of
-		// the comparison, so they are never knocked off.
+		// the comparison, so they are never knocked off. The first kept animal ends the removal, so
+		// only lighter animals above it go and the newcomer lands on it.
 		for (int i = 0; i < totemAnimals.Count-freezedTotems; i++)
 		{
 			int weight = totemAnimals[i];
@@ -563,6 +563,7 @@ public class TotemSlots : MonoBehaviour
 			} else {
 				//force look down at kept animal
 				slot[totemAnimals.Count - i - 1].GetComponent<SortAnimal> ().LookAtDirection(new Vector2(0, 1));
+				break;
 			}
 		}
 		
