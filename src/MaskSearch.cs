@@ -72,16 +72,19 @@ public class MaskSearch : MonoBehaviour
 
         this.searchParticle.enableEmission = true;
         List<Vector3> positionsToSearch = new List<Vector3>();
-        // One random point per whole second; seconds below 1 give an empty path for iTween.
+        // One random point per whole second; seconds below 1 give no points and no path move.
         for (int i = 0; i < (int)seconds; i++)
         {
             positionsToSearch.Add(new Vector3(UnityEngine.Random.Range(0, 5f), UnityEngine.Random.Range(-2f, 3f)));
         }
         // The path uses seconds - 1 so the last second is left for the move onto the animal.
-        iTween.MoveTo(this.searchEmpty.gameObject, iTween.Hash(
-            "path", positionsToSearch.ToArray(),
-            "easetype", iTween.EaseType.easeInOutSine,
-            "time", seconds - 1));
+        if (positionsToSearch.Count > 0)
+        {
+            iTween.MoveTo(this.searchEmpty.gameObject, iTween.Hash(
+                "path", positionsToSearch.ToArray(),
+                "easetype", iTween.EaseType.easeInOutSine,
+                "time", seconds - 1));
+        }
 
         this.StartCoroutine(this.AnimateToAnimal(animalToPlace, seconds - 1));
     }

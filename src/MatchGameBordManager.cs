@@ -143,8 +143,8 @@ public class MatchGameBordManager : DefaultBoard
                 }
                 else
                 {
-                    // This replays the effect on the tapped animal, once for each matching animal.
-                    animal.PlayWontBeSmashed();
+                    // Each matching animal, the tapped one and its copy on the right, plays the effect.
+                    otherAnimal.PlayWontBeSmashed();
                 }
             }
 

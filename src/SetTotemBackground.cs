@@ -44,9 +44,9 @@ public class SetTotemBackground : MonoBehaviour
 
     if (isUnknown) {
       // 0.25 is the dimmed level; FadeInOut writes it to RGB with alpha kept at 1.
-      iTween.ValueTo (this.gameObject, iTween.Hash ("from", TotemBackground.color.a, "to", 0.25f, "easetype", iTween.EaseType.easeInOutQuint, "time", 1.0f, "onupdate", "FadeInOut", "onupdatetarget", this.gameObject));
+      iTween.ValueTo (this.gameObject, iTween.Hash ("from", TotemBackground.color.r, "to", 0.25f, "easetype", iTween.EaseType.easeInOutQuint, "time", 1.0f, "onupdate", "FadeInOut", "onupdatetarget", this.gameObject));
     } else {
-      iTween.ValueTo (this.gameObject, iTween.Hash ("from", TotemBackground.color.a, "to", 1, "easetype", iTween.EaseType.easeInOutQuint, "time", 1.0f, "onupdate", "FadeInOut", "onupdatetarget", this.gameObject));
+      iTween.ValueTo (this.gameObject, iTween.Hash ("from", TotemBackground.color.r, "to", 1, "easetype", iTween.EaseType.easeInOutQuint, "time", 1.0f, "onupdate", "FadeInOut", "onupdatetarget", this.gameObject));
 		}
 	}
 
@@ -58,7 +58,7 @@ public class SetTotemBackground : MonoBehaviour
 		if (CurrentSide != AnimalPlayerSide.Side.Right)
 			return;
 
-		iTween.ValueTo (this.gameObject, iTween.Hash ("from", TotemBackground.color.a, "to", 0.25f, "easetype", iTween.EaseType.easeInOutQuint, "time", 1.0f, "onupdate", "FadeInOut", "onupdatetarget", this.gameObject));
+		iTween.ValueTo (this.gameObject, iTween.Hash ("from", TotemBackground.color.r, "to", 0.25f, "easetype", iTween.EaseType.easeInOutQuint, "time", 1.0f, "onupdate", "FadeInOut", "onupdatetarget", this.gameObject));
 		
 	}
 
@@ -102,15 +102,15 @@ public class SetTotemBackground : MonoBehaviour
 		}
 
 		if (currentScreen == GameState.GameScreen.WaitingScreen && CurrentSide == AnimalPlayerSide.Side.Right) {
-			iTween.ValueTo (this.gameObject, iTween.Hash ("from", TotemBackground.color.a, "to", 0.25f, "easetype", iTween.EaseType.easeInOutQuint, "time", 1.0f, "onupdate", "FadeInOut", "onupdatetarget", this.gameObject));
+			iTween.ValueTo (this.gameObject, iTween.Hash ("from", TotemBackground.color.r, "to", 0.25f, "easetype", iTween.EaseType.easeInOutQuint, "time", 1.0f, "onupdate", "FadeInOut", "onupdatetarget", this.gameObject));
 		}
 		
 		if (currentScreen == GameState.GameScreen.NetworkChallengeChallenger && CurrentSide == AnimalPlayerSide.Side.Right) {
-			iTween.ValueTo (this.gameObject, iTween.Hash ("from", TotemBackground.color.a, "to", 0.25f, "easetype", iTween.EaseType.easeInOutQuint, "time", 1.0f, "onupdate", "FadeInOut", "onupdatetarget", this.gameObject));
+			iTween.ValueTo (this.gameObject, iTween.Hash ("from", TotemBackground.color.r, "to", 0.25f, "easetype", iTween.EaseType.easeInOutQuint, "time", 1.0f, "onupdate", "FadeInOut", "onupdatetarget", this.gameObject));
 		}
 		
 		if (currentScreen == GameState.GameScreen.NetworkChallengeChallenged && CurrentSide == AnimalPlayerSide.Side.Right) {
-			iTween.ValueTo (this.gameObject, iTween.Hash ("from", TotemBackground.color.a, "to", 1.0f, "easetype", iTween.EaseType.easeInOutQuint, "time", 1.0f, "onupdate", "FadeInOut", "onupdatetarget", this.gameObject));
+			iTween.ValueTo (this.gameObject, iTween.Hash ("from", TotemBackground.color.r, "to", 1.0f, "easetype", iTween.EaseType.easeInOutQuint, "time", 1.0f, "onupdate", "FadeInOut", "onupdatetarget", this.gameObject));
 		}
 	}
 	

@@ -24,6 +24,8 @@ public class SetTotemPosition : MonoBehaviour
 	{
 		int side = CurrentSide == AnimalPlayerSide.Side.Left ? -1 : 1;
 
+		// A move still waiting out its delays is dropped, so only the latest move adds tweens.
+		StopAllCoroutines ();
 		StartCoroutine (AnimateTotems (totemPosition, side));
 	}
 

@@ -197,6 +197,7 @@ public class TotemPower : MonoBehaviour
 	{
 		BarLeft.transform.localPosition = Vector3.zero;
 		leftPlayerTotemCount = 0;
+		iTween.Stop(SpriteFillbarLeft.gameObject);
 		SpriteFillbarLeft.fillAmount = 0f;
 		PowerUpActiveFxLeft.SetActive(false);
 		SpiritbarActiveFxLeft.SetActive(false);
@@ -207,6 +208,7 @@ public class TotemPower : MonoBehaviour
 		ImagePowerUpLeft.SetNativeSize();
 		powerBarAnimatorLeft.SetTrigger("StartIdle");
 		rightPlayerTotemCount = 0;
+		iTween.Stop(SpriteFillbarRight.gameObject);
 		SpriteFillbarRight.fillAmount = 0f;
 		PowerUpActiveFxRight.SetActive(false);
 		SpiritbarActiveFxRight.SetActive(false);
@@ -420,12 +422,12 @@ public class TotemPower : MonoBehaviour
 			// -83.5.
 			AddGlowEffect(SpriteFillbarLeft.gameObject, (float)(-leftPlayerTotemCount) / 10f);
 		}
-		// This stops every iTween on this object before the new fill tween starts. The right bar's
-		// fill tween runs on the same object.
-		iTween.Stop(base.gameObject);
+		// This stops the left bar's running fill tween before the new one starts. Each bar's fill
+		// tween runs on that bar's own fill object, so the right bar's tween is left running.
+		iTween.Stop(SpriteFillbarLeft.gameObject);
 		// Fill goes from 0 to 1 over 10 totems, for example 7 totems gives 0.7. The
 		// "UpdateLeftBar" string is found by name, so renaming that method breaks the tween.
-		iTween.ValueTo(base.gameObject, iTween.Hash("from", SpriteFillbarLeft.fillAmount, "to", (float)leftPlayerTotemCount / 10f, "onupdatetarget", base.gameObject, "onupdate", "UpdateLeftBar", "time", 0.2f, "easetype", iTween.EaseType.easeInOutBack));
+		iTween.ValueTo(SpriteFillbarLeft.gameObject, iTween.Hash("from", SpriteFillbarLeft.fillAmount, "to", (float)leftPlayerTotemCount / 10f, "onupdatetarget", base.gameObject, "onupdate", "UpdateLeftBar", "time", 0.2f, "easetype", iTween.EaseType.easeInOutBack));
 	}
 
 	private void AnimateRightBar()
@@ -474,8 +476,8 @@ public class TotemPower : MonoBehaviour
 			// For example, 10 totems gives 187 * 1 - 10 = 177.
 			AddGlowEffect(SpriteFillbarRight.gameObject, (float)rightPlayerTotemCount / 10f);
 		}
-		iTween.Stop(base.gameObject);
-		iTween.ValueTo(base.gameObject, iTween.Hash("from", SpriteFillbarRight.fillAmount, "to", (float)rightPlayerTotemCount / 10f, "onupdatetarget", base.gameObject, "onupdate", "UpdateRightBar", "time", 0.2f, "easetype", iTween.EaseType.easeInOutBack));
+		iTween.Stop(SpriteFillbarRight.gameObject);
+		iTween.ValueTo(SpriteFillbarRight.gameObject, iTween.Hash("from", SpriteFillbarRight.fillAmount, "to", (float)rightPlayerTotemCount / 10f, "onupdatetarget", base.gameObject, "onupdate", "UpdateRightBar", "time", 0.2f, "easetype", iTween.EaseType.easeInOutBack));
 	}
 
 	/// <summary>
