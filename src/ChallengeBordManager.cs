@@ -349,6 +349,8 @@ public class ChallengeBordManager : DefaultBoard
             {
                 GameState.Instance.UpdateWinLossProgress(GameState.GameType.Challenge, GameState.WinLose.Tie, GameState.Instance.OtherPlayer, CurrentTurnBasedMatch.Id, CurrentTurnBasedMatch.LastUpdatedTimestamp, finalPackage);
             }
+            // This player sees the result now, so opening it again later gives no second point.
+            GameState.Instance.CurrentSaveGame.MatchResults.Find(match => match.MatchId == CurrentTurnBasedMatch.Id).IsResultSeen = true;
         }
 
         ExitGame(packageToExit);

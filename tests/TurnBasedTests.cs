@@ -207,6 +207,16 @@ public class TurnBasedTests
 		string again = alice.Run("back", "wait 2", "press GUIManager.OpenScreenMultiplayer", "wait 1", "press HistoryItem.ActionOnClick", "wait 6", "show");
 		Assert.Contains("resultText: \"You win!\"", again);
 		Assert.Contains("level 1, points 0", again);
+
+		// Alice answers Bob's slow challenge and wins: that result, new in the history by the old
+		// notice, gives no second point either.
+		alice.Run("press ResultScreenManager.ActionCloseScreen", "wait 2");
+		AnswerSlowly(bob, "615", "press GooglePlayMultiplayerManager.CreateChallengePlayerGame");
+		alice.Run("wait 2", "press DialogManager.ActionAcceptMatch", "wait 8");
+		Assert.Contains("level 1, points 1", Play(alice));
+		string answered = alice.Run("press ResultScreenManager.ActionCloseScreen", "wait 2", "press GUIManager.OpenScreenMultiplayer", "wait 1", "press HistoryItem.ActionOnClick", "wait 6", "show");
+		Assert.Contains("resultText: \"You win!\"", answered);
+		Assert.Contains("level 1, points 1", answered);
 	}
 
 	[Fact]
