@@ -148,8 +148,7 @@ public class DefaultBoard : MonoBehaviour
     }
 
     /// <summary>
-    /// Mean of the recorded entries, for example 0.4 and 0.6 give 0.5. With no entries this is 0/0
-    /// in double arithmetic, which gives NaN.
+    /// Mean of the recorded entries, for example 0.4 and 0.6 give 0.5. With no entries it is 100.
     /// </summary>
     public void CalcReactionTime()
     {
