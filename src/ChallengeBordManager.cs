@@ -220,7 +220,7 @@ public class ChallengeBordManager : DefaultBoard
         {
             challengeTimerValue = 600;
 
-            highscoreInformation = GameState.Instance.CurrentLevel + ((int)(GameState.Instance.Player.CurrentTeam) * 10) + ((long)Mathf.Pow(10, 14)) * challengeTimerValue;
+            highscoreInformation = GameState.Instance.CurrentLevel + ((int)(GameState.Instance.Player.CurrentTeam) * 10) + ((long)Math.Pow(10, 14)) * challengeTimerValue;
 
             SideWhoDidWon = AnimalPlayerSide.Side.None;
         }
