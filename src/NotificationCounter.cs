@@ -33,12 +33,12 @@ public class NotificationCounter : MonoBehaviour
     GoogleSavedGames.OnSaveGameLoaded += HandleOnSaveGameLoaded;
     GameState.OnGameScreenChanged += HandleOnGameScreenChanged;
 
-    if (GameState.Instance != null && GameState.Instance.CurrentSaveGame != null)
-      HandleOnSaveGameLoaded(GameState.Instance.CurrentSaveGame);
-
     // Without GameState the badge is counted later, when the game state changes or invitations load.
     if (GameState.Instance != null && GameState.Instance.CurrentSaveGame != null)
+    {
+      HandleOnSaveGameLoaded(GameState.Instance.CurrentSaveGame);
       RefreshNotificationCounter();
+    }
   }
 
   private void OnDisable()
