@@ -104,7 +104,7 @@ public class HighscoreManager : MonoBehaviour
 			this.waitingSpinner.SetActive(true);
 			DateTime currentServerPSTTime = TimeController.Instance.CurrentServerPSTTime;
 			// The day offset is zero or negative; AddDays turns it into the weekday it lands on.
-			string leaderboardIdByDay = LeaderboardController.Instance.GetLeaderboardIdByDay(currentServerPSTTime.AddDays((double)this.actualLeaderboardDayIncrement).DayOfWeek);
+			string leaderboardIdByDay = LeaderboardController.Instance.GetLeaderboardIdByDay(currentServerPSTTime.AddDays(this.actualLeaderboardDayIncrement).DayOfWeek);
 			this.requestsInFlight++;
 			GooglePlayManager.instance.LoadTopScores(leaderboardIdByDay, this.displayTime, collectionType, 10);
 		}
@@ -118,24 +118,24 @@ public class HighscoreManager : MonoBehaviour
 			this.highscoreIsUpToDate = false;
 			this.displayCollection = GPCollectionType.FRIENDS;
 			DateTime currentServerPSTTime = TimeController.Instance.CurrentServerPSTTime;
-			string empty = string.Empty;
+			string leaderboardIdByDay = string.Empty;
 			// When the controller is not on Today, yesterday's board is shown and the controller
 			// is switched back to Today, so the next opening loads today.
 			if (LeaderboardController.Instance.CurrentLeaderboardTimeSpan == LeaderboardController.LeaderboardTimeSpan.Today)
 			{
-				empty = LeaderboardController.Instance.GetLeaderboardIdByDay((DayOfWeek)((int)currentServerPSTTime.DayOfWeek % 7));
+				leaderboardIdByDay = LeaderboardController.Instance.GetLeaderboardIdByDay(currentServerPSTTime.DayOfWeek);
 				this.actualLeaderboardDayIncrement = 0;
 			}
 			else
 			{
 				// On Sunday this gives Saturday.
-				empty = LeaderboardController.Instance.GetLeaderboardIdByDay(currentServerPSTTime.AddDays(-1.0).DayOfWeek);
+				leaderboardIdByDay = LeaderboardController.Instance.GetLeaderboardIdByDay(currentServerPSTTime.AddDays(-1.0).DayOfWeek);
 				this.actualLeaderboardDayIncrement = -1;
 				LeaderboardController.Instance.CurrentLeaderboardTimeSpan = LeaderboardController.LeaderboardTimeSpan.Today;
 			}
 			this.waitingSpinner.SetActive(true);
 			this.requestsInFlight++;
-			GooglePlayManager.instance.LoadTopScores(empty, this.displayTime, this.displayCollection, 10);
+			GooglePlayManager.instance.LoadTopScores(leaderboardIdByDay, this.displayTime, this.displayCollection, 10);
 		}
 	}
 
@@ -163,7 +163,7 @@ public class HighscoreManager : MonoBehaviour
 	{
 		// The week's leaderboards are browsed back only to Sunday; going past it would wrap into
 		// last week's board for the same weekday.
-		if (TimeController.Instance.CurrentServerPSTTime.AddDays((double)this.actualLeaderboardDayIncrement).DayOfWeek == DayOfWeek.Sunday)
+		if (TimeController.Instance.CurrentServerPSTTime.AddDays(this.actualLeaderboardDayIncrement).DayOfWeek == DayOfWeek.Sunday)
 		{
 			return;
 		}
@@ -194,17 +194,17 @@ public class HighscoreManager : MonoBehaviour
 		}
 		this.ClearHighscoreList();
 		this.waitingSpinner.SetActive(true);
-		DebugController.Log(" ### actualLeaderboardDayIncrement: " + this.actualLeaderboardDayIncrement, null);
+		DebugController.Log(" ### actualLeaderboardDayIncrement: " + this.actualLeaderboardDayIncrement);
 		// The offset is turned into a weekday through AddDays, so a negative offset lands on a
 		// valid day.
-		string leaderboardIdByDay = LeaderboardController.Instance.GetLeaderboardIdByDay(TimeController.Instance.CurrentServerPSTTime.AddDays((double)this.actualLeaderboardDayIncrement).DayOfWeek);
+		string leaderboardIdByDay = LeaderboardController.Instance.GetLeaderboardIdByDay(TimeController.Instance.CurrentServerPSTTime.AddDays(this.actualLeaderboardDayIncrement).DayOfWeek);
 		this.requestsInFlight++;
 		GooglePlayManager.instance.LoadTopScores(leaderboardIdByDay, this.displayTime, this.displayCollection, 10);
 	}
 
 	private void SetTitleUI()
 	{
-		this.prevDayButton.SetActive(TimeController.Instance.CurrentServerPSTTime.AddDays((double)this.actualLeaderboardDayIncrement).DayOfWeek != DayOfWeek.Sunday);
+		this.prevDayButton.SetActive(TimeController.Instance.CurrentServerPSTTime.AddDays(this.actualLeaderboardDayIncrement).DayOfWeek != DayOfWeek.Sunday);
 		this.dayText.gameObject.SetActive(true);
 		if (this.actualLeaderboardDayIncrement == 0)
 		{
@@ -217,7 +217,7 @@ public class HighscoreManager : MonoBehaviour
 		{
 			base.StopCoroutine("SetTimer");
 			this.nextDayButton.SetActive(true);
-			this.dayText.text = TimeController.Instance.CurrentServerPSTTime.AddDays((double)this.actualLeaderboardDayIncrement).DayOfWeek.ToString();
+			this.dayText.text = TimeController.Instance.CurrentServerPSTTime.AddDays(this.actualLeaderboardDayIncrement).DayOfWeek.ToString();
 		}
 	}
 
@@ -240,10 +240,10 @@ public class HighscoreManager : MonoBehaviour
 	private void SetTimer()
 	{
 		DateTime now = TimeController.Instance.CurrentServerPSTTime;
-		DateTime dateTime = new DateTime(now.Year, now.Month, now.Day, 0, 0, 0);
-		dateTime = dateTime.Add(new TimeSpan(1, 0, 0, 0));
-		DateTime dateTime2 = DateTime.Today + dateTime.Subtract(now);
-		this.dayText.text = ScriptLocalization.Get("Time.Today") + Environment.NewLine + ScriptLocalization.Get("Time.Active") + ": " + dateTime2.ToString("HH:mm:ss");
+		DateTime nextMidnight = new DateTime(now.Year, now.Month, now.Day, 0, 0, 0);
+		nextMidnight = nextMidnight.Add(new TimeSpan(1, 0, 0, 0));
+		DateTime timeLeft = DateTime.Today + nextMidnight.Subtract(now);
+		this.dayText.text = ScriptLocalization.Get("Time.Today") + Environment.NewLine + ScriptLocalization.Get("Time.Active") + ": " + timeLeft.ToString("HH:mm:ss");
 	}
 
 	private void HideTitleUI()
@@ -261,56 +261,56 @@ public class HighscoreManager : MonoBehaviour
 		if (this.loadedLeaderBoard != null)
 		{
 			GPScore currentPlayerScore = this.loadedLeaderBoard.GetCurrentPlayerScore(this.displayTime, this.displayCollection);
-			int num;
+			int startRank;
 			if (currentPlayerScore == null)
 			{
-				num = 1;
+				startRank = 1;
 			}
 			else
 			{
 				// Aims to start five ranks above the player, never below rank 1; for rank 8 this
 				// gives 3, for rank 4 it gives 1. The loop then skips ranks the loaded page holds
 				// no score for.
-				num = Mathf.Clamp(currentPlayerScore.rank - 5, 1, currentPlayerScore.rank);
-				while (this.loadedLeaderBoard.GetScore(num, this.displayTime, this.displayCollection) == null)
+				startRank = Mathf.Clamp(currentPlayerScore.rank - 5, 1, currentPlayerScore.rank);
+				while (this.loadedLeaderBoard.GetScore(startRank, this.displayTime, this.displayCollection) == null)
 				{
-					num++;
+					startRank++;
 				}
 			}
-			DebugController.Log("Start Display at rank: " + num, null);
+			DebugController.Log("Start Display at rank: " + startRank);
 			// Rows are always taken from rank 1 upward; the start rank computed above is only
 			// logged.
-			int num2 = 1;
-			int num3 = 0;
-			bool flag = false;
-			bool flag2 = false;
+			int rank = 1;
+			int itemCount = 0;
+			bool playerIsListed = false;
+			bool rivalTotemIsSet = false;
 			for (int i = 0; i < this.amountOfDailyHighscoreItems; i++)
 			{
-				GPScore score = this.loadedLeaderBoard.GetScore(num2, this.displayTime, this.displayCollection);
+				GPScore score = this.loadedLeaderBoard.GetScore(rank, this.displayTime, this.displayCollection);
 				if (score != null)
 				{
 					if (score.playerId == GooglePlayManager.instance.player.playerId)
 					{
-						flag = true;
+						playerIsListed = true;
 					}
 					this.AddHighScoreItem(GooglePlayManager.instance.GetPlayerById(score.playerId), score);
-					num3++;
+					itemCount++;
 					if (GameState.Instance.CurrentSaveGame.ChallengeDone || (!GameState.Instance.CurrentSaveGame.ChallengeDone && this.actualLeaderboardDayIncrement != 0))
 					{
 						// The rival tower goes to the first row unless that row is the player, in
 						// which case the second row is used; the flag keeps it to one rival.
-						if ((i == 0 && score.playerId != GooglePlayManager.instance.player.playerId) || (i == 1 && !flag2))
+						if ((i == 0 && score.playerId != GooglePlayManager.instance.player.playerId) || (i == 1 && !rivalTotemIsSet))
 						{
-							flag2 = true;
+							rivalTotemIsSet = true;
 							if (HighscoreManager.OnSetTotemAvatar != null)
 							{
 								HighscoreManager.OnSetTotemAvatar(Helpers.CorrectHighResURL(GooglePlayManager.instance.GetPlayerById(score.playerId).hiResImageUrl), AnimalPlayerSide.Side.Right);
 							}
 							if (HighscoreManager.OnSetTotemAvatarBackground != null)
 							{
-								HighscoreManager.OnSetTotemAvatarBackground((GameState.Team)Helpers.GetTeamOfHighscore((long)score.score / 10L), AnimalPlayerSide.Side.Right);
+								HighscoreManager.OnSetTotemAvatarBackground((GameState.Team)Helpers.GetTeamOfHighscore(score.score / 10L), AnimalPlayerSide.Side.Right);
 							}
-							this.SetTotemByGivenHighscore((long)score.score, AnimalPlayerSide.Side.Right);
+							this.SetTotemByGivenHighscore(score.score, AnimalPlayerSide.Side.Right);
 						}
 					}
 				}
@@ -318,26 +318,25 @@ public class HighscoreManager : MonoBehaviour
 				{
 					break;
 				}
-				num2++;
+				rank++;
 			}
 			// The player's own score is appended after the list when it was not among the rows
 			// shown, so the player always sees their own rank if the leaderboard has one.
-			if (!flag)
+			if (!playerIsListed)
 			{
-				GPScore currentPlayerScore2 = this.loadedLeaderBoard.GetCurrentPlayerScore(this.displayTime, this.displayCollection);
-				if (currentPlayerScore2 != null)
+				GPScore ownScore = this.loadedLeaderBoard.GetCurrentPlayerScore(this.displayTime, this.displayCollection);
+				if (ownScore != null)
 				{
-					this.AddHighScoreItem(GooglePlayManager.instance.GetPlayerById(GooglePlayManager.instance.player.playerId), currentPlayerScore2);
+					this.AddHighScoreItem(GooglePlayManager.instance.GetPlayerById(GooglePlayManager.instance.player.playerId), ownScore);
 				}
 			}
 			// Fewer than five rows gets an invite row added.
-			if (num3 < 5)
+			if (itemCount < 5)
 			{
-				GameObject gameObject = UnityEngine.Object.Instantiate<GameObject>(this.DefaultInviteItem);
-				gameObject.transform.SetParent(this.HighscoreContent.transform);
-				gameObject.transform.localScale = Vector3.one;
-				InviteItemData component = gameObject.GetComponent<InviteItemData>();
-				component.InitInvitation();
+				GameObject inviteItem = UnityEngine.Object.Instantiate<GameObject>(this.DefaultInviteItem);
+				inviteItem.transform.SetParent(this.HighscoreContent.transform);
+				inviteItem.transform.localScale = Vector3.one;
+				inviteItem.GetComponent<InviteItemData>().InitInvitation();
 			}
 		}
 		this.SetTitleUI();
@@ -345,13 +344,12 @@ public class HighscoreManager : MonoBehaviour
 
 	private void AddHighScoreItem(GooglePlayerTemplate player, GPScore score)
 	{
-		DebugController.Log(player.hiResImageUrl, null);
-		HighscoreItemData dailyHighscoreItemData = new HighscoreItemData(score.rank, (long)score.score, player.name, player.hiResImageUrl);
-		GameObject gameObject = UnityEngine.Object.Instantiate<GameObject>(this.DailyHighscoreItem);
-		gameObject.transform.SetParent(this.HighscoreContent.transform);
-		gameObject.transform.localScale = Vector3.one;
-		DailyHighscoreFiledsHolder component = gameObject.GetComponent<DailyHighscoreFiledsHolder>();
-		component.ParseHighscoreData(dailyHighscoreItemData, this);
+		DebugController.Log(player.hiResImageUrl);
+		HighscoreItemData dailyHighscoreItemData = new HighscoreItemData(score.rank, score.score, player.name, player.hiResImageUrl);
+		GameObject highscoreItem = UnityEngine.Object.Instantiate<GameObject>(this.DailyHighscoreItem);
+		highscoreItem.transform.SetParent(this.HighscoreContent.transform);
+		highscoreItem.transform.localScale = Vector3.one;
+		highscoreItem.GetComponent<DailyHighscoreFiledsHolder>().ParseHighscoreData(dailyHighscoreItemData, this);
 	}
 
 	/// <summary>
@@ -382,7 +380,7 @@ public class HighscoreManager : MonoBehaviour
 		}
 		if (score != null)
 		{
-			this.SetTotemByGivenHighscore((long)score.score, AnimalPlayerSide.Side.Left);
+			this.SetTotemByGivenHighscore(score.score, AnimalPlayerSide.Side.Left);
 		}
 	}
 
@@ -426,28 +424,28 @@ public class HighscoreManager : MonoBehaviour
 			{
 				HighscoreManager.OnSetTotemTeam((GameState.Team)Helpers.GetTeamOfHighscore(highscoreInformation / 10L), side);
 			}
-			SortAnimal[] array = new SortAnimal[6];
+			SortAnimal[] totemAnimals = new SortAnimal[6];
 			for (int i = 0; i < 6; i++)
 			{
 				bool freeze = false;
-				int num = totemInformationOfHighscore[i];
+				int animalIndex = totemInformationOfHighscore[i];
 				// Codes from 20 up mark a frozen animal; subtracting 20 gives the animal index, e.g.
 				// 23 is animal 3, frozen, and 20 is animal 0, frozen.
-				if (num >= 20)
+				if (animalIndex >= 20)
 				{
-					num -= 20;
+					animalIndex -= 20;
 					freeze = true;
 				}
 				// An index past 17 ends placement, leaving any animals already placed on the
 				// totem.
-				if (num > 17)
+				if (animalIndex > 17)
 				{
 					return;
 				}
-				array[i] = AnimalsManager.ResourcesAnimalsWeight[num].GetComponent<SortAnimal>();
-				if (array[i] != null)
+				totemAnimals[i] = AnimalsManager.ResourcesAnimalsWeight[animalIndex].GetComponent<SortAnimal>();
+				if (totemAnimals[i] != null)
 				{
-					HighscoreManager.PlaceTotemAnimal(side, array[i], freeze);
+					HighscoreManager.PlaceTotemAnimal(side, totemAnimals[i], freeze);
 				}
 			}
 		}
@@ -460,7 +458,7 @@ public class HighscoreManager : MonoBehaviour
 		GooglePlayManager.ActionScoreRequestReceived -= this.ActionScoreRequestReceived;
 	}
 
-	private void ActionScoreRequestReceived(GooglePlayResult obj)
+	private void ActionScoreRequestReceived(GooglePlayResult result)
 	{
 		// Score results arrive through a shared event, so once this screen holds current data,
 		// later results are ignored until a new load clears the flag.
@@ -474,42 +472,27 @@ public class HighscoreManager : MonoBehaviour
 		{
 			return;
 		}
-		DebugController.Log("### ActionScoreRequestReceived in HighscoreManager", null);
+		DebugController.Log("### ActionScoreRequestReceived in HighscoreManager");
 		DateTime currentServerPSTTime = TimeController.Instance.CurrentServerPSTTime;
-		DebugController.Log("###  day of week as int: " + (int)currentServerPSTTime.AddDays((double)this.actualLeaderboardDayIncrement).DayOfWeek, null);
+		DebugController.Log("###  day of week as int: " + (int)currentServerPSTTime.AddDays(this.actualLeaderboardDayIncrement).DayOfWeek);
 		// Works out the board id again from the day offset, which is the newest request's, since
 		// the replies to the requests it replaced were skipped above.
-		string leaderboardIdByDay = LeaderboardController.Instance.GetLeaderboardIdByDay(currentServerPSTTime.AddDays((double)this.actualLeaderboardDayIncrement).DayOfWeek);
-		DebugController.Log("### leaderboardId: " + leaderboardIdByDay, null);
+		string leaderboardIdByDay = LeaderboardController.Instance.GetLeaderboardIdByDay(currentServerPSTTime.AddDays(this.actualLeaderboardDayIncrement).DayOfWeek);
+		DebugController.Log("### leaderboardId: " + leaderboardIdByDay);
 		this.loadedLeaderBoard = GooglePlayManager.instance.GetLeaderBoard(leaderboardIdByDay);
 		if (this.loadedLeaderBoard == null)
 		{
-			DebugController.Log("No Leaderboard found", null);
+			DebugController.Log("No Leaderboard found");
 			return;
 		}
-		List<GPScore> scoresList = this.loadedLeaderBoard.GetScoresList(this.displayTime, this.displayCollection);
-		foreach (GPScore current in scoresList)
+		foreach (GPScore score in this.loadedLeaderBoard.GetScoresList(this.displayTime, this.displayCollection))
 		{
-			DebugController.Log(string.Concat(new object[]
-			{
-				"OnScoreUpdated ",
-				current.rank,
-				" ",
-				current.playerId,
-				" ",
-				Helpers.GetChallengeTimeOfHighscore((long)current.score)
-			}), null);
+			DebugController.Log("OnScoreUpdated " + score.rank + " " + score.playerId + " " + Helpers.GetChallengeTimeOfHighscore(score.score));
 		}
 		GPScore currentPlayerScore = this.loadedLeaderBoard.GetCurrentPlayerScore(this.displayTime, this.displayCollection);
 		if (currentPlayerScore != null)
 		{
-			DebugController.Log(string.Concat(new object[]
-			{
-				"currentPlayerScore: ",
-				Helpers.GetChallengeTimeOfHighscore((long)currentPlayerScore.score),
-				" rank:",
-				currentPlayerScore.rank
-			}), null);
+			DebugController.Log("currentPlayerScore: " + Helpers.GetChallengeTimeOfHighscore(currentPlayerScore.score) + " rank:" + currentPlayerScore.rank);
 		}
 		this.UpdateScoresDisplay();
 		this.requestIsPending = false;
@@ -525,9 +508,9 @@ public class HighscoreManager : MonoBehaviour
 	private void ClearHighscoreList()
 	{
 		// Destroy takes effect at the end of the frame, so old rows stay as children until then.
-		foreach (Transform transform in this.HighscoreContent.transform)
+		foreach (Transform child in this.HighscoreContent.transform)
 		{
-			UnityEngine.Object.Destroy(transform.gameObject);
+			UnityEngine.Object.Destroy(child.gameObject);
 		}
 	}
 

@@ -32,9 +32,9 @@ public class HighscoreNotificationItemData : MonoBehaviour
 		{
 			this.challengerText.text = playerById.name + " " + ScriptLocalization.Get("DailyChallenge.OtherPlayerWin");
 		}
-		// The avatar frame uses the team that is not the player's own: a Maya player sees value 1,
-		// any other team sees value 2.
-		base.StartCoroutine(Helpers.LoadImage(this.avatar, Helpers.CorrectHighResURL(playerById.hiResImageUrl), (GameState.Team)((GameState.Instance.CurrentTeam != GameState.Team.Maya) ? 1 : 2)));
+		// The avatar frame uses the team that is not the player's own: a Maya player sees Native,
+		// any other team sees Maya.
+		base.StartCoroutine(Helpers.LoadImage(this.avatar, Helpers.CorrectHighResURL(playerById.hiResImageUrl), (GameState.Instance.CurrentTeam != GameState.Team.Maya) ? GameState.Team.Maya : GameState.Team.Native));
 		this.avatar.enabled = true;
 	}
 

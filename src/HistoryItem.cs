@@ -88,9 +88,9 @@ public class HistoryItem : MonoBehaviour
 			this.avatarBgImage.sprite = this.AvatarBgNative;
 		}
 		string text = string.Empty;
-		DateTime now = new DateTime(1970, 1, 1, 0, 0, 0);
+		DateTime matchTime = new DateTime(1970, 1, 1, 0, 0, 0);
 		// Timestamp is in milliseconds since the Unix epoch; 10000 ticks make one millisecond.
-		now = now.AddTicks(Convert.ToInt64(matchData.Timestamp) * 10000L);
+		matchTime = matchTime.AddTicks(matchData.Timestamp * 10000L);
 		if (this.isUnknownResult)
 		{
 			this.SetOutlineColors(new Color32(96, 75, 60, 255));
@@ -100,21 +100,18 @@ public class HistoryItem : MonoBehaviour
 			text = ScriptLocalization.Get("ScoreResult.Unknown");
 			// Only the first word of the other player's name is used; an empty name gives an empty
 			// first word.
-			text = text.Replace("<Player>", matchData.OtherPlayer.PlayerName.Split(new char[]
-			{
-				' '
-			})[0]);
-			string text2;
+			text = text.Replace("<Player>", matchData.OtherPlayer.PlayerName.Split(' ')[0]);
+			string gameName;
 			if (matchData.MatchType == GameState.GameType.Challenge)
 			{
-				text2 = ScriptLocalization.Get("Time Tower");
+				gameName = ScriptLocalization.Get("Time Tower");
 			}
 			else
 			{
-				text2 = ScriptLocalization.Get("Tower Match");
+				gameName = ScriptLocalization.Get("Tower Match");
 			}
-			text = text.Replace("<Game>", text2);
-			text = text.Replace("<Time>", Helpers.GetTimeString((int)DateTime.UtcNow.Subtract(now).TotalMinutes));
+			text = text.Replace("<Game>", gameName);
+			text = text.Replace("<Time>", Helpers.GetTimeString((int)DateTime.UtcNow.Subtract(matchTime).TotalMinutes));
 			this.eventDescriptionText.text = text;
 			base.StartCoroutine(Helpers.LoadImage(this.otherPlayerAvatarImage, matchData.OtherPlayer.AvatarUrl, matchData.OtherPlayer.CurrentTeam));
 		}
@@ -129,14 +126,9 @@ public class HistoryItem : MonoBehaviour
 				// whatever the prefab holds.
 				if (GameState.Instance.CurrentSaveGame.WinLoseBattleAgainstPlayerIdHistory.ContainsKey(matchData.OtherPlayer.PlayerId))
 				{
-					int first = GameState.Instance.CurrentSaveGame.WinLoseBattleAgainstPlayerIdHistory[matchData.OtherPlayer.PlayerId].First;
-					int second = GameState.Instance.CurrentSaveGame.WinLoseBattleAgainstPlayerIdHistory[matchData.OtherPlayer.PlayerId].Second;
-					this.scoreText.text = string.Concat(new object[]
-					{
-						first,
-						" - ",
-						second
-					});
+					int wins = GameState.Instance.CurrentSaveGame.WinLoseBattleAgainstPlayerIdHistory[matchData.OtherPlayer.PlayerId].First;
+					int losses = GameState.Instance.CurrentSaveGame.WinLoseBattleAgainstPlayerIdHistory[matchData.OtherPlayer.PlayerId].Second;
+					this.scoreText.text = wins + " - " + losses;
 				}
 				this.gameTypeImage.sprite = this.towerMatchSprite;
 			}
@@ -145,14 +137,9 @@ public class HistoryItem : MonoBehaviour
 				this.gameTypeText.text = ScriptLocalization.Get("Time Tower");
 				if (GameState.Instance.CurrentSaveGame.WinLoseChallengeAgainstPlayerIdHistory.ContainsKey(matchData.OtherPlayer.PlayerId))
 				{
-					int first2 = GameState.Instance.CurrentSaveGame.WinLoseChallengeAgainstPlayerIdHistory[matchData.OtherPlayer.PlayerId].First;
-					int second2 = GameState.Instance.CurrentSaveGame.WinLoseChallengeAgainstPlayerIdHistory[matchData.OtherPlayer.PlayerId].Second;
-					this.scoreText.text = string.Concat(new object[]
-					{
-						first2,
-						" - ",
-						second2
-					});
+					int wins = GameState.Instance.CurrentSaveGame.WinLoseChallengeAgainstPlayerIdHistory[matchData.OtherPlayer.PlayerId].First;
+					int losses = GameState.Instance.CurrentSaveGame.WinLoseChallengeAgainstPlayerIdHistory[matchData.OtherPlayer.PlayerId].Second;
+					this.scoreText.text = wins + " - " + losses;
 				}
 				this.gameTypeImage.sprite = this.timeTowerSprite;
 			}
@@ -177,21 +164,15 @@ public class HistoryItem : MonoBehaviour
 				this.backgroundImage.sprite = this.BackgroundTie;
 				break;
 			}
-			text = text.Replace("<Player>", matchData.OtherPlayer.PlayerName.Split(new char[]
-			{
-				' '
-			})[0]);
-			text = text.Replace("<Time>", Helpers.GetTimeString((int)DateTime.UtcNow.Subtract(now).TotalMinutes));
+			text = text.Replace("<Player>", matchData.OtherPlayer.PlayerName.Split(' ')[0]);
+			text = text.Replace("<Time>", Helpers.GetTimeString((int)DateTime.UtcNow.Subtract(matchTime).TotalMinutes));
 			this.eventDescriptionText.text = text;
 			// A 0 - 0 head-to-head count means no match has been decided yet, so the text becomes
 			// an invitation and replaces the win or loss wording.
 			if (this.scoreText.text == "0 - 0")
 			{
 				text = ScriptLocalization.Get("ScoreResult.Invited");
-				text = text.Replace("<Player>", matchData.OtherPlayer.PlayerName.Split(new char[]
-				{
-					' '
-				})[0]);
+				text = text.Replace("<Player>", matchData.OtherPlayer.PlayerName.Split(' ')[0]);
 				this.eventDescriptionText.text = text;
 			}
 		}
@@ -199,11 +180,9 @@ public class HistoryItem : MonoBehaviour
 
 	private void SetOutlineColors(Color color)
 	{
-		Outline[] array = this.outlines;
-		for (int i = 0; i < array.Length; i++)
+		for (int i = 0; i < this.outlines.Length; i++)
 		{
-			Outline outline = array[i];
-			outline.effectColor = color;
+			this.outlines[i].effectColor = color;
 		}
 	}
 

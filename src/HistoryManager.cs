@@ -116,7 +116,7 @@ public class HistoryManager : MonoBehaviour
         // removes an opponent on first use, so only the newest Battle and the newest Challenge
         // result per opponent are shown.
         List<string> usedIDsBattle = new List<string>();
-        List<string> usedIDsClassic = new List<string>();
+        List<string> usedIDsChallenge = new List<string>();
 
         foreach (MatchResult item in results)
         {
@@ -125,9 +125,9 @@ public class HistoryManager : MonoBehaviour
                 usedIDsBattle.Add(item.OtherPlayer.PlayerId);
             }
 
-            if (!usedIDsClassic.Contains(item.OtherPlayer.PlayerId))
+            if (!usedIDsChallenge.Contains(item.OtherPlayer.PlayerId))
             {
-                usedIDsClassic.Add(item.OtherPlayer.PlayerId);
+                usedIDsChallenge.Add(item.OtherPlayer.PlayerId);
             }
 
             // itemCount is already the total number of results here, so the default item below
@@ -145,10 +145,10 @@ public class HistoryManager : MonoBehaviour
                 AddHistoryItem(item);
                 usedIDsBattle.Remove(item.OtherPlayer.PlayerId);
             }
-            else if (usedIDsClassic.Contains(item.OtherPlayer.PlayerId) && item.MatchType == GameState.GameType.Challenge)
+            else if (usedIDsChallenge.Contains(item.OtherPlayer.PlayerId) && item.MatchType == GameState.GameType.Challenge)
             {
                 AddHistoryItem(item);
-                usedIDsClassic.Remove(item.OtherPlayer.PlayerId);
+                usedIDsChallenge.Remove(item.OtherPlayer.PlayerId);
             }
             else
             {
@@ -167,7 +167,7 @@ public class HistoryManager : MonoBehaviour
     {
         ClearHistory();
 
-        int _numberOfInvitesAdded = 0;
+        int numberOfInvitesAdded = 0;
 
         // Real time invites belong to the Battle filter and turn based invites to the Challenge
         // filter; any other invitation type passes every filter.
@@ -183,11 +183,11 @@ public class HistoryManager : MonoBehaviour
             }
 
             AddInviteItem(invitation);
-            _numberOfInvitesAdded++;
+            numberOfInvitesAdded++;
         }
 
         // With nothing listed, the default item is shown instead so the list is never empty.
-        if (_numberOfInvitesAdded < 1)
+        if (numberOfInvitesAdded < 1)
         {
             AddDefaultInvitationItem();
         }
@@ -195,7 +195,7 @@ public class HistoryManager : MonoBehaviour
 
     void AddHistoryItem(MatchResult currentItem)
     {
-        GameObject currentObject = (GameObject)GameObject.Instantiate(resultItem);
+        GameObject currentObject = GameObject.Instantiate(resultItem);
         currentObject.transform.SetParent(content.transform);
         currentObject.transform.localScale = Vector3.one;
 
@@ -226,22 +226,20 @@ public class HistoryManager : MonoBehaviour
 
     void AddInviteItem(GP_Invite invite)
     {
-        GameObject currentObject = (GameObject)GameObject.Instantiate(inviteItem);
+        GameObject currentObject = GameObject.Instantiate(inviteItem);
         currentObject.transform.SetParent(content.transform);
         currentObject.transform.localScale = Vector3.one;
 
-        InviteItemData inviteData = currentObject.GetComponent<InviteItemData>();
-        inviteData.ParseInvitationData(invite);
+        currentObject.GetComponent<InviteItemData>().ParseInvitationData(invite);
     }
 
     void AddDefaultInvitationItem()
     {
-        GameObject currentObject = (GameObject)GameObject.Instantiate(defaultInviteItem);
+        GameObject currentObject = GameObject.Instantiate(defaultInviteItem);
         currentObject.transform.SetParent(content.transform);
         currentObject.transform.localScale = Vector3.one;
 
-        InviteItemData inviteData = currentObject.GetComponent<InviteItemData>();
-        inviteData.InitInvitation();
+        currentObject.GetComponent<InviteItemData>().InitInvitation();
     }
 
     /// <summary>

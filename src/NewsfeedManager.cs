@@ -171,8 +171,7 @@ public class NewsfeedManager : MonoBehaviour
     GameObject go = Instantiate(invitationItem);
     go.transform.SetParent(content.transform);
     go.transform.localScale = Vector3.one;
-    InviteItemData inviteItemData = go.GetComponent<InviteItemData>();
-    inviteItemData.ParseInvitationData(invite);
+    go.GetComponent<InviteItemData>().ParseInvitationData(invite);
   }
 
   private void AddResultNotificationItem(MatchResult resultNotificationResult)
@@ -180,8 +179,7 @@ public class NewsfeedManager : MonoBehaviour
     GameObject go = Instantiate(resultNotificationItem);
     go.transform.SetParent(content.transform);
     go.transform.localScale = Vector3.one;
-    ResultNotificationItemData resultisItemData = go.GetComponent<ResultNotificationItemData>();
-    resultisItemData.ParseResultNotificationData(resultNotificationResult);
+    go.GetComponent<ResultNotificationItemData>().ParseResultNotificationData(resultNotificationResult);
   }
 
   private void AddHighscoreNotificationItem(GPScore firstRankScore)
@@ -197,8 +195,7 @@ public class NewsfeedManager : MonoBehaviour
     GameObject go = Instantiate(highscoreNotificationItem);
     go.transform.SetParent(content.transform);
     go.transform.localScale = Vector3.one;
-    HighscoreNotificationItemData highscoreItemData = go.GetComponent<HighscoreNotificationItemData>();
-    highscoreItemData.ParseHighscoreNotificationData(firstRankScore, captionGameObject);
+    go.GetComponent<HighscoreNotificationItemData>().ParseHighscoreNotificationData(firstRankScore, captionGameObject);
   }
 
   #endregion

@@ -30,10 +30,7 @@ public class ResultNotificationItemData : MonoBehaviour
 		this.typeText.text = ScriptLocalization.Get("ScoreResult.SeeResult");
 		string text = ScriptLocalization.Get("ScoreResult.Unknown");
 		// Only the first word of the other player's name is used.
-		text = text.Replace("<Player>", matchResult.OtherPlayer.PlayerName.Split(new char[]
-		{
-			' '
-		})[0]);
+		text = text.Replace("<Player>", matchResult.OtherPlayer.PlayerName.Split(' ')[0]);
 		text = text.Replace("<Game>", ScriptLocalization.Get(matchResult.MatchType == GameState.GameType.Challenge ? "Time Tower" : "Tower Match"));
 		// Timestamp is in milliseconds since the Unix epoch.
 		DateTime time = new DateTime(1970, 1, 1, 0, 0, 0).AddTicks(matchResult.Timestamp * 10000L);
