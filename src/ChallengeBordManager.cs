@@ -185,7 +185,7 @@ public class ChallengeBordManager : DefaultBoard
         {
             if (Animals[i].IsMatch == false)
             {
-                GameObject newAnimalsObj = (GameObject)Instantiate(animalCopyResource);
+                GameObject newAnimalsObj = Instantiate(animalCopyResource);
                 newAnimalsObj.transform.position = Animals[i].transform.position;
                 newAnimalsObj.GetComponent<AnimalPlayerSide>().CurrentSide = AnimalPlayerSide.Side.Left;
                 Animals[i].Hide(false);
@@ -380,14 +380,13 @@ public class ChallengeBordManager : DefaultBoard
     }
     private void HandleTouch(int touchFingerId, Vector3 touchPosition, TouchPhase touchPhase)
     {
-        int hittetFinterId = touchFingerId;
         // 10 seems healthy since we have 8 animals + ui/background = 9 + 1 = 10
-        if (hittetFinterId < MaxTouch && touchPhase == TouchPhase.Began)
+        if (touchFingerId < MaxTouch && touchPhase == TouchPhase.Began)
         {
-            Camera cameraPos = FindCamera();
+            Camera cam = FindCamera();
             // Only layer 8 is hit-tested.
             int layerMask = 1 << 8;
-            RaycastHit2D hit = Physics2D.Raycast((Vector2)cameraPos.ScreenToWorldPoint(touchPosition), Vector2.zero, Mathf.Infinity, layerMask);
+            RaycastHit2D hit = Physics2D.Raycast(cam.ScreenToWorldPoint(touchPosition), Vector2.zero, Mathf.Infinity, layerMask);
 
             // Hits on kinematic bodies are ignored. Any collider that is hit is expected to have a
             // rigidbody.
@@ -446,9 +445,9 @@ public class ChallengeBordManager : DefaultBoard
             }
 
             // Two glows, left and right; the field keeps only the second.
-            BackgroundMissGlowFx = (GameObject)Instantiate(BackgroundMissGlowFxResource);
+            BackgroundMissGlowFx = Instantiate(BackgroundMissGlowFxResource);
             BackgroundMissGlowFx.transform.position = new Vector3(-2.9f + xOffset, 0.0f, 0.0f);
-            BackgroundMissGlowFx = (GameObject)Instantiate(BackgroundMissGlowFxResource);
+            BackgroundMissGlowFx = Instantiate(BackgroundMissGlowFxResource);
             BackgroundMissGlowFx.transform.position = new Vector3(2.9f + xOffset, 0.0f, 0.0f);
 
             StartCoroutine(HideMismatch());
@@ -483,9 +482,9 @@ public class ChallengeBordManager : DefaultBoard
                 xOffset = 2.0f;
             }
 
-            BackgroundMatchGlowFx = (GameObject)Instantiate(BackgroundMatchGlowFxResource);
+            BackgroundMatchGlowFx = Instantiate(BackgroundMatchGlowFxResource);
             BackgroundMatchGlowFx.transform.position = new Vector3(-2.9f + xOffset, 0.0f, 0.0f);
-            BackgroundMatchGlowFx = (GameObject)Instantiate(BackgroundMatchGlowFxResource);
+            BackgroundMatchGlowFx = Instantiate(BackgroundMatchGlowFxResource);
             BackgroundMatchGlowFx.transform.position = new Vector3(2.9f + xOffset, 0.0f, 0.0f);
 
             OnAboutToPlaceTotemAnimal(animal, false);
@@ -550,7 +549,7 @@ public class ChallengeBordManager : DefaultBoard
 
         ChallengeTimerText.text = "0 s";
 
-        GameObject boardLandingFx = (GameObject)Instantiate(FxController.Instance.BoardLandingFx);
+        GameObject boardLandingFx = Instantiate(FxController.Instance.BoardLandingFx);
         if (GameState.Instance.CurrentScreen == GameState.GameScreen.Challenge)
         {
             boardLandingFx.transform.position = new Vector3(2.0f, -3.58f, 0.0f);
@@ -671,8 +670,7 @@ public class ChallengeBordManager : DefaultBoard
             animal.IsInTotem = false;
             animal.Show();
 
-            AnimalPlayerSide aniSide = newAnimalsObj.GetComponent<AnimalPlayerSide>();
-            aniSide.CurrentSide = AnimalPlayerSide.Side.Left;
+            newAnimalsObj.GetComponent<AnimalPlayerSide>().CurrentSide = AnimalPlayerSide.Side.Left;
 
             Animals.Add(animal);
         }
@@ -708,8 +706,7 @@ public class ChallengeBordManager : DefaultBoard
             animal.IsInTotem = false;
             animal.Show();
 
-            AnimalPlayerSide aniSide = newAnimalsObj.GetComponent<AnimalPlayerSide>();
-            aniSide.CurrentSide = AnimalPlayerSide.Side.Right;
+            newAnimalsObj.GetComponent<AnimalPlayerSide>().CurrentSide = AnimalPlayerSide.Side.Right;
 
             Animals.Add(animal);
         }
@@ -877,8 +874,7 @@ public class ChallengeBordManager : DefaultBoard
         {
             foreach (Tuple<int, int> t in TimeAnimalWasMovedByOtherPlayerQueue)
             {
-                Tuple<int, int> tmpTuple = new Tuple<int, int>(t.First, t.Second);
-                TimeAnimalWasMovedByOtherPlayer.Add(tmpTuple);
+                TimeAnimalWasMovedByOtherPlayer.Add(new Tuple<int, int>(t.First, t.Second));
             }
         }
 
@@ -888,8 +884,7 @@ public class ChallengeBordManager : DefaultBoard
         {
             foreach (Tuple<int, int> t in TimePowerUpUsedByOtherPlayerQueue)
             {
-                Tuple<int, int> tmpTuple = new Tuple<int, int>(t.First, t.Second);
-                TimePowerUpUsedByOtherPlayer.Add(tmpTuple);
+                TimePowerUpUsedByOtherPlayer.Add(new Tuple<int, int>(t.First, t.Second));
             }
         }
 

@@ -318,35 +318,35 @@ public class DefaultBoard : MonoBehaviour
         SoundController.Instance.PlayAnimalShiftSound();
 
         var animalWeight = CurrentSortAnimal.gameObject.GetComponent<AnimalWeight>().Weight;
-        var AnAnimatedAnimal = Instantiate(AnimalsManager.ResourcesAnimalsWeight[animalWeight], CurrentSortAnimal.gameObject.transform.position, CurrentSortAnimal.gameObject.transform.rotation) as GameObject;
-        AnAnimatedAnimal.transform.position = CurrentSortAnimal.gameObject.transform.position;
-        AnAnimatedAnimal.GetComponent<AnimalPlayerSide>().CurrentSide = side;
+        var animatedAnimal = Instantiate(AnimalsManager.ResourcesAnimalsWeight[animalWeight], CurrentSortAnimal.gameObject.transform.position, CurrentSortAnimal.gameObject.transform.rotation);
+        animatedAnimal.transform.position = CurrentSortAnimal.gameObject.transform.position;
+        animatedAnimal.GetComponent<AnimalPlayerSide>().CurrentSide = side;
         // With its collider off, the departing copy cannot be hit.
-        AnAnimatedAnimal.GetComponent<BoxCollider2D>().enabled = false;
+        animatedAnimal.GetComponent<BoxCollider2D>().enabled = false;
 
         CurrentSortAnimal.Hide();
 
-        var sortAnimal = AnAnimatedAnimal.GetComponent<SortAnimal>();
+        var sortAnimal = animatedAnimal.GetComponent<SortAnimal>();
         sortAnimal.IsAlive = false;
 
         if (GameState.IsPowerUpEnabled && GameState.Instance.CurrentScreen != GameState.GameScreen.WeightGame)
         {
             sortAnimal.Smash(true, true);
 
-            AnAnimatedAnimal.GetComponent<SortAnimal>().Hide(true);
+            animatedAnimal.GetComponent<SortAnimal>().Hide(true);
 
-            StartCoroutine(DestroyAnimal(AnAnimatedAnimal));
+            StartCoroutine(DestroyAnimal(animatedAnimal));
         }
         else
         {
             // The move takes 0.5 s and the scale ends at 0.15 + 0.5 = 0.65 s, so DestroyAnimal's
             // 0.7 s wait hides the copy only after both tweens are done.
-            iTween.MoveTo(AnAnimatedAnimal.gameObject, iTween.Hash("position", new Vector3(AnAnimatedAnimal.transform.position.x, -4.0f, 0), "easetype",
+            iTween.MoveTo(animatedAnimal.gameObject, iTween.Hash("position", new Vector3(animatedAnimal.transform.position.x, -4.0f, 0), "easetype",
                 iTween.EaseType.easeInOutQuint, "time", 0.5f));
-            iTween.ScaleTo(AnAnimatedAnimal.gameObject, iTween.Hash("delay", 0.15f, "scale", new Vector3(0.001f, 0.001f, 0.001f), "easetype",
+            iTween.ScaleTo(animatedAnimal.gameObject, iTween.Hash("delay", 0.15f, "scale", new Vector3(0.001f, 0.001f, 0.001f), "easetype",
                 iTween.EaseType.easeInOutQuint, "time", 0.5f));
 
-            StartCoroutine(DestroyAnimal(AnAnimatedAnimal));
+            StartCoroutine(DestroyAnimal(animatedAnimal));
         }        
 
         // Stops the round counter so it cannot fire for the trashed animal.

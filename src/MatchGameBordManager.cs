@@ -33,7 +33,7 @@ public class MatchGameBordManager : DefaultBoard
 
     private float boardInitAnimation = 0.3f;
 
-    private int animalCount = 0;
+    private int boardCount = 0;
 
     protected override void FinishGame(bool isCancelled = false, bool fromOtherPlayer = false)
     {
@@ -65,9 +65,7 @@ public class MatchGameBordManager : DefaultBoard
             return;
         }
 
-        int tempFingerId = touchFingerId;
-
-        if (tempFingerId < this.MaxTouch)
+        if (touchFingerId < this.MaxTouch)
         {
             if (touchPhase == TouchPhase.Began)
             {
@@ -234,7 +232,7 @@ public class MatchGameBordManager : DefaultBoard
             return;
         }
 
-        GameObject boardLandingFx = Instantiate(FxController.Instance.BoardLandingFx, new Vector3(0, -3.58f, 0), FxController.Instance.BoardLandingFx.transform.rotation) as GameObject;
+        GameObject boardLandingFx = Instantiate(FxController.Instance.BoardLandingFx, new Vector3(0, -3.58f, 0), FxController.Instance.BoardLandingFx.transform.rotation);
 
         Vector3 temp = this.backgrounds.transform.position;
         // Starts the board above the screen at y 20 so it can drop into place.
@@ -387,8 +385,7 @@ public class MatchGameBordManager : DefaultBoard
             newAnimalSortAnimalScript.IsInTotem = false;
             newAnimalSortAnimalScript.Show();
 
-            AnimalPlayerSide newAnimalSortAnimalScriptAnimalPlayerSideScript = newAnimal.GetComponent<AnimalPlayerSide>();
-            newAnimalSortAnimalScriptAnimalPlayerSideScript.CurrentSide = AnimalPlayerSide.Side.Left;
+            newAnimal.GetComponent<AnimalPlayerSide>().CurrentSide = AnimalPlayerSide.Side.Left;
 
             this.Animals.Add(newAnimalSortAnimalScript);
         }
@@ -414,8 +411,7 @@ public class MatchGameBordManager : DefaultBoard
             newAnimalSortAnimalScript.IsInTotem = false;
             newAnimalSortAnimalScript.Show();
 
-            AnimalPlayerSide newAnimalSortAnimalScriptAnimalPlayerSideScript = newAnimal.GetComponent<AnimalPlayerSide>();
-            newAnimalSortAnimalScriptAnimalPlayerSideScript.CurrentSide = AnimalPlayerSide.Side.Right;
+            newAnimal.GetComponent<AnimalPlayerSide>().CurrentSide = AnimalPlayerSide.Side.Right;
 
             this.Animals.Add(newAnimalSortAnimalScript);
         }
@@ -423,7 +419,7 @@ public class MatchGameBordManager : DefaultBoard
         this.TimeRoundStarted = System.DateTime.Now;
         // Set one day in the past so no stop time from an earlier round carries over.
         this.TimeRoundStopped = System.DateTime.Now.Subtract(System.TimeSpan.FromDays(1));
-        animalCount++;
+        boardCount++;
 
         this.CancelInvoke("ShowTutorialMask");
         this.Invoke("ShowTutorialMask", 0.5f);
@@ -432,7 +428,7 @@ public class MatchGameBordManager : DefaultBoard
     private void ShowTutorialMask()
     {
         // The tutorial dialog shows only after the first board of a session.
-        if (animalCount == 1) {
+        if (boardCount == 1) {
             DialogTutorialMask.Instance.ShowDialog("Tutorial.Match", false);
         }
     }
@@ -456,7 +452,7 @@ public class MatchGameBordManager : DefaultBoard
         // Resets all tutorial progress each time the board is enabled.
         this.Animals = new List<SortAnimal>();
         this.skipButton.SetActive(false);
-        this.animalCount = 0;
+        this.boardCount = 0;
         this.boardAnimationIsFinished = false;
         this.TotemCount = 0;
         this.OnResetTotems();

@@ -23,14 +23,14 @@ public class SortAnimal : MonoBehaviour {
     private bool isPowerUpCopy;
     private bool isShown;
     private bool isFreezed;
-    private bool isAsleepTrigggered = false;
+    private bool isAsleepTriggered = false;
 
     private GameObject correctHitFx;
     private GameObject hideFx;
     private GameObject freezeFx;
     private GameObject totemAnimalOverNewAnimalFx;
     private GameObject totemAnimalUnderNewAnimalFx;
-    private GameObject totemSpritFx;
+    private GameObject totemSpiritFx;
 
     public delegate void AnimalSelectedAction(int weight);
     public static event AnimalSelectedAction OnAnimalSelected;
@@ -86,12 +86,12 @@ public class SortAnimal : MonoBehaviour {
         // The first collision look-around is held off for a random 1 to 4 s. The integer overload
         // of Range excludes its upper bound.
         canShowLookAtIn = UnityEngine.Random.Range(1, 5);
-        int custIndex = UnityEngine.Random.Range(0, 3);
+        int idleIndex = UnityEngine.Random.Range(0, 3);
         // Range(0, 3) gives 0, 1 or 2, so IdleIndex takes the blend values 0, 0.5 or 1.
-        GetAnimator().SetFloat("IdleIndex", custIndex / 2.0f);
+        GetAnimator().SetFloat("IdleIndex", idleIndex / 2.0f);
         if (rigidBody) rigidBody.WakeUp();
         timeInTotem = 0;
-        isAsleepTrigggered = false;
+        isAsleepTriggered = false;
 
         // Restarting by name drops a grow that is still running, so repeated Show calls do not
         // stack tweens.
@@ -127,7 +127,7 @@ public class SortAnimal : MonoBehaviour {
         {
             if (GameState.IsPowerUpEnabled && withSpiritEffect)
             {
-                StartSpiritFlowAimation();
+                StartSpiritFlowAnimation();
             }
 
             GetAnimator().SetBool("DoLookAround", false);
@@ -244,9 +244,9 @@ public class SortAnimal : MonoBehaviour {
         GetAnimator().SetBool("DoLookAround", false);
     }
 
-    private void StartSpiritFlowAimation()
+    private void StartSpiritFlowAnimation()
     {
-        totemSpritFx = Instantiate(FxController.Instance.TotemSpiritFx, transform.position, Quaternion.identity) as GameObject;
+        totemSpiritFx = Instantiate(FxController.Instance.TotemSpiritFx, transform.position, Quaternion.identity);
 
         AnimalPlayerSide.Side animalSide = GetComponent<AnimalPlayerSide>().CurrentSide;
         var targetPosition = Vector3.zero;
@@ -261,8 +261,8 @@ public class SortAnimal : MonoBehaviour {
                     // preferredWidth times fillAmount, offset by 10 units, and it runs leftwards
                     // for the left bar and rightwards for the right bar. A middle animal, or a
                     // missing bar, sends the effect to the world origin.
-                    var adjutedLeftSpiritPosition = goLeft.transform.localPosition - new Vector3(leftSpiritFillbar.preferredWidth * leftSpiritFillbar.fillAmount - 10.0f, 0, 0);
-                    targetPosition = goLeft.transform.parent.TransformPoint(adjutedLeftSpiritPosition);
+                    var adjustedLeftSpiritPosition = goLeft.transform.localPosition - new Vector3(leftSpiritFillbar.preferredWidth * leftSpiritFillbar.fillAmount - 10.0f, 0, 0);
+                    targetPosition = goLeft.transform.parent.TransformPoint(adjustedLeftSpiritPosition);
                 }
                 break;
             case AnimalPlayerSide.Side.Right:
@@ -281,7 +281,7 @@ public class SortAnimal : MonoBehaviour {
                 break;
         }
         
-        iTween.MoveTo(totemSpritFx, iTween.Hash("position", targetPosition, "easetype", iTween.EaseType.easeOutSine, "time", 1));
+        iTween.MoveTo(totemSpiritFx, iTween.Hash("position", targetPosition, "easetype", iTween.EaseType.easeOutSine, "time", 1));
     }
 
     public void PlayIdle()
@@ -299,7 +299,7 @@ public class SortAnimal : MonoBehaviour {
 
         if (withEffect)
         {
-            totemAnimalOverNewAnimalFx = Instantiate(FxController.Instance.TotemAnimalOverNewAnimalFxResource, transform.position, FxController.Instance.TotemAnimalOverNewAnimalFxResource.transform.rotation) as GameObject;
+            totemAnimalOverNewAnimalFx = Instantiate(FxController.Instance.TotemAnimalOverNewAnimalFxResource, transform.position, FxController.Instance.TotemAnimalOverNewAnimalFxResource.transform.rotation);
             totemAnimalOverNewAnimalFx.transform.parent = transform;
         }
 
@@ -311,7 +311,7 @@ public class SortAnimal : MonoBehaviour {
 
         if (withEffect)
         {
-            totemAnimalUnderNewAnimalFx = Instantiate(FxController.Instance.TotemAnimalUnderNewAnimalFxResource, transform.position, FxController.Instance.TotemAnimalUnderNewAnimalFxResource.transform.rotation) as GameObject;
+            totemAnimalUnderNewAnimalFx = Instantiate(FxController.Instance.TotemAnimalUnderNewAnimalFxResource, transform.position, FxController.Instance.TotemAnimalUnderNewAnimalFxResource.transform.rotation);
             totemAnimalUnderNewAnimalFx.transform.parent = transform;
         }
 
@@ -364,7 +364,7 @@ public class SortAnimal : MonoBehaviour {
 
     private void PlayFreezeFx()
     {
-        freezeFx = Instantiate(FxController.Instance.FreezeFx, transform.position, Quaternion.identity) as GameObject;
+        freezeFx = Instantiate(FxController.Instance.FreezeFx, transform.position, Quaternion.identity);
         freezeFx.transform.parent = transform;
     }
 
@@ -479,7 +479,7 @@ public class SortAnimal : MonoBehaviour {
 
 
     private void ResetAsleep() {
-        isAsleepTrigggered = false;
+        isAsleepTriggered = false;
     }
 
 
@@ -500,9 +500,9 @@ public class SortAnimal : MonoBehaviour {
                 timeTillIdleAnimation = UnityEngine.Random.Range(5f, 10f);  
             }
             timeInTotem += Time.fixedDeltaTime;
-            if (timeInTotem > 20 && !isAsleepTrigggered)
+            if (timeInTotem > 20 && !isAsleepTriggered)
             {
-                isAsleepTrigggered = true;
+                isAsleepTriggered = true;
                 GetAnimator().SetTrigger("StartAsleep");
                 Invoke("ResetAsleep", 10);
             }
@@ -567,14 +567,14 @@ public class SortAnimal : MonoBehaviour {
 
     public void PlayCorrectHitFx()
     {
-        correctHitFx = Instantiate(FxController.Instance.CorrectHitFxResource, transform.position, Quaternion.identity) as GameObject;
+        correctHitFx = Instantiate(FxController.Instance.CorrectHitFxResource, transform.position, Quaternion.identity);
         correctHitFx.transform.parent = transform;
         correctHitFx.transform.localScale = Vector3.one;
     }
 
     private void PlayHideFx()
     {
-        hideFx = Instantiate(FxController.Instance.HideFxResource, transform.position, Quaternion.identity) as GameObject;
+        hideFx = Instantiate(FxController.Instance.HideFxResource, transform.position, Quaternion.identity);
         hideFx.transform.parent = transform;
     }
 

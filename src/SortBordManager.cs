@@ -578,13 +578,10 @@ public class SortBordManager : DefaultBoard
                 // Layout: int ExitMatch code, int totem count, then the double average reaction
                 // time, 16 bytes.
                 List<byte> messageToSend = new List<byte>();
-                byte[] code = BitConverter.GetBytes((int)DefaultBoard.NetworkMessageCode.ExitMatch);
-                messageToSend.AddRange(code);
-                byte[] tc = BitConverter.GetBytes(TotemCount);
-                messageToSend.AddRange(tc);
+                messageToSend.AddRange(BitConverter.GetBytes((int)DefaultBoard.NetworkMessageCode.ExitMatch));
+                messageToSend.AddRange(BitConverter.GetBytes(TotemCount));
                 CalcReactionTime();
-                byte[] reaction = BitConverter.GetBytes(ReactionTime);
-                messageToSend.AddRange(reaction);
+                messageToSend.AddRange(BitConverter.GetBytes(ReactionTime));
                 GooglePlayRTM.instance.SendDataToAll(messageToSend.ToArray(), GP_RTM_PackageType.RELIABLE);
                 DebugController.Log("send 300 " + TotemCount + ", " + ReactionTime);
             }
@@ -710,10 +707,9 @@ public class SortBordManager : DefaultBoard
 
     private void HandleTouch(int touchFingerId, Vector3 touchPosition, TouchPhase touchPhase)
     {
-        int id = touchFingerId;
         // Finger ids at or above MaxTouch are ignored, and only the touch's first frame counts.
         // The raycast looks at layer 8 only.
-        if (id < MaxTouch && touchPhase == TouchPhase.Began)
+        if (touchFingerId < MaxTouch && touchPhase == TouchPhase.Began)
         {
             Camera cam = FindCamera();
             int layerMask = 1 << 8;
@@ -995,7 +991,7 @@ public class SortBordManager : DefaultBoard
         }
 
         GameObject boardLandingFx = Instantiate(FxController.Instance.BoardLandingFx, new Vector3(0, -3.58f, 0),
-            FxController.Instance.BoardLandingFx.transform.rotation) as GameObject;
+            FxController.Instance.BoardLandingFx.transform.rotation);
         Vector3 pos = backgrounds.transform.position;
         backgrounds.transform.position = new Vector3(pos.x, 20f, 0);
         // The backgrounds drop from y = 20 after a 0.6 s delay over 0.3 s.
@@ -1077,7 +1073,7 @@ public class SortBordManager : DefaultBoard
         InitNewBoard(false);
     }
 
-    public void HandleActionPeersDisconnected(string[] obj)
+    public void HandleActionPeersDisconnected(string[] participantIds)
     {
         // Middle is neither Left nor Right, so the win/loss branches in FinishGame are skipped.
         SideWhoDidWon = AnimalPlayerSide.Side.Middle; // dirty hack to not apply the resulttotemcount

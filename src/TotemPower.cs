@@ -223,7 +223,7 @@ public class TotemPower : MonoBehaviour
 	[ContextMenu("Test Power Up")]
 	private void TestPowerUp()
 	{
-		leftPlayerTotemCount = 10;
+		leftPlayerTotemCount = MaxTotemCount;
 		powerUpLeft = new PowerUp
 		{
 			PowerType = PowerUp.PowerUpType.ChangeTower
@@ -356,14 +356,14 @@ public class TotemPower : MonoBehaviour
 		BarLeft.GetComponent<ButtonScaleAnimation>().StopButtonScale();
 	}
 
-	private void UsePowerUp(PowerUp.PowerUpType powerUp, AnimalPlayerSide.Side playerSide, bool send)
+	private void UsePowerUp(PowerUp.PowerUpType powerUpType, AnimalPlayerSide.Side playerSide, bool send)
 	{
 		// The event receives a new PowerUp that carries the side. The held instance is cleared by
 		// the caller right after this.
-		PowerUp powerUp2 = new PowerUp();
-		powerUp2.PowerType = powerUp;
-		powerUp2.PlayerSide = playerSide;
-		switch (powerUp)
+		PowerUp powerUp = new PowerUp();
+		powerUp.PowerType = powerUpType;
+		powerUp.PlayerSide = playerSide;
+		switch (powerUpType)
 		{
 			case PowerUp.PowerUpType.Transform:
 				Object.Instantiate(FxController.Instance.SwitchAnimalsFx);
@@ -374,7 +374,7 @@ public class TotemPower : MonoBehaviour
 		}
 		if (OnUsePowerUp != null)
 		{
-			OnUsePowerUp(powerUp2, send);
+			OnUsePowerUp(powerUp, send);
 		}
 	}
 
@@ -382,9 +382,9 @@ public class TotemPower : MonoBehaviour
 	{
 		// Clamp the count at 10 so the fill target never passes 1. A power-up is drawn only when
 		// none is held, so extra totems after the bar is full keep the same power-up.
-		if (leftPlayerTotemCount >= 10)
+		if (leftPlayerTotemCount >= MaxTotemCount)
 		{
-			leftPlayerTotemCount = 10;
+			leftPlayerTotemCount = MaxTotemCount;
 			PowerUpButtonLeft.interactable = true;
 			PowerUpActiveFxLeft.SetActive(true);
 			SpiritbarActiveFxLeft.SetActive(true);
@@ -420,21 +420,21 @@ public class TotemPower : MonoBehaviour
 			// The left glow gets a negative progress, so AddGlowEffect puts it left of the fill's
 			// origin. For example, 5 totems gives -0.5, and the glow sits at 187 * -0.5 + 10 =
 			// -83.5.
-			AddGlowEffect(SpriteFillbarLeft.gameObject, (float)(-leftPlayerTotemCount) / 10f);
+			AddGlowEffect(SpriteFillbarLeft.gameObject, -leftPlayerTotemCount / 10f);
 		}
 		// This stops the left bar's running fill tween before the new one starts. Each bar's fill
 		// tween runs on that bar's own fill object, so the right bar's tween is left running.
 		iTween.Stop(SpriteFillbarLeft.gameObject);
 		// Fill goes from 0 to 1 over 10 totems, for example 7 totems gives 0.7. The
 		// "UpdateLeftBar" string is found by name, so renaming that method breaks the tween.
-		iTween.ValueTo(SpriteFillbarLeft.gameObject, iTween.Hash("from", SpriteFillbarLeft.fillAmount, "to", (float)leftPlayerTotemCount / 10f, "onupdatetarget", base.gameObject, "onupdate", "UpdateLeftBar", "time", 0.2f, "easetype", iTween.EaseType.easeInOutBack));
+		iTween.ValueTo(SpriteFillbarLeft.gameObject, iTween.Hash("from", SpriteFillbarLeft.fillAmount, "to", leftPlayerTotemCount / 10f, "onupdatetarget", base.gameObject, "onupdate", "UpdateLeftBar", "time", 0.2f, "easetype", iTween.EaseType.easeInOutBack));
 	}
 
 	private void AnimateRightBar()
 	{
-		if (rightPlayerTotemCount >= 10)
+		if (rightPlayerTotemCount >= MaxTotemCount)
 		{
-			rightPlayerTotemCount = 10;
+			rightPlayerTotemCount = MaxTotemCount;
 			PowerUpActiveFxRight.SetActive(true);
 			SpiritbarActiveFxRight.SetActive(true);
 			// In this method the right button becomes clickable only in local multiplayer. In
@@ -474,10 +474,10 @@ public class TotemPower : MonoBehaviour
 		{
 			// The right glow gets a positive progress, so it is placed right of the fill's origin.
 			// For example, 10 totems gives 187 * 1 - 10 = 177.
-			AddGlowEffect(SpriteFillbarRight.gameObject, (float)rightPlayerTotemCount / 10f);
+			AddGlowEffect(SpriteFillbarRight.gameObject, rightPlayerTotemCount / 10f);
 		}
 		iTween.Stop(SpriteFillbarRight.gameObject);
-		iTween.ValueTo(SpriteFillbarRight.gameObject, iTween.Hash("from", SpriteFillbarRight.fillAmount, "to", (float)rightPlayerTotemCount / 10f, "onupdatetarget", base.gameObject, "onupdate", "UpdateRightBar", "time", 0.2f, "easetype", iTween.EaseType.easeInOutBack));
+		iTween.ValueTo(SpriteFillbarRight.gameObject, iTween.Hash("from", SpriteFillbarRight.fillAmount, "to", rightPlayerTotemCount / 10f, "onupdatetarget", base.gameObject, "onupdate", "UpdateRightBar", "time", 0.2f, "easetype", iTween.EaseType.easeInOutBack));
 	}
 
 	/// <summary>
@@ -486,16 +486,16 @@ public class TotemPower : MonoBehaviour
 	/// </summary>
 	private void AddGlowEffect(GameObject parent, float progress)
 	{
-		GameObject gameObject = Object.Instantiate(SpiritbarGlowFx);
-		gameObject.transform.SetParent(parent.transform);
-		gameObject.transform.localScale = Vector3.one;
+		GameObject glowFx = Object.Instantiate(SpiritbarGlowFx);
+		glowFx.transform.SetParent(parent.transform);
+		glowFx.transform.localScale = Vector3.one;
 		if (progress > 0f)
 		{
-			gameObject.transform.localPosition = new Vector3(187f * progress - 10f, 0f, 0f);
+			glowFx.transform.localPosition = new Vector3(187f * progress - 10f, 0f, 0f);
 		}
 		else
 		{
-			gameObject.transform.localPosition = new Vector3(187f * progress + 10f, 0f, 0f);
+			glowFx.transform.localPosition = new Vector3(187f * progress + 10f, 0f, 0f);
 		}
 	}
 

@@ -66,8 +66,8 @@ public class TotemSlots : MonoBehaviour
 			slotPositions.Add(new Vector3(slot.transform.localPosition.x, slot.transform.localPosition.y, slot.transform.localPosition.z));
 		}
 
-		DefaultBoard.FreezeTotems += new DefaultBoard.PowerUpFreezeTotemAction(FreezeTotems);
-		DefaultBoard.DeFreezeTotems += new DefaultBoard.RemovePowerUpFreezeAction(DeFreezeTotems);
+		DefaultBoard.FreezeTotems += FreezeTotems;
+		DefaultBoard.DeFreezeTotems += DeFreezeTotems;
 		DefaultBoard.PlaceTotemAnimal += HandleOnPlaceTotemAnimal;
 		DefaultBoard.ResetTotems += HandleOnResetTotems;
 		DefaultBoard.AboutToPlaceTotemAnimal += HandleAboutToPlaceTotemAnimal;
@@ -81,7 +81,7 @@ public class TotemSlots : MonoBehaviour
 
 		GooglePlayMultiplayerManager.OnResetTotems += HandleOnResetTotems;
 
-		ResultScreenManager.FreezeTotems += new ResultScreenManager.PowerUpFreezeTotemAction(FreezeTotems);
+		ResultScreenManager.FreezeTotems += FreezeTotems;
 
 		ResultScreenManager.OnPlaceTotemAnimal += HandleOnPlaceTotemAnimalResult;
 
@@ -98,8 +98,8 @@ public class TotemSlots : MonoBehaviour
 
 	private void OnDisable()
 	{
-		DefaultBoard.FreezeTotems -= new DefaultBoard.PowerUpFreezeTotemAction(FreezeTotems);
-		DefaultBoard.DeFreezeTotems -= new DefaultBoard.RemovePowerUpFreezeAction(DeFreezeTotems);
+		DefaultBoard.FreezeTotems -= FreezeTotems;
+		DefaultBoard.DeFreezeTotems -= DeFreezeTotems;
 		DefaultBoard.PlaceTotemAnimal -= HandleOnPlaceTotemAnimal;
 		DefaultBoard.ResetTotems -= HandleOnResetTotems;
 		DefaultBoard.AboutToPlaceTotemAnimal -= HandleAboutToPlaceTotemAnimal;
@@ -118,7 +118,7 @@ public class TotemSlots : MonoBehaviour
 		TutorialResultScreenManager.OnTutorialResultScreenOpened -= HandleOnOnResultScreenOpened;
 		ChallengeBordManager.OnChallengeTimerFinished -= HandleOnChallengeTimerFinished;
 
-		ResultScreenManager.FreezeTotems -= new ResultScreenManager.PowerUpFreezeTotemAction(FreezeTotems);
+		ResultScreenManager.FreezeTotems -= FreezeTotems;
 		ResultScreenManager.OnResultScreenOpened -= HandleOnOnResultScreenOpened;
 
 		DefaultBoard.MatchEffect -= HandleOnTotemEffect;
@@ -448,7 +448,7 @@ public class TotemSlots : MonoBehaviour
 		int animalWeight = animalToPlace.gameObject.GetComponent<AnimalWeight>().Weight;
 		// A copy is placed in the tower and the board's animal is left as it is. The copy is
 		// marked not alive and its collider is turned off, so it no longer takes part in play.
-		GameObject go = Instantiate(AnimalsManager.ResourcesAnimalsWeight[animalWeight], animalToPlace.gameObject.transform.position, animalToPlace.gameObject.transform.rotation) as GameObject;
+		GameObject go = Instantiate(AnimalsManager.ResourcesAnimalsWeight[animalWeight], animalToPlace.gameObject.transform.position, animalToPlace.gameObject.transform.rotation);
 		go.transform.position = animalToPlace.gameObject.transform.position;
 		go.GetComponent<SortAnimal>().IsAlive = false;
 		if (freeze){
@@ -645,7 +645,7 @@ public class TotemSlots : MonoBehaviour
 		for (int i = 0; i < toBeRemovedAnimals.Count; i ++){
 			iTween.MoveTo(go, iTween.Hash("delay", 0.4f*animationSpeed, "position", oldToBeRemovedAnimalsPositions[i], "islocal", true, "easetype", iTween.EaseType.easeInOutQuint, "time", 0.25f * animationSpeed));
 			// Only the first removed animal gets initSmash set to true.
-			StartCoroutine(HideTotemItem(0, toBeRemovedAnimals[i], (i == 0 ? true : false)));
+			StartCoroutine(HideTotemItem(0, toBeRemovedAnimals[i], i == 0));
 			iTween.PunchScale(go, iTween.Hash("delay", 0.6f*animationSpeed, "amount",new Vector3(0.4f, -0.8f, 0.0f), "time", 0.45f * animationSpeed));
 			yield return new WaitForSeconds(0.6f);
 			iTween.Stop(go);
@@ -734,14 +734,14 @@ public class TotemSlots : MonoBehaviour
 			}
 
 			if(!miss) {
-				totemMatchFx = Instantiate(totemMatchFxResource, TotemBackground.transform.position, totemMatchFxResource.transform.rotation) as GameObject;
+				totemMatchFx = Instantiate(totemMatchFxResource, TotemBackground.transform.position, totemMatchFxResource.transform.rotation);
 				// The glow is drawn 15 sorting steps behind the tower background.
 				totemMatchFx.GetComponent<ParticleSystemRenderer> ().sortingOrder = TotemBackground.sortingOrder - 15;
 				Vector3 localPos = totemMatchFx.transform.position;
 				totemMatchFx.transform.position = localPos;
 			}
 			else {
-				totemMissFx = Instantiate(totemMissFxResource, TotemBackground.transform.position, totemMissFxResource.transform.rotation) as GameObject;
+				totemMissFx = Instantiate(totemMissFxResource, TotemBackground.transform.position, totemMissFxResource.transform.rotation);
 				totemMissFx.GetComponent<ParticleSystemRenderer> ().sortingOrder = TotemBackground.sortingOrder - 15;
 				Vector3 localPos = totemMissFx.transform.position;
 				totemMissFx.transform.position = localPos;

@@ -235,10 +235,10 @@ public class WeightGameManager : DefaultBoard {
 
         var go = AnimalsManager.Instance.GetAnimalByWeight(weight);
         go.SetActive(true);
-        var cornerAnimal   = go.GetComponent<AnimalPlayerSide>();
+        var animalSide   = go.GetComponent<AnimalPlayerSide>();
 
         go.transform.position = new Vector3(0f, 2f, 0f);
-        cornerAnimal.CurrentSide = AnimalPlayerSide.Side.Left;
+        animalSide.CurrentSide = AnimalPlayerSide.Side.Left;
 
         var animal = go.GetComponent<SortAnimal>();
         animal.IsMatch = true;
