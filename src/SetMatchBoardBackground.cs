@@ -17,7 +17,7 @@ public class SetMatchBoardBackground : MonoBehaviour {
     /// side; the right side always gets the other team.
     /// </summary>
     void OnEnable() {
-        MatchGameBordManager.OnClickOnWrongSide += new MatchGameBordManager.ClickOnWrongSideAction(HandleOnClickOnWrongSide);
+        MatchGameBordManager.OnClickOnWrongSide += HandleOnClickOnWrongSide;
 
         GameState.Team leftBackgroundTeam = GameState.Instance.CurrentTeam;
         GameState.Team rightBackgroundTeam = leftBackgroundTeam == GameState.Team.Maya ? GameState.Team.Native : GameState.Team.Maya;
@@ -55,7 +55,7 @@ public class SetMatchBoardBackground : MonoBehaviour {
     }
 
     void OnDisable() {
-        MatchGameBordManager.OnClickOnWrongSide -= new MatchGameBordManager.ClickOnWrongSideAction(HandleOnClickOnWrongSide);
+        MatchGameBordManager.OnClickOnWrongSide -= HandleOnClickOnWrongSide;
     }
 
     /// <summary>

@@ -19,7 +19,7 @@ public class SetMeterBackground : MonoBehaviour {
     /// side change.
     /// </summary>
     void OnEnable() {
-        GameState.OnSidesChanged += new GameState.SidesChangedAction(HandleOnSidesChanged);
+        GameState.OnSidesChanged += HandleOnSidesChanged;
         HandleOnSidesChanged(GameState.Instance.LeftTeam, GameState.Instance.RightTeam);
 
         // The middle meter follows the local player's team and is set only here, so it does not
@@ -35,7 +35,7 @@ public class SetMeterBackground : MonoBehaviour {
     }
 
     void OnDisable() {
-        GameState.OnSidesChanged -= new GameState.SidesChangedAction(HandleOnSidesChanged);
+        GameState.OnSidesChanged -= HandleOnSidesChanged;
     }
 
     /// <summary>

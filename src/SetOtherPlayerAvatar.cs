@@ -25,13 +25,13 @@ public class SetOtherPlayerAvatar : MonoBehaviour {
 
         // The arrival and update events share one handler because both deliver the opponent's full
         // package.
-        GameState.OnNewPlayerArrived += new GameState.NewPlayerArrivedAction(HandleOnNewPlayerArrived);
-        GameState.OnOtherPlayerUpdated += new GameState.OtherPlayerUpdatedAction(HandleOnNewPlayerArrived);
+        GameState.OnNewPlayerArrived += HandleOnNewPlayerArrived;
+        GameState.OnOtherPlayerUpdated += HandleOnNewPlayerArrived;
     }
 
     void OnDisable() {
-        GameState.OnNewPlayerArrived -= new GameState.NewPlayerArrivedAction(HandleOnNewPlayerArrived);
-        GameState.OnOtherPlayerUpdated -= new GameState.OtherPlayerUpdatedAction(HandleOnNewPlayerArrived);
+        GameState.OnNewPlayerArrived -= HandleOnNewPlayerArrived;
+        GameState.OnOtherPlayerUpdated -= HandleOnNewPlayerArrived;
     }
 
     /// <summary>

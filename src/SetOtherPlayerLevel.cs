@@ -15,13 +15,13 @@ public class SetOtherPlayerLevel : MonoBehaviour {
             level.text = "-";
         }
 
-        GameState.OnNewPlayerArrived += new GameState.NewPlayerArrivedAction(HandleOnNewPlayerArrived);
-        GameState.OnOtherPlayerUpdated += new GameState.OtherPlayerUpdatedAction(HandleOnNewPlayerArrived);
+        GameState.OnNewPlayerArrived += HandleOnNewPlayerArrived;
+        GameState.OnOtherPlayerUpdated += HandleOnNewPlayerArrived;
     }
 
     void OnDisable() {
-        GameState.OnNewPlayerArrived -= new GameState.NewPlayerArrivedAction(HandleOnNewPlayerArrived);
-        GameState.OnOtherPlayerUpdated -= new GameState.OtherPlayerUpdatedAction(HandleOnNewPlayerArrived);
+        GameState.OnNewPlayerArrived -= HandleOnNewPlayerArrived;
+        GameState.OnOtherPlayerUpdated -= HandleOnNewPlayerArrived;
     }
 
     private void HandleOnNewPlayerArrived(MultiplayerInitPackage data) {

@@ -15,13 +15,13 @@ public class SetOtherPlayerName : MonoBehaviour {
             name.text = ScriptLocalization.Get("Search.Opponent");
         }
 
-        GameState.OnNewPlayerArrived += new GameState.NewPlayerArrivedAction(HandleOnNewPlayerArrived);
-        GameState.OnOtherPlayerUpdated += new GameState.OtherPlayerUpdatedAction(HandleOnNewPlayerArrived);
+        GameState.OnNewPlayerArrived += HandleOnNewPlayerArrived;
+        GameState.OnOtherPlayerUpdated += HandleOnNewPlayerArrived;
     }
 
     void OnDisable() {
-        GameState.OnNewPlayerArrived -= new GameState.NewPlayerArrivedAction(HandleOnNewPlayerArrived);
-        GameState.OnOtherPlayerUpdated -= new GameState.OtherPlayerUpdatedAction(HandleOnNewPlayerArrived);
+        GameState.OnNewPlayerArrived -= HandleOnNewPlayerArrived;
+        GameState.OnOtherPlayerUpdated -= HandleOnNewPlayerArrived;
     }
 
     private void HandleOnNewPlayerArrived(MultiplayerInitPackage data) {

@@ -12,11 +12,11 @@ public class SetPlayerAvatar : MonoBehaviour {
     /// </summary>
     void OnEnable() {
         OnPlayerConnected();
-        GooglePlayMultiplayerManager.OnConnected += new GooglePlayMultiplayerManager.ConnectedAction(OnPlayerConnected);
+        GooglePlayMultiplayerManager.OnConnected += OnPlayerConnected;
     }
 
     void OnDisable() {
-        GooglePlayMultiplayerManager.OnConnected -= new GooglePlayMultiplayerManager.ConnectedAction(OnPlayerConnected);
+        GooglePlayMultiplayerManager.OnConnected -= OnPlayerConnected;
     }
 
     private void OnPlayerConnected() {

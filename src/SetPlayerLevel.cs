@@ -8,11 +8,11 @@ public class SetPlayerLevel : MonoBehaviour {
     void OnEnable() {
         // Every saved-state change rewrites the level, so it never lags behind the saved game.
         level.text = GameState.Instance.CurrentLevel.ToString();
-        GameState.OnGameStateChanged += new GameState.GameStateChangedAction(HandleOnGameStateChanged);
+        GameState.OnGameStateChanged += HandleOnGameStateChanged;
     }
 
     void OnDisable() {
-        GameState.OnGameStateChanged -= new GameState.GameStateChangedAction(HandleOnGameStateChanged);
+        GameState.OnGameStateChanged -= HandleOnGameStateChanged;
     }
 
     private void HandleOnGameStateChanged(SaveGame saveGame) {

@@ -10,11 +10,11 @@ public class SetPlayerReactionTime : MonoBehaviour {
     /// </summary>
     void OnEnable() {
         time.text = "-";
-        GameState.OnGameStateChanged += new GameState.GameStateChangedAction(HandleOnGameStateChanged);
+        GameState.OnGameStateChanged += HandleOnGameStateChanged;
     }
 
     void OnDisable() {
-        GameState.OnGameStateChanged -= new GameState.GameStateChangedAction(HandleOnGameStateChanged);
+        GameState.OnGameStateChanged -= HandleOnGameStateChanged;
     }
 
     private void HandleOnGameStateChanged(SaveGame saveGame) {

@@ -13,13 +13,13 @@ public class SetPlayerSideAvatar : MonoBehaviour {
     /// side event fires.
     /// </summary>
     void OnEnable() {
-        GameState.OnGameScreenChanged += new GameState.GameScreenChangedAction(HandleOnGameScreenChanged);
-        GameState.OnSidesChanged += new GameState.SidesChangedAction(HandleOnSidesChanged);
+        GameState.OnGameScreenChanged += HandleOnGameScreenChanged;
+        GameState.OnSidesChanged += HandleOnSidesChanged;
     }
 
     void OnDisable() {
-        GameState.OnGameScreenChanged -= new GameState.GameScreenChangedAction(HandleOnGameScreenChanged);
-        GameState.OnSidesChanged -= new GameState.SidesChangedAction(HandleOnSidesChanged);
+        GameState.OnGameScreenChanged -= HandleOnGameScreenChanged;
+        GameState.OnSidesChanged -= HandleOnSidesChanged;
     }
 
     private void HandleOnSidesChanged(GameState.Team leftTeam, GameState.Team rightTeam) {

@@ -6,11 +6,11 @@ public class SetShareButton : MonoBehaviour {
     [SerializeField] private Button button;
 
     void OnEnable() {
-        GameState.OnGameScreenChanged += new GameState.GameScreenChangedAction(HandleOnGameScreenChanged);
+        GameState.OnGameScreenChanged += HandleOnGameScreenChanged;
     }
 
     void OnDisable() {
-        GameState.OnGameScreenChanged -= new GameState.GameScreenChangedAction(HandleOnGameScreenChanged);
+        GameState.OnGameScreenChanged -= HandleOnGameScreenChanged;
     }
 
     /// <summary>

@@ -53,15 +53,15 @@ public class SetSortBoardBackground : MonoBehaviour {
         // side change cannot arrive before the initial state is set.
         HandleOnSidesChanged(GameState.Instance.LeftTeam, GameState.Instance.RightTeam);
 
-        GameState.OnSidesChanged += new GameState.SidesChangedAction(HandleOnSidesChanged);
-        DefaultBoard.MatchEffect += new DefaultBoard.MatchEffectAction(SetColorOfMatchBackgrounds);
-        SortBordManager.OnClickOnWrongSide += new SortBordManager.ClickOnWrongSideAction(HandleOnClickOnWrongSide);
+        GameState.OnSidesChanged += HandleOnSidesChanged;
+        DefaultBoard.MatchEffect += SetColorOfMatchBackgrounds;
+        SortBordManager.OnClickOnWrongSide += HandleOnClickOnWrongSide;
     }
 
     void OnDisable() {
-        GameState.OnSidesChanged -= new GameState.SidesChangedAction(HandleOnSidesChanged);
-        DefaultBoard.MatchEffect -= new DefaultBoard.MatchEffectAction(SetColorOfMatchBackgrounds);
-        SortBordManager.OnClickOnWrongSide -= new SortBordManager.ClickOnWrongSideAction(HandleOnClickOnWrongSide);
+        GameState.OnSidesChanged -= HandleOnSidesChanged;
+        DefaultBoard.MatchEffect -= SetColorOfMatchBackgrounds;
+        SortBordManager.OnClickOnWrongSide -= HandleOnClickOnWrongSide;
     }
 
     /// <summary>

@@ -14,13 +14,13 @@ public class SetTeamAvatar : MonoBehaviour {
     /// enable, so colours wait for the first event.
     /// </summary>
     void OnEnable() {
-        GameState.OnGameStateChanged += new GameState.GameStateChangedAction(HandleOnGameStateChanged);
-        GoogleSavedGames.OnSaveGameLoaded += new GoogleSavedGames.SaveGameLoadedAction(HandleOnGameStateChanged);
+        GameState.OnGameStateChanged += HandleOnGameStateChanged;
+        GoogleSavedGames.OnSaveGameLoaded += HandleOnGameStateChanged;
     }
 
     void OnDisable() {
-        GameState.OnGameStateChanged -= new GameState.GameStateChangedAction(HandleOnGameStateChanged);
-        GoogleSavedGames.OnSaveGameLoaded -= new GoogleSavedGames.SaveGameLoadedAction(HandleOnGameStateChanged);
+        GameState.OnGameStateChanged -= HandleOnGameStateChanged;
+        GoogleSavedGames.OnSaveGameLoaded -= HandleOnGameStateChanged;
     }
 
     /// <summary>
