@@ -54,7 +54,7 @@ public class AvatarManager : MonoBehaviour {
 
     // hold on tweening left and right avatar when in weight game tutorial
     private bool playerPlayedTutorialWeightGame;
-    private bool playerPlayerTutorialSingleGame;
+    private bool playerPlayedTutorialSingleGame;
 
     private GameObject resultScreenAvatarWinnerFx;
 
@@ -133,12 +133,12 @@ public class AvatarManager : MonoBehaviour {
                 enemyMaskEasy.SetActive(false);
                 enemyMaskMedium.SetActive(false);
                 enemyMaskHard.SetActive(false);
-                playerPlayerTutorialSingleGame = false;
+                playerPlayedTutorialSingleGame = false;
                 HideAvatars();
                 break;
             case GameState.GameScreen.WaitingScreen:
                 // Masks are only changed here after the tutorial single player start event.
-                if(playerPlayerTutorialSingleGame) {
+                if(playerPlayedTutorialSingleGame) {
                     enemyMaskEasy.SetActive(false);
                     enemyMaskMedium.SetActive(false);
                     enemyMaskHard.SetActive(false);
@@ -378,11 +378,11 @@ public class AvatarManager : MonoBehaviour {
 
         GameObject avatar = side == AnimalPlayerSide.Side.Left ? avatarLeft : avatarRight;
         // Only one winner effect is kept, and it is destroyed when the result screen closes.
-        resultScreenAvatarWinnerFx = Instantiate(FxController.Instance.ResultScreenAvatarWinnerFx, avatar.transform.position, Quaternion.identity) as GameObject;
+        resultScreenAvatarWinnerFx = Instantiate(FxController.Instance.ResultScreenAvatarWinnerFx, avatar.transform.position, Quaternion.identity);
     }
 
     private void HandleOnTutorialSinglePlayerGameStart() {
-        playerPlayerTutorialSingleGame = true;
+        playerPlayedTutorialSingleGame = true;
     }
 
     private void StopTweens() {

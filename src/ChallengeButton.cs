@@ -20,7 +20,7 @@ public class ChallengeButton : MonoBehaviour
     [SerializeField]
     private CanvasGroup canvasGroup;
 
-    private DateTime timeLastChallengeAppears;
+    private DateTime timeNextChallengeAppears;
     private DateTime currentPstTime;
 
     private bool serverTimeIsAvailable;
@@ -83,7 +83,7 @@ public class ChallengeButton : MonoBehaviour
         if (!saveGame.IsLoaded)
             return;
         
-        this.timeLastChallengeAppears = saveGame.TimeNextChallengeAppears;
+        this.timeNextChallengeAppears = saveGame.TimeNextChallengeAppears;
 
         DebugController.Log("### HandleOnSaveGameLoaded - ChallengeDone " + saveGame.ChallengeDone);
 
@@ -113,7 +113,7 @@ public class ChallengeButton : MonoBehaviour
         
         // Once the stored appear time lies before the current server time, the done flag is
         // cleared and written back to the save game below.
-        if (timeLastChallengeAppears.Subtract(currentPstTime).TotalMinutes < 0)
+        if (timeNextChallengeAppears.Subtract(currentPstTime).TotalMinutes < 0)
         {
             this.isChallengeDone = false;
         }
@@ -139,9 +139,9 @@ public class ChallengeButton : MonoBehaviour
         // Adding the remaining span to today's midnight turns it into a DateTime for formatting.
         // For example, at 22:15:30 server time the next midnight is 1:44:30 away, so the text
         // shows "01:44:30".
-        DateTime daily = DateTime.Today + endTime.Subtract(currentPstTime);
+        DateTime timeLeft = DateTime.Today + endTime.Subtract(currentPstTime);
 
-        this.timerText.text = daily.ToString("HH:mm:ss");
+        this.timerText.text = timeLeft.ToString("HH:mm:ss");
 
         // Stopping by name first keeps a single ticking loop when this runs again.
         StopCoroutine("UpdateTimeTillNextChallenge");
@@ -173,9 +173,9 @@ public class ChallengeButton : MonoBehaviour
 
         currentPstTime = TimeController.Instance.CurrentServerPSTTime;
 
-        DateTime daily = DateTime.Today + endTime.Subtract(currentPstTime);
+        DateTime timeLeft = DateTime.Today + endTime.Subtract(currentPstTime);
 
-        this.timerText.text = daily.ToString("HH:mm:ss");
+        this.timerText.text = timeLeft.ToString("HH:mm:ss");
 
         if (endTime.Subtract(currentPstTime).TotalMinutes <= 0 && GameState.Instance != null)
         {
@@ -188,7 +188,7 @@ public class ChallengeButton : MonoBehaviour
 
     public void ActionPlayChallenge()
     {
-        GUIManager.Instance.IncreaseHighlightButtonIndex(2);
+        GUIManager.Instance.IncreaseHighlightButtonIndex((int)GUIManager.TapButtonIndex.HighscoreButton);
         GooglePlayMultiplayerManager.Instance.CreateChallenge();
     }
 }

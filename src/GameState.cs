@@ -119,7 +119,7 @@ public class GameState : MonoBehaviour {
             if (currentScreen == GameScreen.WaitingScreen) {
                 // On the waiting screen, the top banner appears only while no tutorial text is
                 // shown.
-                if ((DialogTutorialMask.Instance != null && !DialogTutorialMask.Instance.TutorialTextIsShown())) {
+                if (DialogTutorialMask.Instance != null && !DialogTutorialMask.Instance.TutorialTextIsShown()) {
                     if (GoogleMobileAdsController.Instance != null && GoogleMobileAdsController.Instance.BannerViewTop != null) {
                         GoogleMobileAdsController.Instance.BannerViewTop.Show();
                     }

@@ -327,12 +327,12 @@ public class GooglePlayMultiplayerManager : MonoBehaviour {
 		}
 		tmpDeepLink = null;
 		deepLink = deepLink.Replace ("http://invite.example?data=", string.Empty);
-		MultiplayerInitPackage pakcage = new MultiplayerInitPackage ();
-		pakcage.ParseJSON (new JSONObject (WWW.UnEscapeURL (deepLink)));
-		DebugController.Log ("invited by " + pakcage.PlayerName + " " + pakcage.AvatarUrl);
+		MultiplayerInitPackage inviter = new MultiplayerInitPackage ();
+		inviter.ParseJSON (new JSONObject (WWW.UnEscapeURL (deepLink)));
+		DebugController.Log ("invited by " + inviter.PlayerName + " " + inviter.AvatarUrl);
 		// Records the inviter as a Battle tie with match id "-1" so they appear in the result
 		// history.
-		GameState.Instance.UpdateWinLossProgress (GameState.GameType.Battle, GameState.WinLose.Tie, pakcage, "-1", 0, true);
+		GameState.Instance.UpdateWinLossProgress (GameState.GameType.Battle, GameState.WinLose.Tie, inviter, "-1", 0, true);
 		List<GP_Invite> invites = GameState.Instance.PendingInvitations;
 		GP_Invite invite = new GP_Invite ();
 		// Id "-1" marks a local link invite, not a server invitation; HandleOnInvitationLoaded
@@ -341,7 +341,7 @@ public class GooglePlayMultiplayerManager : MonoBehaviour {
 		invite.InvitationType = GP_InvitationType.INVITATION_TYPE_REAL_TIME;
 		invite.CreationTimestamp = 0;
 		invite.Variant = 0;
-		invite.Participant = new GP_Participant (pakcage.PlayerId, pakcage.PlayerId, "0", pakcage.AvatarUrl, pakcage.AvatarUrl, pakcage.PlayerName);
+		invite.Participant = new GP_Participant (inviter.PlayerId, inviter.PlayerId, "0", inviter.AvatarUrl, inviter.AvatarUrl, inviter.PlayerName);
 		invites.Add (invite);
 		GooglePlayInvitationManager.instance.TriggerActionInvitationLoaded (invites);
 		tmpInvitedByPlayer = invite;
@@ -555,7 +555,7 @@ public class GooglePlayMultiplayerManager : MonoBehaviour {
 	/// <summary>
 	/// Decodes one command buffer and runs it on the board. Buffers shorter than each layout needs
 	/// are dropped without effect. Layouts: ids up to 100 are id plus Int64 (12 bytes), 200/201 and
-	/// 400 are id plus Int32 (8 bytes), 300 is id, Int32 reason, Double (16 bytes).
+	/// 400 are id plus Int32 (8 bytes), 300 is id, Int32 totem count, Double reaction time (16 bytes).
 	/// </summary>
 	public void ApplyPackageBuffer (byte[] packageBuffer) {
 		if (packageBuffer == null || packageBuffer.Length < 4)
@@ -568,9 +568,9 @@ public class GooglePlayMultiplayerManager : MonoBehaviour {
 		if (cmdId <= 100) {
 			if (packageBuffer.Length < 12)
 				return;
-			long helper = BitConverter.ToInt64 (packageBuffer, 4);
-			DebugController.Log ("OnRealTimeMessageReceived: " + cmdId + " " + helper);
-			SortBordManager.Instance.HitAnimalById (cmdId, helper);
+			long ticksNeededByOtherPlayer = BitConverter.ToInt64 (packageBuffer, 4);
+			DebugController.Log ("OnRealTimeMessageReceived: " + cmdId + " " + ticksNeededByOtherPlayer);
+			SortBordManager.Instance.HitAnimalById (cmdId, ticksNeededByOtherPlayer);
 			return;
 		}
         
@@ -609,9 +609,9 @@ public class GooglePlayMultiplayerManager : MonoBehaviour {
 		if (cmdId == 300) {
 			if (packageBuffer.Length < 16)
 				return;
-			int why = BitConverter.ToInt32 (packageBuffer, 4);
-			double helper = BitConverter.ToDouble (packageBuffer, 8);
-			SortBordManager.Instance.ExitGameWithResult (why, helper);
+			int otherPlayerTotemCount = BitConverter.ToInt32 (packageBuffer, 4);
+			double otherPlayerReactionTime = BitConverter.ToDouble (packageBuffer, 8);
+			SortBordManager.Instance.ExitGameWithResult (otherPlayerTotemCount, otherPlayerReactionTime);
 		}
 		if (cmdId == 400) {
 			if (packageBuffer.Length < 8)
@@ -932,15 +932,15 @@ public class GooglePlayMultiplayerManager : MonoBehaviour {
 	/// </summary>
 	private void SetChallengeToDone () {
 		DateTime dt = TimeController.Instance.CurrentServerPSTTime;
-		DateTime dtNetxtDay = new DateTime (dt.Year, dt.Month, dt.Day, 0, 0, 0);
-		dtNetxtDay = dtNetxtDay.Add (new TimeSpan (1, 0, 0, 0));
+		DateTime dtNextDay = new DateTime (dt.Year, dt.Month, dt.Day, 0, 0, 0);
+		dtNextDay = dtNextDay.Add (new TimeSpan (1, 0, 0, 0));
 		if (!GameState.Instance.CurrentSaveGame.PlayedFirstGameMode) {
             AnalyticsController.Instance.LogEvent("FirstGameMode", "Mode", "DailyChallenge", true);
 			GameState.Instance.CurrentSaveGame.PlayedFirstGameMode = true;
 		} else
             AnalyticsController.Instance.LogEvent("GameMode", "Mode", "DailyChallenge", true);
 		GameState.Instance.CurrentSaveGame.ChallengeDone = true;
-		GameState.Instance.CurrentSaveGame.TimeNextChallengeAppears = dtNetxtDay;
+		GameState.Instance.CurrentSaveGame.TimeNextChallengeAppears = dtNextDay;
 		GameState.Instance.UpdateGameState ();
 	}
 

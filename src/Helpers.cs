@@ -111,14 +111,14 @@ public static class Helpers
             }
             else
             {
-                Sprite temp_sprite = Resources.Load<Sprite>("Bots/" + url);
+                Sprite botSprite = Resources.Load<Sprite>("Bots/" + url);
 
-                if (temp_sprite == null)
+                if (botSprite == null)
                 {
-                    temp_sprite = Resources.Load<Sprite>("Bots/" + ((team == GameState.Team.Maya) ? "iconAvatarMaya" : "iconAvatarNative"));
+                    botSprite = Resources.Load<Sprite>("Bots/" + ((team == GameState.Team.Maya) ? "iconAvatarMaya" : "iconAvatarNative"));
                 }
 
-                playerAvatarSprite.sprite = temp_sprite;
+                playerAvatarSprite.sprite = botSprite;
             }
             // The sprite keeps its texture; the request itself is released.
             wwwRequestUserAvatar.Dispose();
@@ -152,14 +152,14 @@ public static class Helpers
             }
             else
             {
-                Sprite temp_sprite = Resources.Load<Sprite>("Bots/" + url);
+                Sprite botSprite = Resources.Load<Sprite>("Bots/" + url);
 
-                if (temp_sprite == null)
+                if (botSprite == null)
                 {
-                    temp_sprite = Resources.Load<Sprite>("Bots/" + ((team == GameState.Team.Maya) ? "iconAvatarMaya" : "iconAvatarNative"));
+                    botSprite = Resources.Load<Sprite>("Bots/" + ((team == GameState.Team.Maya) ? "iconAvatarMaya" : "iconAvatarNative"));
                 }
 
-                playerAvatarSprite.sprite = temp_sprite;
+                playerAvatarSprite.sprite = botSprite;
             }
             // The sprite keeps its texture; the request itself is released.
             wwwRequestUserAvatar.Dispose();

@@ -57,7 +57,7 @@ public class LeaderboardController : MonoBehaviour
 		// dictionary lookup would throw.
 		if((int)dayOfWeek < 0)
 		{
-			dayOfWeek = 0;
+			dayOfWeek = DayOfWeek.Sunday;
 
 		}
 
@@ -120,7 +120,7 @@ public class LeaderboardController : MonoBehaviour
 		GooglePlayManager.instance.LoadTopScores(currentLeaderboardId, GPBoardTimeSpan.WEEK, GPCollectionType.FRIENDS, 2);
 	}
 
-	private void ActionScoreRequestReceived(GooglePlayResult obj)
+	private void ActionScoreRequestReceived(GooglePlayResult result)
 	{
 		DebugController.Log("### ActionScoreRequestReceived in LeaderboardController");
 

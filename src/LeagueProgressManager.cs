@@ -133,7 +133,7 @@ public class LeagueProgressManager : MonoBehaviour
 
         // The bar animates from one point below to the current value: 7 of 20 points goes from
         // 0.30 to 0.35.
-        InitProgress((float)(points - 1) / (float)pointsNeeded, (float)points / (float)pointsNeeded);
+        InitProgress((float)(points - 1) / pointsNeeded, (float)points / pointsNeeded);
 
         // The title index is clamped to 0..5; the key is the title plus "." plus the team.
         this.CurrentLevelText.text = ScriptLocalization.Get(PlayerTitles.PlayerTitle[Mathf.Clamp(GameState.Instance.CurrentLevel, 0, 5)] + "." + GameState.Instance.CurrentTeam, false);
@@ -200,7 +200,7 @@ public class LeagueProgressManager : MonoBehaviour
         if (this.fillAmountFx != null)
             return;
 
-        this.fillAmountFx = Instantiate(this.fillAmountFxResource, this.CurrentPointsInThisRoundFillSprite.transform.position, Quaternion.identity) as GameObject;
+        this.fillAmountFx = Instantiate(this.fillAmountFxResource, this.CurrentPointsInThisRoundFillSprite.transform.position, Quaternion.identity);
         this.fillAmountFx.transform.parent = this.CurrentPointsInThisRoundFillSprite.transform;
 
         Vector3 localPosition = this.CurrentPointsInThisRoundFillSprite.transform.localPosition;

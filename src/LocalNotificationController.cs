@@ -31,11 +31,11 @@ public class LocalNotificationController : MonoBehaviour
         SA_Singleton<AndroidNotificationManager>.instance.OnNotificationIdLoaded -= OnNotificationIdLoaded;
     }
 
-    private void OnNotificationIdLoaded(int notificationid)
+    private void OnNotificationIdLoaded(int notificationId)
     {
         // An id of -1 means the app was not opened from a notification, so only real notification
         // launches are logged.
-        if (notificationid != -1) {
+        if (notificationId != -1) {
             AnalyticsController.Instance.LogEvent("OpenWithLocalNotification");
         }
         // Every shown and scheduled reminder is cleared here, so at most the one set on the next

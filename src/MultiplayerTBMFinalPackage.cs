@@ -61,41 +61,41 @@ public class MultiplayerTBMFinalPackage
         data.AddField("scoreOtherPlayer", ScoreOtherPlayer);
 
         JSONObject animalMovedArray = new JSONObject(JSONObject.Type.ARRAY);
-        foreach (Tuple<int, int> time in TimeAnimalWasMovedByPlayer)
+        foreach (Tuple<int, int> entry in TimeAnimalWasMovedByPlayer)
         {
             JSONObject timeData = new JSONObject();
-            timeData.AddField("time", time.First);
-            timeData.AddField("animalWeight", time.Second);
+            timeData.AddField("time", entry.First);
+            timeData.AddField("animalWeight", entry.Second);
             animalMovedArray.Add(timeData);
         }
         data.AddField("timeAnimalWasMovedByPlayer", animalMovedArray);
 
         JSONObject animalMovedOtherPlayerArray = new JSONObject(JSONObject.Type.ARRAY);
-        foreach (Tuple<int, int> time in TimeAnimalWasMovedByOtherPlayer)
+        foreach (Tuple<int, int> entry in TimeAnimalWasMovedByOtherPlayer)
         {
             JSONObject timeData = new JSONObject();
-            timeData.AddField("time", time.First);
-            timeData.AddField("animalWeight", time.Second);
+            timeData.AddField("time", entry.First);
+            timeData.AddField("animalWeight", entry.Second);
             animalMovedOtherPlayerArray.Add(timeData);
         }
         data.AddField("timeAnimalWasMovedByOtherPlayer", animalMovedOtherPlayerArray);
 
         JSONObject powerUpUsedArray = new JSONObject(JSONObject.Type.ARRAY);
-        foreach (Tuple<int, int> time in TimePowerUpUsedByPlayer)
+        foreach (Tuple<int, int> entry in TimePowerUpUsedByPlayer)
         {
             JSONObject timeData = new JSONObject();
-            timeData.AddField("time", time.First);
-            timeData.AddField("powerUp", time.Second);
+            timeData.AddField("time", entry.First);
+            timeData.AddField("powerUp", entry.Second);
             powerUpUsedArray.Add(timeData);
         }
         data.AddField("timePowerUpUsedByPlayer", powerUpUsedArray);
 
         JSONObject powerUpUsedOtherPlayerArray = new JSONObject(JSONObject.Type.ARRAY);
-        foreach (Tuple<int, int> time in TimePowerUpUsedByOtherPlayer)
+        foreach (Tuple<int, int> entry in TimePowerUpUsedByOtherPlayer)
         {
             JSONObject timeData = new JSONObject();
-            timeData.AddField("time", time.First);
-            timeData.AddField("powerUp", time.Second);
+            timeData.AddField("time", entry.First);
+            timeData.AddField("powerUp", entry.Second);
             powerUpUsedOtherPlayerArray.Add(timeData);
         }
         data.AddField("timePowerUpUsedByOtherPlayer", powerUpUsedOtherPlayerArray);

@@ -52,21 +52,21 @@ public class MultiplayerTBMInitPackage
         JSONObject animalMovedArray = new JSONObject(JSONObject.Type.ARRAY);
         // Each tuple is written as "time" from First and "animalWeight" from Second; a null list
         // throws here.
-        foreach (Tuple<int,int> time in TimeAnimalWasMovedByPlayer)
+        foreach (Tuple<int,int> entry in TimeAnimalWasMovedByPlayer)
         {
             JSONObject timeData = new JSONObject();
-            timeData.AddField("time", time.First);
-            timeData.AddField("animalWeight", time.Second);
+            timeData.AddField("time", entry.First);
+            timeData.AddField("animalWeight", entry.Second);
             animalMovedArray.Add(timeData);
         }
         data.AddField("timeAnimalWasMovedByPlayer", animalMovedArray);
 
         JSONObject powerUpUsedArray = new JSONObject(JSONObject.Type.ARRAY);
-        foreach (Tuple<int, int> time in TimePowerUpUsedByPlayer)
+        foreach (Tuple<int, int> entry in TimePowerUpUsedByPlayer)
         {
             JSONObject timeData = new JSONObject();
-            timeData.AddField("time", time.First);
-            timeData.AddField("powerUp", time.Second);
+            timeData.AddField("time", entry.First);
+            timeData.AddField("powerUp", entry.Second);
             powerUpUsedArray.Add(timeData);
         }
         data.AddField("timePowerUpUsedByPlayer", powerUpUsedArray);

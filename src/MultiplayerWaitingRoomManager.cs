@@ -167,7 +167,7 @@ public class MultiplayerWaitingRoomManager : MonoBehaviour
     IsInviting = invited;
 
     if (OnMultiplayerWaitingRoomPlayerDataArrived != null)
-      OnMultiplayerWaitingRoomPlayerDataArrived(packageInit.CurrentLevel == -1 ? true : false);
+      OnMultiplayerWaitingRoomPlayerDataArrived(packageInit.CurrentLevel == -1);
 
     opponentReactionTimeGO.SetActive(true);
     opponentLevelGO.SetActive(true);

@@ -104,7 +104,7 @@ public class NotificationCounter : MonoBehaviour
 
         // This is computed before the one-day shift below, so it compares the server time with the
         // unshifted next-challenge time.
-        var diffCurrentTimeMinusNextChallenge = nextChallenge.Subtract(serverTime);
+        var diffNextChallengeMinusCurrentTime = nextChallenge.Subtract(serverTime);
 
         // If today's challenge is not done, the reference point moves one day later.
         if (!GameState.Instance.CurrentSaveGame.ChallengeDone)
@@ -114,7 +114,7 @@ public class NotificationCounter : MonoBehaviour
 
         // Once the next challenge time has passed and it lies after the last highscore
         // notification, the flag resets so the notice counts again.
-        if (diffCurrentTimeMinusNextChallenge.TotalSeconds < 0 && diffNextChallengeMinusLastCheck.TotalSeconds > 0)
+        if (diffNextChallengeMinusCurrentTime.TotalSeconds < 0 && diffNextChallengeMinusLastCheck.TotalSeconds > 0)
           GameState.Instance.CurrentSaveGame.HighscoreNotificationWasShown = false;
 
         showHighscoreNotification = LeaderboardController.Instance.GetFirstRankYesterdayScore() != null && !GameState.Instance.CurrentSaveGame.HighscoreNotificationWasShown ? 1 : 0;

@@ -337,7 +337,7 @@ public class ResultScreenManager : MonoBehaviour
         Instance = this;
     }
     
-    private void SetGameTypeText(global::GameState.GameScreen fromScreen)
+    private void SetGameTypeText(GameState.GameScreen fromScreen)
     {
         switch (fromScreen)
         {
@@ -904,7 +904,7 @@ public class ResultScreenManager : MonoBehaviour
         }
     }
     
-    private void LogAnalyticsGameResult(global::AnimalPlayerSide.Side sideWhoWon, GameState.GameScreen fromScreen, MultiplayerResultPackage resultPackage)
+    private void LogAnalyticsGameResult(AnimalPlayerSide.Side sideWhoWon, GameState.GameScreen fromScreen, MultiplayerResultPackage resultPackage)
     {
         // Game results are only logged for real-time and challenged matches.
         if (fromScreen != GameState.GameScreen.NetworkRealTimeMultiplayer && fromScreen != GameState.GameScreen.NetworkChallengeChallenged)
@@ -931,7 +931,7 @@ public class ResultScreenManager : MonoBehaviour
         AnalyticsController.Instance.LogEvent("ReactionTimeDifference" + fromScreen, "ReactionTimeDifference", reactionTimeDifference.ToString(), false);
     }
 
-    private void LogAnalyticsTimedEvent(global::GameState.GameScreen fromScreen)
+    private void LogAnalyticsTimedEvent(GameState.GameScreen fromScreen)
     {
         switch (fromScreen)
         {
