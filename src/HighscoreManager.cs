@@ -1,6 +1,5 @@
 using I2.Loc;
 using System;
-using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
 
